@@ -30,5 +30,13 @@ namespace Utility
 		CullModeCCW = 64u,
 		CullModeReserved = 96u,
 		CullModeMask = 96u,
+		// Combinations used by the drawing code
+		Default = Opaque | DepthDisable | CullModeNone,
+		Alpha = Translucent | DepthDisable | CullModeNone,
+		TrimArea = Opaque | DepthDisable | CullModeNone,
+		SolidCull = Opaque | DepthEnable | CullModeCCW,
+		BallRender = Opaque | DepthEnable | CullModeCCW,
+		Arrow = AlphaBlend | DepthTestButNoWrites | CullModeNone,
+		PaperCondition = Opaque | DepthEnable | CullModeNone,
 	}
 }

@@ -91,7 +91,7 @@ namespace Utility
       // Eleven ticks, each a tenth of one target frame.
       for (int i = 0; i <= 10; i++)
       {
-        spriteBatch.Draw(WhiteTex, new Rectangle(DisplayArea.Left + DisplayArea.Width * i / 10, DisplayArea.Top - 4, 1, 4 + DisplayArea.Height + 4), new Color(192, 192, 192, (byte)Alpha));
+        spriteBatch.Draw(WhiteTex, new Rectangle(DisplayArea.Left + DisplayArea.Width * i / 10, DisplayArea.Top - 4, 1, 4 + DisplayArea.Height + 4), new Color((byte)192, (byte)192, (byte)192, (byte)Alpha));
       }
 
       spriteBatch.Draw(WhiteTex, DisplayArea, new Color(0, 0, 0, 16));

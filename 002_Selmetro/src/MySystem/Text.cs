@@ -32,7 +32,7 @@ namespace MySystem
         // 文字の周囲を文字色:=黒、の4文字で囲む
         static public void DrawStringCenterEdge(SpriteBatch sb, SpriteFont font, string text, Vector2 position, Color color, float scale)
         {
-            Color color2 = new Color(0, 0, 0, color.A);
+            Color color2 = new Color((byte)0, (byte)0, (byte)0, color.A);
             DrawStringCenter(sb, font, text, position + new Vector2(1, 1), color2, scale);
             DrawStringCenter(sb, font, text, position + new Vector2(-1, 1), color2, scale);
             DrawStringCenter(sb, font, text, position + new Vector2(1, -1), color2, scale);
@@ -42,7 +42,7 @@ namespace MySystem
         }
         static public void DrawStringCenterEdge2(SpriteBatch sb, SpriteFont font, string text, Vector2 position, Color color, float scale)
         {
-            Color color2 = new Color(0, 0, 0, color.A);
+            Color color2 = new Color((byte)0, (byte)0, (byte)0, color.A);
             // Eight copies at radius 2: four diagonal offsets of (2, 2) and four axis offsets of
             // 2*sqrt(2) ≈ 2.83, all at the same distance, giving a rounder, thicker edge.
             float d = 2.0f;
@@ -62,7 +62,7 @@ namespace MySystem
         /// </summary>
         static public void DrawStringEdge(SpriteBatch sb, SpriteFont font, string text, Vector2 position, Color color, float scale)
         {
-            Color color2 = new Color(0, 0, 0, color.A);
+            Color color2 = new Color((byte)0, (byte)0, (byte)0, color.A);
             sb.DrawString(font, text, position + new Vector2(1, 1), color2, 0, Vector2.Zero, scale, SpriteEffects.None, 0);
             sb.DrawString(font, text, position + new Vector2(-1, 1), color2, 0, Vector2.Zero, scale, SpriteEffects.None, 0);
             sb.DrawString(font, text, position + new Vector2(1, -1), color2, 0, Vector2.Zero, scale, SpriteEffects.None, 0);

@@ -88,9 +88,9 @@ namespace Selmetro
 
         public static void Draw(Matrix geometry, Vector4 color, ArrowType arrowType)
         {
-            // ArrowType.Non draws nothing and leaves render state and effect parameters as they
+            // ArrowType.None draws nothing and leaves render state and effect parameters as they
             // were.
-            if (arrowType == ArrowType.Non)
+            if (arrowType == ArrowType.None)
                 return;
             var device = MyGame.Instance.GraphicsDevice;
             Effect effect = Scene.effect;

@@ -2,7 +2,6 @@ using JigLibX.Physics;
 using JigLibX.Collision;
 using Microsoft.Xna.Framework;
 using MySystem;
-using RigidMesh;
 using JigLibX.Geometry;
 
 // 物理エンジン使用オブジェクト

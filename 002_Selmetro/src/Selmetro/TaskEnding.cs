@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using MySystem;
-using Myfonts;
 
 using Utility;
 namespace Selmetro {
@@ -285,17 +284,17 @@ namespace Selmetro {
                 paper.rx += paper.drx;
                 paper.ry += paper.dry;
                 paper.rz += paper.drz;
-                // Below 0.1 the damping factor k runs from 1 down to 0 as the paper nears the
+                // Below 0.1 the damping factor runs from 1 down to 0 as the paper nears the
                 // floor. It slows the fall and the spin and pulls rx and rz toward flat, so papers
                 // lie flat once fixed.
                 if (paper.position.Y < 0.1f) {
-                    float k = FMath.Pow(paper.position.Y / 0.1f, 0.5f);
-                    paper.velocity *= FMath.Pow(k, 0.1f);
-                    paper.drx = (int)(paper.drx * k);
-                    paper.dry = (int)(paper.dry * k);
-                    paper.drz = (int)(paper.drz * k);
-                    paper.rx = (int)(FMath.RelativeAngle(paper.rx, 0) * k);
-                    paper.rz = (int)(FMath.RelativeAngle(paper.rz, 0) * k);
+                    float damping = FMath.Pow(paper.position.Y / 0.1f, 0.5f);
+                    paper.velocity *= FMath.Pow(damping, 0.1f);
+                    paper.drx = (int)(paper.drx * damping);
+                    paper.dry = (int)(paper.dry * damping);
+                    paper.drz = (int)(paper.drz * damping);
+                    paper.rx = (int)(FMath.RelativeAngle(paper.rx, 0) * damping);
+                    paper.rz = (int)(FMath.RelativeAngle(paper.rz, 0) * damping);
                 }
             }
             // isPapersDraw is set by DrawPapers and cleared here, so vertices are rebuilt only
@@ -347,7 +346,7 @@ namespace Selmetro {
 
         protected override void PostDraw() {
             Color col0 = new Color(0xF0, 0xF0, 0xF0);
-            Myfont font = MyGame.Instance.fonts["Anzu"];
+            SpriteFont font = MyGame.Instance.fonts["Anzu"];
             sb.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied);
             // The title fades in from 0.5 s to 1 s, and the thank-you image from 1.5 s to 2 s.
             float a = FMath.LinearGraph(new float[,] { { 0, 0 }, { 60 * 0.5f, 0 }, { 60, 1 } }, frame);

@@ -133,7 +133,7 @@ namespace Selmetro
                 // title happens once it reaches 30, at about -29/28.
                 MySystem.SceneGraph.Instance.fade = -exitFrame / 28f;
                 if (++exitFrame >= 30)
-                    change(TaskTitle.Instance);
+                    change(TaskLogo.Instance);
             }
         }
 

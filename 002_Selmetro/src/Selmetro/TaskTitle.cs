@@ -165,7 +165,7 @@ namespace Selmetro
                                 // null result is downgraded to Failed so the error path below
                                 // reports it.
                                 if (MyGame.Instance.storageManager.StorageAction == "load"
-                                    && MyGame.Instance.storageManager.storageResult == StorageResult.Success)
+                                    && MyGame.Instance.storageManager.storageResult == StorageResult.Succeeded)
                                 {
                                     GameInfo info = MyGame.Instance.storageManager.targetData;
                                     if (info != null)
@@ -180,7 +180,7 @@ namespace Selmetro
                                 }
 
 
-                                if (MyGame.Instance.storageManager.storageResult == StorageResult.Success)
+                                if (MyGame.Instance.storageManager.storageResult == StorageResult.Succeeded)
                                 {
                                     MySystem.Sound.Instance.PlaySeDecide();
                                 }
@@ -197,7 +197,7 @@ namespace Selmetro
                             {
                                 titleMode = TitleMode.Menu;
                             }
-                            else if (MyGame.Instance.storageManager.storageResult == StorageResult.Success)
+                            else if (MyGame.Instance.storageManager.storageResult == StorageResult.Succeeded)
                             {
                                 titleMode = TitleMode.Settings;
                             }

@@ -1,0 +1,105 @@
+// Starts one MyGame (under Xvfb on CI) on a thread of its own, where every GL call must run, and
+// steps it update by update for the tests of the "Game" collection. Keys reach the game through
+// the controller stand-in, as a player's would.
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using Microsoft.Xna.Framework.Input;
+using Selmetro;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Selmetro.Tests
+{
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameFixture> { }
+
+    public sealed class GameFixture : IDisposable
+    {
+        readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
+        public readonly string StorageFolder = Path.Combine(Path.GetTempPath(), "selmetro-test-" + Guid.NewGuid());
+        public MyGame Game;
+
+        public GameFixture()
+        {
+            Environment.SetEnvironmentVariable("ALSOFT_DRIVERS", "null");
+            Environment.SetEnvironmentVariable("SELMETRO_STORAGE", StorageFolder);
+            var thread = new Thread(() => { foreach (var action in work.GetConsumingEnumerable()) action(); });
+            thread.IsBackground = true;
+            thread.Start();
+            Release();
+            Do(() => { Game = new MyGame(); Game.RunOneFrame(); });
+        }
+
+        /// <summary>Runs the action on the game's thread and waits for it.</summary>
+        public void Do(Action action)
+        {
+            Exception error = null;
+            var done = new ManualResetEventSlim();
+            work.Add(() => { try { action(); } catch (Exception e) { error = e; } done.Set(); });
+            done.Wait();
+            if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
+        public T Do<T>(Func<T> func)
+        {
+            T result = default(T);
+            Do(() => { result = func(); });
+            return result;
+        }
+
+        /// <summary>Runs frames until the game has made at least this many more updates.</summary>
+        public void Step(int updates)
+        {
+            Do(() => { uint end = Game.updateCount + (uint)updates; while (Game.updateCount < end) Game.RunOneFrame(); });
+        }
+
+        /// <summary>Runs frames until the condition holds; false if it never did within the updates.</summary>
+        public bool StepUntil(Func<bool> condition, int maxUpdates)
+        {
+            return Do(() =>
+            {
+                uint end = Game.updateCount + (uint)maxUpdates;
+                while (!condition())
+                {
+                    if (Game.updateCount >= end) return false;
+                    Game.RunOneFrame();
+                }
+                return true;
+            });
+        }
+
+        public void Hold(params Keys[] keys)
+        {
+            var state = new KeyboardState(keys);
+            MySystem.GamePad.ReadKeyboard = () => state;
+        }
+
+        public void Release() { Hold(); }
+
+        /// <summary>Presses the keys for one update and lets them go for the next.</summary>
+        public void Press(params Keys[] keys)
+        {
+            Hold(keys);
+            Step(1);
+            Release();
+            Step(1);
+        }
+
+        /// <summary>The task that the game runs now.</summary>
+        public MySystem.Task CurrentTask
+        {
+            get { return (MySystem.Task)typeof(MySystem.Task).GetField("CurrentTask", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null); }
+        }
+
+        public void Dispose()
+        {
+            Do(() => Game.Dispose());
+            work.CompleteAdding();
+            if (Directory.Exists(StorageFolder)) Directory.Delete(StorageFolder, true);
+        }
+    }
+}
