@@ -23,10 +23,10 @@ namespace Microsoft.Xna.Framework.GamerServices
     public class AvatarAnimation
     {
         /// <summary>
-        /// Every bone at rest.
+        /// Each of an avatar's 71 bones at rest.
         /// </summary>
         internal static readonly ReadOnlyCollection<Matrix> RestPose =
-            new ReadOnlyCollection<Matrix>(Array.ConvertAll(new Matrix[AvatarRenderer.BoneCount], m => Matrix.Identity));
+            new ReadOnlyCollection<Matrix>(Array.ConvertAll(new Matrix[71], m => Matrix.Identity));
 
         public AvatarAnimation(AvatarAnimationPreset preset)
         {

@@ -29,6 +29,10 @@ namespace MySystem
         static GraphicsDevice device;
         static Effect effect;
         static short[] StaticIndexBuf;
+        // Second vertex stream: the instance index 0..MaxInstanceCount-1 as one float (usage
+        // BlendIndices, index 0; TextureCoordinate 7 is the UV), read by the Edge shader to pick
+        // Worlds[i]. OpenGL has no vertex fetch, so instances are drawn with DrawInstancedPrimitives.
+        static VertexBuffer instanceIndexBuffer;
         // 頂点バッファです。  
         VertexBuffer vb;
         // インデックス バッファです。  
@@ -45,6 +49,11 @@ namespace MySystem
             StaticIndexBuf = new short[3072];
             for (int i = 0; i < StaticIndexBuf.Length; i++)
                 StaticIndexBuf[i] = (short)i;
+            float[] instanceIndex = new float[MaxInstanceCount];
+            for (int i = 0; i < instanceIndex.Length; i++)
+                instanceIndex[i] = i;
+            instanceIndexBuffer = new VertexBuffer(device, new VertexDeclaration(new VertexElement(0, VertexElementFormat.Single, VertexElementUsage.BlendIndices, 0)), MaxInstanceCount, BufferUsage.WriteOnly);
+            instanceIndexBuffer.SetData(instanceIndex);
         }
         //シェープを作成します。
         public EdgeShape(Polyhedron polyhedron, CoodinateInfo coodinateInfo)
@@ -62,7 +71,7 @@ namespace MySystem
                 indeces[i] = (ushort)i;
             }
             // The buffer is declared as 16-bit and filled from ushort values.
-            ib = new IndexBuffer(device, typeof(short), indeces.Length, BufferUsage.WriteOnly);
+            ib = new IndexBuffer(device, IndexElementSize.SixteenBits, indeces.Length, BufferUsage.WriteOnly);
             ib.SetData<ushort>(indeces);
         }
         //Polyhedron群からシェープを作成します。
@@ -112,7 +121,7 @@ namespace MySystem
             {
                 indeces[i] = (ushort)i;
             }
-            ib = new IndexBuffer(device, typeof(short), MaxInstanceCount * MaxVertexCount, BufferUsage.WriteOnly);
+            ib = new IndexBuffer(device, IndexElementSize.SixteenBits, MaxInstanceCount * MaxVertexCount, BufferUsage.WriteOnly);
             ib.SetData<ushort>(indeces);
         }
         //Polyhedronから頂点配列を作る。
@@ -437,7 +446,7 @@ namespace MySystem
 
         void Draw(ICollection<Matrix> mcs, Texture2D texture, float bevel_width, string pass)
         {
-            device.SetVertexBuffer(vb);
+            device.SetVertexBuffers(new VertexBufferBinding(vb), new VertexBufferBinding(instanceIndexBuffer, 0, 1));
             device.Indices = ib;
             int vertex_count = vb.VertexCount;
             SetupEffect(texture, bevel_width, vertex_count);
@@ -457,9 +466,8 @@ namespace MySystem
                     {
                         effect.Parameters["Worlds"].SetValue(temp);
                         effect.CurrentTechnique.Passes[pass].Apply();
-                        // Draws cnt copies at once. Indices past the first copy rely on the effect
-                        // using VertexCount to tell which copy and which vertex each index is.
-                        device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, vertex_count, 0, cnt * vertex_count / 3);
+                        // Draws cnt instances of the shape at once.
+                        device.DrawInstancedPrimitives(PrimitiveType.TriangleList, 0, 0, vertex_count / 3, cnt);
                         cnt = 0;
                     }
                 }
@@ -467,7 +475,7 @@ namespace MySystem
                 {
                     effect.Parameters["Worlds"].SetValue(temp);
                     effect.CurrentTechnique.Passes[pass].Apply();
-                    device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, vertex_count, 0, (cnt) * vertex_count / 3);
+                    device.DrawInstancedPrimitives(PrimitiveType.TriangleList, 0, 0, vertex_count / 3, cnt);
                 }
             }
         }
@@ -537,9 +545,9 @@ namespace MySystem
                     {
                         effect.Parameters["Worlds"].SetValue(Worlds);
                         effect.CurrentTechnique.Passes[pass].Apply();
-                        // Each instance draws a full slot; padding vertices in shorter shapes are
-                        // default values.
-                        device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, vertex_count, 0, cnt * MaxVertexCount / 3);
+                        // Each instance draws a full slot, from the slot's first index; padding
+                        // vertices in shorter shapes are default values.
+                        DrawSlots(Worlds, cnt);
                         cnt = 0;
                     }
                 }
@@ -547,9 +555,18 @@ namespace MySystem
                 {
                     effect.Parameters["Worlds"].SetValue(Worlds);
                     effect.CurrentTechnique.Passes[pass].Apply();
-                    device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, vertex_count, 0, (cnt) * MaxVertexCount / 3);
+                    DrawSlots(Worlds, cnt);
                 }
             }, SceneGraph.Instance.isWireframe);          
+        }
+
+        void DrawSlots(Matrix[] Worlds, int cnt)
+        {
+            for (int i = 0; i < cnt; i++)
+            {
+                device.SetVertexBuffers(new VertexBufferBinding(vb), new VertexBufferBinding(instanceIndexBuffer, i, 1));
+                device.DrawInstancedPrimitives(PrimitiveType.TriangleList, 0, ((int)Worlds[i].M44 - 1) * 3, MaxVertexCount / 3, 1);
+            }
         }
 
         /// <summary>
