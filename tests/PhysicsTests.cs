@@ -86,16 +86,16 @@ namespace Selmetro.Tests
                 var map = new int[7, 7];
                 for (int x = 0; x < 7; x++) for (int z = 0; z < 7; z++) map[x, z] = 1;
                 Floor floor = new Floor(Vector3.Zero, new Vector3(1.75f, 0.5f, 1.75f), map);
-                Ball ball = DropBall(new Vector3(1.25f, 1, 0));
+                Ball ball = DropBall(new Vector3(1, 0.55f, 0));
                 Run(120, floor, ball);
                 Assert.True(ball.isGround);
                 Assert.True(Tilt(floor) < 0);
 
-                // The player's torque tips the ball off the low side; let go, the floor levels.
+                // The player's torque tips the floor and the ball rolls down; let go, the floor levels.
                 floor.Controller.torque = new Vector3(0, 0, -40000);
                 Run(60, floor, ball);
                 Assert.True(Tilt(floor) < -0.1f);
-                Console.WriteLine(ball.position);
+                Assert.True(ball.position.X > 1.25f);
                 floor.Controller.torque = Vector3.Zero;
                 Run(180, floor);
                 Assert.True(Math.Abs(Tilt(floor)) < 1e-4f);

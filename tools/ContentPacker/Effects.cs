@@ -33,8 +33,9 @@ namespace ContentPacker
             public int Count, Index;
             public string State;
             public bool IsTexture { get { return Type.StartsWith("texture"); } }
-            // vec4 registers one element takes.
+            // vec4 registers one element takes, and the whole parameter.
             public int Registers { get { return Type == "float4x4" ? 4 : 1; } }
+            public int Size { get { return Registers * Math.Max(1, Count); } }
         }
 
         class ShaderSrc
@@ -117,14 +118,14 @@ namespace ContentPacker
             for (int i = 0; i < shaders.Count; i++)
             {
                 bw.Write(shaders[i].Name + "_c");
-                bw.Write((short)(uses[i].Sum(p => p.Registers * Math.Max(1, p.Count)) * 16));
+                bw.Write((short)(uses[i].Sum(p => p.Size) * 16));
                 bw.Write(uses[i].Count);
                 int reg = 0;
                 foreach (Param p in uses[i])
                 {
                     bw.Write(p.Index);
                     bw.Write((ushort)(reg * 16));
-                    reg += p.Registers * Math.Max(1, p.Count);
+                    reg += p.Size;
                 }
             }
             bw.Write(shaders.Count);
@@ -146,7 +147,7 @@ namespace ContentPacker
                 bw.Write(false);
                 bw.Write(false);
             }
-            byte[] body2 = ms.ToArray();
+            byte[] code = ms.ToArray();
 
             var outMs = new MemoryStream();
             var ow = new BinaryWriter(outMs);
@@ -155,10 +156,10 @@ namespace ContentPacker
             ow.Write((byte)0);
             // The device caches effects by this key, so each effect needs its own.
             int key = unchecked((int)2166136261);
-            foreach (byte b in body2)
+            foreach (byte b in code)
                 key = unchecked((key ^ b) * 16777619);
             ow.Write(key);
-            ow.Write(body2);
+            ow.Write(code);
             ow.Write(Encoding.ASCII.GetBytes("MGFX"));
             return outMs.ToArray();
         }
@@ -168,7 +169,7 @@ namespace ContentPacker
             string src = s.Define + common + s.Body;
             var glsl = new StringBuilder("#ifdef GL_ES\nprecision highp float;\n#endif\n");
             string cb = s.Name + "_c";
-            int total = uses.Sum(p => p.Registers * Math.Max(1, p.Count));
+            int total = uses.Sum(p => p.Size);
             if (total > 0)
                 glsl.Append("uniform vec4 " + cb + "[" + total + "];\n");
             int reg = 0;
@@ -181,7 +182,7 @@ namespace ContentPacker
                 if (p.Type == "bool")
                     m = "(" + r + "].x != 0.0)";
                 glsl.Append("#define " + p.Name + (p.Count > 0 ? "(i) " : " ") + m + "\n");
-                reg += p.Registers * Math.Max(1, p.Count);
+                reg += p.Size;
             }
             var samplers = parameters.Where(p => p.IsTexture && Regex.IsMatch(src, @"\b" + p.Name + @"\b")).ToList();
             foreach (Param p in samplers)

@@ -92,7 +92,9 @@ namespace Selmetro
         /// </summary>
         public void setupSceneGraph()
         {
-            Vector3 dir = Vector3.TransformNormal(new Vector3(0, 1, 0), Matrix.CreateRotationX(-40 * FMath.PI / 180) * Matrix.CreateRotationY(-45 * FMath.PI / 180));
+            // From above, in front and to the right of a stage's starting camera, so the top and
+            // the two sides of a box that face it get three different shades.
+            Vector3 dir = Vector3.TransformNormal(new Vector3(0, 1, 0), Matrix.CreateRotationX(40 * FMath.PI / 180) * Matrix.CreateRotationY(30 * FMath.PI / 180));
             SceneGraph.Instance.SetDirLight(dir, new Color(128, 128, 128));
             SceneGraph.Instance.SetAmbient(new Color(80, 80, 80));
             SceneGraph.Instance.SetFog(10, 60, fogColor);
