@@ -375,7 +375,8 @@ namespace Selmetro
         //RenderTarget
         public override int backBufferWidth { get { return 1920; } }
         public override int backBufferHeight { get { return 1080; } }
-        public override int multiSampleCount { get { return 1; } }
+        // No multisampling: XNA took 0 and 1 alike, MonoGame on OpenGL resolves only from 2 on.
+        public override int multiSampleCount { get { return 0; } }
 
         public bool isJapanese { get { return System.Globalization.CultureInfo.CurrentCulture.Name == "ja-JP"; } }
 
