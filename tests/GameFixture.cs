@@ -22,12 +22,13 @@ namespace Selmetro.Tests
         readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
         public readonly string StorageFolder = Path.Combine(Path.GetTempPath(), "selmetro-test-" + Guid.NewGuid());
         public MyGame Game;
+        readonly Thread thread;
 
         public GameFixture()
         {
             Environment.SetEnvironmentVariable("ALSOFT_DRIVERS", "null");
             Environment.SetEnvironmentVariable("SELMETRO_STORAGE", StorageFolder);
-            var thread = new Thread(() => { foreach (var action in work.GetConsumingEnumerable()) action(); });
+            thread = new Thread(() => { foreach (var action in work.GetConsumingEnumerable()) action(); });
             thread.IsBackground = true;
             thread.Start();
             Release();
@@ -37,6 +38,7 @@ namespace Selmetro.Tests
         /// <summary>Runs the action on the game's thread and waits for it.</summary>
         public void Do(Action action)
         {
+            if (Thread.CurrentThread == thread) { action(); return; }
             Exception error = null;
             var done = new ManualResetEventSlim();
             work.Add(() => { try { action(); } catch (Exception e) { error = e; } done.Set(); });
@@ -93,6 +95,14 @@ namespace Selmetro.Tests
         public MySystem.Task CurrentTask
         {
             get { return (MySystem.Task)typeof(MySystem.Task).GetField("CurrentTask", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null); }
+        }
+
+        /// <summary>A private field of one of the game's objects (or of its type, when static).</summary>
+        public static T Field<T>(object target, string name)
+        {
+            var type = target as Type ?? target.GetType();
+            var field = type.GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static);
+            return (T)field.GetValue(target is Type ? null : target);
         }
 
         public void Dispose()
