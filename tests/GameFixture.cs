@@ -32,7 +32,9 @@ namespace Selmetro.Tests
             thread.IsBackground = true;
             thread.Start();
             Release();
-            Do(() => { Game = new MyGame(); Game.RunOneFrame(); });
+            // One update for each frame that a test runs, however slow the machine draws: keys
+            // held for a step are seen by exactly that update.
+            Do(() => { Game = new MyGame(); Game.IsFixedTimeStep = false; Game.RunOneFrame(); });
         }
 
         /// <summary>Runs the action on the game's thread and waits for it.</summary>
@@ -53,24 +55,27 @@ namespace Selmetro.Tests
             return result;
         }
 
-        /// <summary>Runs frames until the game has made at least this many more updates.</summary>
+        /// <summary>Runs this many updates, one a frame.</summary>
         public void Step(int updates)
         {
-            Do(() => { uint end = Game.updateCount + (uint)updates; while (Game.updateCount < end) Game.RunOneFrame(); });
+            StepUntil(() => false, updates);
         }
 
-        /// <summary>Runs frames until the condition holds; false if it never did within the updates.</summary>
+        /// <summary>
+        /// Runs updates until the condition holds; false if it never did within the updates. Only
+        /// every eighth frame and the last are drawn, which keeps long waits short.
+        /// </summary>
         public bool StepUntil(Func<bool> condition, int maxUpdates)
         {
             return Do(() =>
             {
-                uint end = Game.updateCount + (uint)maxUpdates;
-                while (!condition())
+                for (int i = 0; i < maxUpdates; i++)
                 {
-                    if (Game.updateCount >= end) return false;
+                    if (condition()) return true;
+                    if ((i & 7) != 7 && i != maxUpdates - 1) Game.SuppressDraw();
                     Game.RunOneFrame();
                 }
-                return true;
+                return condition();
             });
         }
 
