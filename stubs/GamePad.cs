@@ -29,6 +29,8 @@ namespace MySystem
             if (k.IsKeyDown(Keys.Back)) buttons |= Buttons.Back;
             if (k.IsKeyDown(Keys.Q)) buttons |= Buttons.LeftShoulder;
             if (k.IsKeyDown(Keys.W)) buttons |= Buttons.RightShoulder;
+            if (k.IsKeyDown(Keys.A)) buttons |= Buttons.LeftTrigger;
+            if (k.IsKeyDown(Keys.S)) buttons |= Buttons.RightTrigger;
             if (k.IsKeyDown(Keys.Up)) buttons |= Buttons.DPadUp;
             if (k.IsKeyDown(Keys.Down)) buttons |= Buttons.DPadDown;
             if (k.IsKeyDown(Keys.Left)) buttons |= Buttons.DPadLeft;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using JigLibX.Geometry;
 using Microsoft.Xna.Framework;
@@ -73,6 +74,20 @@ namespace Selmetro.Tests
                 Assert.Equal(new Vector3(3, 0, -2), pos);
                 Assert.Equal(Vector3.UnitY, normal);
             });
+        }
+
+        [Fact]
+        public void LogoBallsRollTogetherOnTheFloorThenTheTitleFollows()
+        {
+            game.StepUntil(() => game.CurrentTask != TaskLoading.Instance, 5000);
+            game.Do(() => MySystem.Task.change(TaskLogo.Instance));
+            game.Step(1);
+            var objects = game.Do(() => GameFixture.Field<PhysicsObjectManager>(TaskLogo.Instance, "physicsObjectManager").physicsObjectList.ToArray());
+            var balls = objects.Where(o => o.GetType().Name == "Ball").ToArray();
+            Assert.Equal(4, balls.Length);
+            // They drop 2 from the centre and roll in to meet there.
+            Assert.True(game.StepUntil(() => balls.All(b => new Vector2(b.body.Position.X, b.body.Position.Z).Length() < 1.2f && b.body.Position.Y < 0.6f), 100));
+            Assert.True(game.StepUntil(() => game.CurrentTask == TaskTitle.Instance, 250));
         }
 
         /// <summary>How far the floor's x axis dips below level.</summary>

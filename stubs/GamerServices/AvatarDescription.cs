@@ -13,7 +13,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         readonly byte[] description;
 
         /// <summary>
-        /// Byte 0 is the height, 1-3 the shirt, 4-6 the trousers, 7 the skin tone, 8-10 the hair.
+        /// Byte 0 is the height, 1-3 the shirt, 4-6 the trousers, 7 the skin tone, 8 the hair tone.
         /// An empty array is an invalid description.
         /// </summary>
         public AvatarDescription(byte[] data)
@@ -31,11 +31,11 @@ namespace Microsoft.Xna.Framework.GamerServices
         internal Color ShirtColor { get { return new Color(description[1], description[2], description[3]); } }
         internal Color TrousersColor { get { return new Color(description[4], description[5], description[6]); } }
         internal Color SkinColor { get { return Color.Lerp(new Color(255, 220, 185), new Color(110, 70, 45), description[7] / 255f); } }
-        internal Color HairColor { get { return new Color(description[8], description[9], description[10]); } }
+        internal Color HairColor { get { return Color.Lerp(new Color(230, 200, 120), new Color(30, 20, 15), description[8] / 255f); } }
 
         public static AvatarDescription CreateRandom()
         {
-            byte[] data = new byte[11];
+            byte[] data = new byte[9];
             lock (random)
             {
                 random.NextBytes(data);

@@ -130,7 +130,6 @@ namespace JigLibX.Physics
 
         public void EnableBody()
         {
-            if (rigidBody != null) return;
             system = PhysicsSystem.CurrentPhysicsSystem;
             rigidBody = CollisionSkin.CreateRigidBody(system.world);
             rigidBody.SetMassInertia(new JSymmetricMatrix(BodyInertia.M11, BodyInertia.M12, BodyInertia.M13, BodyInertia.M22, BodyInertia.M23, BodyInertia.M33), Mass);
@@ -142,7 +141,7 @@ namespace JigLibX.Physics
             foreach (ConstraintWorldPoint constraint in constraints) constraint.Create();
         }
 
-        public void SetActive() { if (rigidBody != null) rigidBody.SetActivationState(true); }
+        public void SetActive() { rigidBody.SetActivationState(true); }
 
         // Applied as an impulse over the running substep (Jitter2's own forces act a step late).
         public void AddWorldForce(Vector3 force, Vector3 position)
@@ -152,7 +151,6 @@ namespace JigLibX.Physics
 
         public void AddWorldTorque(Vector3 torque)
         {
-            if (Immovable) return;
             Matrix o = Orientation;
             Vector3 local = Vector3.TransformNormal(torque * system.stepTime, Matrix.Transpose(o));
             AngularVelocity += Vector3.TransformNormal(Vector3.TransformNormal(local, Matrix.Invert(BodyInertia)), o);
@@ -165,7 +163,7 @@ namespace JigLibX.Physics
         public abstract void UpdateController(float dt);
     }
 
-    // A ball socket between the body and the world, made when the body is enabled.
+    // A ball socket holding the body at the world point, made when the body is enabled.
     public class ConstraintWorldPoint
     {
         Body body;

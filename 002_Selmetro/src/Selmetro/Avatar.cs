@@ -78,7 +78,7 @@ namespace Selmetro
         /// </summary>
         public static AvatarDescription CreateNaviAvatar()
         {
-            return new AvatarDescription(new byte[] { 128, 240, 240, 240, 50, 60, 100, 40, 80, 50, 30 });
+            return new AvatarDescription(new byte[] { 128, 240, 240, 240, 50, 60, 100, 40, 200 });
         }
 
         public void ChangeAvatarDescription(AvatarDescription avatarDescription)

@@ -11,7 +11,7 @@ namespace Selmetro
 {
     /// <summary>
     /// Loading screen task: runs the 90 cube background render steps, then seven content jobs, one
-    /// step every fourth frame after frame 120, and hands over to the title once both are done.
+    /// step every fourth frame after frame 120, and hands over to the logo screen once both are done.
     /// </summary>
     class TaskLoading : MySystem.Task
     {
@@ -130,7 +130,7 @@ namespace Selmetro
             else
             {
                 // Fades out over about 30 frames: exitFrame 1 gives -1/28, and the switch to the
-                // title happens once it reaches 30, at about -29/28.
+                // logo screen happens once it reaches 30, at about -29/28.
                 MySystem.SceneGraph.Instance.fade = -exitFrame / 28f;
                 if (++exitFrame >= 30)
                     change(TaskLogo.Instance);

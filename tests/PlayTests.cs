@@ -1,0 +1,76 @@
+using Microsoft.Xna.Framework.Input;
+using MySystem;
+using Xunit;
+
+namespace Selmetro.Tests
+{
+    /// <summary>
+    /// The keys of play in a stage: the pause menu and giving up, undo, and the camera.
+    /// </summary>
+    [Collection("Game")]
+    public class PlayTests
+    {
+        readonly GameFixture game;
+
+        public PlayTests(GameFixture game)
+        {
+            this.game = game;
+            game.StepUntil(() => game.CurrentTask == TaskTitle.Instance, 5000);
+            game.Do(() => { TaskGame2.Instance.SetStage(0, 0); Task.change(TaskGame2.Instance); });
+            game.Step(1);
+            for (int i = 0; i < 400 && Get("script") != null; i++) game.Press(Keys.Z);
+            Assert.Null(Get("script"));
+            Assert.True(game.StepUntil(() => Mode == "Play", 100));
+        }
+
+        object Get(string name) { return game.Do(() => GameFixture.Field<object>(TaskGame2.Instance, name)); }
+        string Mode { get { return Get("mode").ToString(); } }
+        object Player { get { return Get("player"); } }
+        int Step { get { return (int)GameFixture.Field<object>(Player, "step"); } }
+        bool Moving { get { return GameFixture.Field<object>(Player, "moveType").ToString() != "None"; } }
+
+        [Fact]
+        public void BackUndoesAStep()
+        {
+            game.Hold(Keys.Up);
+            Assert.True(game.StepUntil(() => Moving, 60));
+            game.Release();
+            Assert.True(game.StepUntil(() => !Moving, 200));
+            Assert.Equal(1, Step);
+            game.Press(Keys.Back);
+            Assert.True(game.StepUntil(() => Step == 0, 30));
+        }
+
+        T Camera<T>(string name) { return (T)System.Convert.ChangeType(GameFixture.Field<object>(Get("camera"), name), typeof(T)); }
+
+        [Fact]
+        public void ShouldersTurnTheCameraAndTriggersZoom()
+        {
+            int yaw = Camera<int>("targetLocalYaw");
+            game.Press(Keys.W);
+            Assert.Equal(yaw + 16384, Camera<int>("targetLocalYaw"));
+            game.Press(Keys.Q);
+            game.Press(Keys.Q);
+            Assert.Equal(yaw - 16384, Camera<int>("targetLocalYaw"));
+            // Zoom stops at two steps either way.
+            for (int i = 0; i < 5; i++) game.Press(Keys.A);
+            Assert.Equal(2, Camera<int>("targetFov"));
+        }
+
+        [Fact]
+        public void PauseMenuClosesAndGivesUpToTheTitle()
+        {
+            game.Press(Keys.Enter);
+            Assert.Equal("Menu", Mode);
+            game.Press(Keys.X);
+            Assert.Equal("Play", Mode);
+            game.Press(Keys.Enter);
+            game.Press(Keys.Up);
+            game.Press(Keys.Z);
+            Assert.Equal("Giveup", Mode);
+            // The guide says its give-up line, then the stage fades out to the title.
+            for (int i = 0; i < 100 && game.CurrentTask != TaskTitle.Instance; i++) game.Press(Keys.Z);
+            Assert.Same(TaskTitle.Instance, game.CurrentTask);
+        }
+    }
+}
