@@ -63,7 +63,7 @@ namespace Selmetro.Tests
 
         /// <summary>
         /// Runs updates until the condition holds; false if it never did within the updates. Only
-        /// every eighth frame and the last are drawn, which keeps long waits short.
+        /// every eighth frame is drawn, which keeps long waits short.
         /// </summary>
         public bool StepUntil(Func<bool> condition, int maxUpdates)
         {
@@ -72,7 +72,7 @@ namespace Selmetro.Tests
                 for (int i = 0; i < maxUpdates; i++)
                 {
                     if (condition()) return true;
-                    if ((i & 7) != 7 && i != maxUpdates - 1) Game.SuppressDraw();
+                    if ((i & 7) != 7) Game.SuppressDraw();
                     Game.RunOneFrame();
                 }
                 return condition();

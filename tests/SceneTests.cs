@@ -23,7 +23,7 @@ namespace Selmetro.Tests
         public void TitleFrameDrawsTheScene()
         {
             MySystem.Task.change(TaskTitle.Instance);
-            game.Step(2);
+            game.Step(8);
             Color[] pixels = game.Do(() =>
             {
                 var data = new Color[game.Game.backBuffer.Width * game.Game.backBuffer.Height];
