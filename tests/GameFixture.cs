@@ -112,7 +112,7 @@ namespace Selmetro.Tests
 
         public void Dispose()
         {
-            Do(() => Game.Dispose());
+            // The game is left to end with the test process: SDL's shutdown can hang under Xvfb.
             work.CompleteAdding();
             if (Directory.Exists(StorageFolder)) Directory.Delete(StorageFolder, true);
         }
