@@ -32,7 +32,7 @@ namespace Selmetro.Tests
 
         static object Get(object o, string name)
         {
-            return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
+            return GameFixture.Field<object>(o, name);
         }
 
         static object Player { get { return Get(TaskGame2.Instance, "player"); } }
