@@ -3,7 +3,10 @@
 // the controller stand-in, as a player's would.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Microsoft.Xna.Framework.Input;
@@ -23,6 +26,8 @@ namespace Selmetro.Tests
         public readonly string StorageFolder = Path.Combine(Path.GetTempPath(), "selmetro-test-" + Guid.NewGuid());
         public MyGame Game;
         readonly Thread thread;
+        /// <summary>The tasks that the start ran, in order, up to the title.</summary>
+        public readonly List<MySystem.Task> StartTasks = new List<MySystem.Task>();
 
         public GameFixture()
         {
@@ -32,9 +37,29 @@ namespace Selmetro.Tests
             thread.IsBackground = true;
             thread.Start();
             Release();
-            // One update for each frame that a test runs, however slow the machine draws: keys
-            // held for a step are seen by exactly that update.
-            Do(() => { Game = new MyGame(); Game.IsFixedTimeStep = false; Game.RunOneFrame(); });
+            Do(() => { Game = new MyGame(); Game.InactiveSleepTime = TimeSpan.Zero; Game.RunOneFrame(); });
+            bool started = StepUntil(() =>
+            {
+                if (StartTasks.Count == 0 || StartTasks[StartTasks.Count - 1] != CurrentTask) StartTasks.Add(CurrentTask);
+                return CurrentTask == TaskTitle.Instance;
+            }, 5000);
+            if (!started) throw new InvalidOperationException("The start never reached the title: " + string.Join(", ", StartTasks));
+        }
+
+        static readonly FieldInfo accumulatedTime = typeof(Microsoft.Xna.Framework.Game).GetField("_accumulatedElapsedTime", BindingFlags.NonPublic | BindingFlags.Instance);
+        static readonly FieldInfo previousTicks = typeof(Microsoft.Xna.Framework.Game).GetField("_previousTicks", BindingFlags.NonPublic | BindingFlags.Instance);
+        static readonly FieldInfo gameTimer = typeof(Microsoft.Xna.Framework.Game).GetField("_gameTimer", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        /// <summary>
+        /// One update of the game's own fixed time step, however slow the machine draws: MonoGame's
+        /// clock is given exactly one step, so keys held for a frame are seen by exactly that update.
+        /// </summary>
+        void RunOneUpdate(bool draw)
+        {
+            previousTicks.SetValue(Game, ((Stopwatch)gameTimer.GetValue(Game)).Elapsed.Ticks);
+            accumulatedTime.SetValue(Game, Game.TargetElapsedTime);
+            if (!draw) Game.SuppressDraw();
+            Game.RunOneFrame();
         }
 
         /// <summary>Runs the action on the game's thread and waits for it.</summary>
@@ -56,24 +81,23 @@ namespace Selmetro.Tests
         }
 
         /// <summary>Runs this many updates, one a frame.</summary>
-        public void Step(int updates)
+        public void Step(int updates, bool draw = true)
         {
-            StepUntil(() => false, updates);
+            StepUntil(() => false, updates, draw);
         }
 
         /// <summary>
         /// Runs updates until the condition holds; false if it never did within the updates. Only
-        /// every eighth frame is drawn, which keeps long waits short.
+        /// every eighth frame is drawn, or none when draw is false, which keeps long waits short.
         /// </summary>
-        public bool StepUntil(Func<bool> condition, int maxUpdates)
+        public bool StepUntil(Func<bool> condition, int maxUpdates, bool draw = true)
         {
             return Do(() =>
             {
                 for (int i = 0; i < maxUpdates; i++)
                 {
                     if (condition()) return true;
-                    if ((i & 7) != 7) Game.SuppressDraw();
-                    Game.RunOneFrame();
+                    RunOneUpdate(draw && (i & 7) == 7);
                 }
                 return condition();
             });

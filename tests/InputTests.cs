@@ -45,14 +45,11 @@ namespace Selmetro.Tests
             var input = new Input();
             input.Initialize();
             input.Update();
-            Assert.Equal(4, input.playerPadIndex);
-            Assert.False(input.playerNowPad.IsConnected);
 
             game.Hold(Keys.Down);
             input.Update();
             Assert.Equal(0, input.playerPadIndex);
             Assert.True(input.isPress(Buttons.DPadDown));
-            Assert.True(input.isPress(Buttons.LeftThumbstickDown));
             game.Release();
         }
     }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Microsoft.Xna.Framework.Input;
 using MySystem;
 using Xunit;
@@ -15,9 +16,13 @@ namespace Selmetro.Tests
         public PlayTests(GameFixture game)
         {
             this.game = game;
-            game.StepUntil(() => game.CurrentTask == TaskTitle.Instance, 5000);
             game.Do(() => { TaskGame2.Instance.SetStage(0, 0); Task.change(TaskGame2.Instance); });
             game.Step(1);
+            PassScript();
+        }
+
+        void PassScript()
+        {
             for (int i = 0; i < 400 && Get("script") != null; i++) game.Press(Keys.Z);
             Assert.Null(Get("script"));
             Assert.True(game.StepUntil(() => Mode == "Play", 100));
@@ -28,17 +33,79 @@ namespace Selmetro.Tests
         object Player { get { return Get("player"); } }
         int Step { get { return (int)GameFixture.Field<object>(Player, "step"); } }
         bool Moving { get { return GameFixture.Field<object>(Player, "moveType").ToString() != "None"; } }
+        object Cell { get { return GameFixture.Field<object>(Player, "targetBox"); } }
 
-        [Fact]
-        public void BackUndoesAStep()
+        void StepUp()
         {
             game.Hold(Keys.Up);
             Assert.True(game.StepUntil(() => Moving, 60));
             game.Release();
             Assert.True(game.StepUntil(() => !Moving, 200));
+        }
+
+        [Fact]
+        public void BackUndoesAStep()
+        {
+            object start = Cell;
+            StepUp();
             Assert.Equal(1, Step);
+            Assert.NotEqual(start, Cell);
             game.Press(Keys.Back);
             Assert.True(game.StepUntil(() => Step == 0, 30));
+            Assert.Equal(start, Cell);
+        }
+
+        [Fact]
+        public void PauseMenuSettingsChangeTheVolumeAndRetryRestartsTheStage()
+        {
+            object start = Cell;
+            StepUp();
+            game.Do(() => MyGame.Instance.gameInfo.seVolume = 5);
+            game.Press(Keys.Enter);
+            game.Press(Keys.Down);
+            game.Press(Keys.Z);
+            Assert.Equal("Setting", Mode);
+            // The settings cursor stays where it was left: row 1 is the SE volume.
+            while ((int)Get("settingCursor") != 1) game.Press(Keys.Down);
+            game.Press(Keys.Right);
+            Assert.Equal(6, MyGame.Instance.gameInfo.seVolume);
+            game.Press(Keys.Down);
+            game.Press(Keys.Z);
+            Assert.Equal("Help", Mode);
+            game.Press(Keys.X);
+            Assert.Equal("Setting", Mode);
+            game.Press(Keys.X);
+            Assert.True(game.StepUntil(() => Mode == "Menu", 30));
+
+            game.Press(Keys.Down);
+            game.Press(Keys.Z);
+            Assert.Equal("Retry", Mode);
+            // The stage fades out and starts again from its opening.
+            Assert.True(game.StepUntil(() => Step == 0 && Get("script") != null, 60));
+            PassScript();
+            Assert.Equal(start, Cell);
+        }
+
+        [Fact]
+        public void GuideSpeaksJapaneseUnderAJapaneseSystem()
+        {
+            game.Do(() =>
+            {
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("ja-JP");
+                try
+                {
+                    Task.change(TaskGame2.Instance);
+                    Assert.True(game.StepUntil(() => MyGame.Instance.naviBalloon != null, 100));
+                    Assert.Equal(MessageTable.M["t1_1"], string.Join("\n", MyGame.Instance.naviBalloon.messages));
+                    // A frame draws the balloon's Japanese text with the game's font.
+                    game.Step(8);
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
+            });
         }
 
         T Camera<T>(string name) { return (T)System.Convert.ChangeType(GameFixture.Field<object>(Get("camera"), name), typeof(T)); }

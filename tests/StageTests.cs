@@ -14,7 +14,6 @@ namespace Selmetro.Tests
         public StageTests(GameFixture game)
         {
             this.game = game;
-            game.StepUntil(() => game.CurrentTask != TaskLoading.Instance, 5000);
         }
 
         /// <summary>
@@ -40,20 +39,15 @@ namespace Selmetro.Tests
         static string Mode { get { return Get(TaskGame2.Instance, "mode").ToString(); } }
         static bool InScript { get { return Get(TaskGame2.Instance, "script") != null; } }
 
-        /// <summary>One update as MyGame.Update makes it (input, then the task), without drawing.</summary>
-        static void Update(int count = 1)
+        /// <summary>Updates of the game, as MyGame runs them, without drawing.</summary>
+        void Update(int count = 1)
         {
-            for (int i = 0; i < count; i++)
-            {
-                MySystem.Input.Instance.Update();
-                MySystem.Task.update();
-            }
+            game.Step(count, false);
         }
 
-        static bool UpdateUntil(Func<bool> condition, int max)
+        bool UpdateUntil(Func<bool> condition, int max)
         {
-            for (int i = 0; i < max && !condition(); i++) Update();
-            return condition();
+            return game.StepUntil(condition, max, false);
         }
 
         /// <summary>Presses A through the guide's script, calling back with each balloon shown.</summary>
@@ -160,6 +154,21 @@ namespace Selmetro.Tests
                     for (int stage = 0; stage < 10; stage++)
                         Play(level, stage);
                 }
+            });
+        }
+
+        [Fact]
+        public void ClearGoesOnToTheNextStageOfTheSameLevel()
+        {
+            game.Do(() =>
+            {
+                Play(0, 0);
+                Assert.Equal("Clear", Mode);
+                PassScript();
+                // The stage fades out and the next one starts with its opening.
+                Assert.True(UpdateUntil(() => Mode == "Play" && InScript, 100));
+                Assert.Equal(0, (int)Get(TaskGame2.Instance, "dispStageLevel"));
+                Assert.Equal(1, (int)Get(TaskGame2.Instance, "dispStageIndex"));
             });
         }
 

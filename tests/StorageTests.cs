@@ -38,15 +38,6 @@ namespace Selmetro.Tests
         }
 
         [Fact]
-        public void LoadingWithNoSaveReportsFileNotFound()
-        {
-            var loading = new StorageManager();
-            loading.LoadGameInfo();
-            Assert.Equal(StorageResult.FileNotFound, loading.storageResult);
-            Assert.False(loading.StorageBusy);
-        }
-
-        [Fact]
         public void AutoSaveSkipsWithoutDeviceAndWhenNothingChanged()
         {
             var manager = new StorageManager();

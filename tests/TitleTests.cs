@@ -17,7 +17,7 @@ namespace Selmetro.Tests
         public TitleTests(GameFixture game)
         {
             this.game = game;
-            game.StepUntil(() => game.CurrentTask == TaskTitle.Instance, 5000);
+            // Each test starts on the title screen, wherever the one before left the game.
             game.Do(() => Task.change(TaskTitle.Instance));
             game.Step(2);
         }
@@ -55,24 +55,59 @@ namespace Selmetro.Tests
             Assert.Equal("Title", Mode);
         }
 
-        [Fact]
-        public void StageSelectStartsTheChosenStageAndRefusesALockedOne()
+        /// <summary>The level and stage that TaskGame2 started.</summary>
+        int[] StartedStage()
         {
+            return game.Do(() => new[] { GameFixture.Field<int>(TaskGame2.Instance, "dispStageLevel"), GameFixture.Field<int>(TaskGame2.Instance, "dispStageIndex") });
+        }
+
+        int Vibration { get { return game.Do(() => GameFixture.Field<int>(TaskTitle.Instance, "vibrationCount")); } }
+
+        [Fact]
+        public void StageSelectStartsTheChosenStageAndRefusesLockedOnes()
+        {
+            // TaskGame2 holds another stage, and the cursor starts on the first one.
+            game.Do(() => { TaskGame2.Instance.SetStage(2, 5); MyGame.Instance.gameInfo = new GameInfo(); });
             ToMenu();
             Choose(0);
             Assert.Equal("Select", Mode);
-            // Beginner's second stage is locked until its first is cleared: the cursor shakes.
-            game.Do(() => { MyGame.Instance.gameInfo = new GameInfo(); });
+            // Intermediate's first stage is open by progress, but the trial locks every level from
+            // it on: the cursor shakes.
             game.Press(Keys.Down);
+            game.Press(Keys.Down);
+            game.Press(Keys.Z);
+            Assert.Equal("Select", Mode);
+            Assert.True(Vibration > 20);
+            Assert.True(game.StepUntil(() => Vibration == 0, 40));
+            // Beginner's second stage is locked until its first is cleared.
+            game.Press(Keys.Up);
             game.Press(Keys.Right);
             game.Press(Keys.Z);
             Assert.Equal("Select", Mode);
-            Assert.True(game.Do(() => GameFixture.Field<int>(TaskTitle.Instance, "vibrationCount")) > 20);
+            Assert.True(Vibration > 20);
             game.Press(Keys.Up);
             game.Press(Keys.Z);
             Assert.True(game.StepUntil(() => game.CurrentTask == TaskGame2.Instance, 60));
-            Assert.Equal(0, MyGame.Instance.gameInfo.currentLevel);
-            Assert.Equal(1, MyGame.Instance.gameInfo.currentStage);
+            Assert.Equal(new[] { 0, 1 }, StartedStage());
+        }
+
+        [Fact]
+        public void FirstPressLoadsTheSaveAndTheStageSelectOpensOnTheSavedStage()
+        {
+            var saving = new StorageManager();
+            saving.targetData = new GameInfo { currentLevel = 1, currentStage = 3 };
+            saving.targetData.clearStage[1] = 2;
+            Assert.True(saving.SaveGameInfo(false));
+            // A new session: the first press at the title loads the save.
+            game.Do(() => { TaskGame2.Instance.SetStage(2, 5); MyGame.Instance.gameInfo = new GameInfo(); MyGame.Instance.storageManager.isFirstSelect = true; });
+
+            game.Press(Keys.Z);
+            Assert.True(game.StepUntil(() => Mode == "Menu", 60));
+            Choose(0);
+            Assert.Equal("Select", Mode);
+            game.Press(Keys.Z);
+            Assert.True(game.StepUntil(() => game.CurrentTask == TaskGame2.Instance, 60));
+            Assert.Equal(new[] { 1, 3 }, StartedStage());
         }
 
         [Fact]

@@ -1,8 +1,10 @@
 // Stand-in for the avatar renderer of Xbox LIVE's Microsoft.Xna.Framework.GamerServices (the
 // avatar service). The real avatar models are not rebuilt: this draws a plain figure of boxes,
-// as tall as the description says, with its feet at the world origin and its face toward -Z.
+// as tall as the description says, with its feet at the world origin and its face toward -Z,
+// moved as a whole by the pose's root bone (bone 0).
 // The face shows the expression's eyes, eyebrows and mouth.
 using System;
+using System.Collections.Generic;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Microsoft.Xna.Framework.GamerServices
@@ -37,6 +39,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         readonly GraphicsDevice device;
         readonly AvatarDescription description;
         BasicEffect effect;
+        Matrix world;
 
         public AvatarRenderer(AvatarDescription description, GraphicsDevice device)
         {
@@ -57,8 +60,9 @@ namespace Microsoft.Xna.Framework.GamerServices
         /// <summary>
         /// Draws with its own states and puts the device's states back afterwards.
         /// </summary>
-        public void Draw(AvatarExpression expression)
+        public void Draw(IList<Matrix> bones, AvatarExpression expression)
         {
+            world = bones[0] * World;
             if (effect == null)
             {
                 effect = new BasicEffect(device);
@@ -118,7 +122,7 @@ namespace Microsoft.Xna.Framework.GamerServices
             float tilt = eyebrow == AvatarEyebrow.Sad ? 0.4f : eyebrow == AvatarEyebrow.Angry ? -0.4f : eyebrow == AvatarEyebrow.Confused ? 0.2f : 0;
             float y = eyebrow == AvatarEyebrow.Raised ? 0.93f : 0.915f;
             effect.World = Matrix.CreateScale(0.04f * h, 0.008f * h, 0.01f * h) * Matrix.CreateRotationZ(x < 0 ? -tilt : tilt) *
-                Matrix.CreateTranslation(new Vector3(x, y, -0.1f) * h) * World;
+                Matrix.CreateTranslation(new Vector3(x, y, -0.1f) * h) * world;
             DrawCube(color);
         }
 
@@ -140,7 +144,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         void DrawBox(Vector3 size, Vector3 center, Color color, float h)
         {
-            effect.World = Matrix.CreateScale(size * h) * Matrix.CreateTranslation(center * h) * World;
+            effect.World = Matrix.CreateScale(size * h) * Matrix.CreateTranslation(center * h) * world;
             DrawCube(color);
         }
 

@@ -199,7 +199,7 @@ namespace Selmetro
             // The scene's light vector points toward the light.
             renderer.LightDirection = -sceneGraph.DirLightVector;
             renderer.LightColor = sceneGraph.DirLightColor;
-            renderer.Draw(avatarExpression);
+            renderer.Draw(motionList[animationIndex].BoneTransforms, avatarExpression);
         }
 
         public void Dispose()

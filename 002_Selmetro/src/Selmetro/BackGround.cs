@@ -14,8 +14,8 @@ namespace Selmetro
     public class BackGround
     {
         /// <summary>
-        /// Light bands per side; one loop of the background turns the box by one band, so the
-        /// last frame of the loop leads back to the first.
+        /// Light bands per side. One loop of the background turns the box by a quarter turn, which
+        /// brings its four like sides onto each other, so the last frame leads back to the first.
         /// </summary>
         const int BandCount = 4;
         static VertexBuffer vertexBuffer;
@@ -65,7 +65,7 @@ namespace Selmetro
             device.SetVertexBuffer(vertexBuffer);
 
             effect.CurrentTechnique = effect.Techniques["RenderBall"];
-            effect.Parameters["World"].SetValue(Matrix.CreateScale(10) * Matrix.CreateRotationY(phase * FMath.PI / 2 / BandCount));
+            effect.Parameters["World"].SetValue(Matrix.CreateScale(10) * Matrix.CreateRotationY(phase * FMath.PI / 2));
             effect.Parameters["ViewProjection"].SetValue(view * projection);
             effect.Parameters["MaterialDiffuseColor"].SetValue(Vector4.One);
 
