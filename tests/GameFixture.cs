@@ -120,6 +120,25 @@ namespace Selmetro.Tests
             Step(1);
         }
 
+        /// <summary>
+        /// Presses A through the guide's script of TaskGame2's stage, calling back with each balloon
+        /// shown, until the script has ended.
+        /// </summary>
+        public void PassScript(Action<string> onBalloon = null)
+        {
+            Do(() =>
+            {
+                Func<bool> inScript = () => Field<object>(TaskGame2.Instance, "script") != null;
+                for (int i = 0; i < 400 && inScript(); i++)
+                {
+                    if (onBalloon != null && MyGame.Instance.naviBalloon != null)
+                        onBalloon(string.Join("\n", MyGame.Instance.naviBalloon.messages));
+                    Press(Keys.Z);
+                }
+                Assert.False(inScript());
+            });
+        }
+
         /// <summary>The task that the game runs now.</summary>
         public MySystem.Task CurrentTask
         {

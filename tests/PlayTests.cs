@@ -23,8 +23,7 @@ namespace Selmetro.Tests
 
         void PassScript()
         {
-            for (int i = 0; i < 400 && Get("script") != null; i++) game.Press(Keys.Z);
-            Assert.Null(Get("script"));
+            game.PassScript();
             Assert.True(game.StepUntil(() => Mode == "Play", 100));
         }
 

@@ -46,21 +46,24 @@ namespace Selmetro.Tests
         {
             double[] steps = game.Do(() =>
             {
-                RenderTargetCube[] maps = MyGame.Instance.scene.cubeRenderTarget;
-                return Enumerable.Range(0, maps.Length).Select(i => Difference(maps[i], maps[(i + 1) % maps.Length])).ToArray();
+                Color[][] faces = MyGame.Instance.scene.cubeRenderTarget.Select(Face).ToArray();
+                return Enumerable.Range(0, faces.Length).Select(i => Difference(faces[i], faces[(i + 1) % faces.Length])).ToArray();
             });
             double wrap = steps[steps.Length - 1];
             Assert.True(steps[0] > 0);
             Assert.True(wrap < 1.5 * steps.Take(steps.Length - 1).Average(), "wrap " + wrap + ", step " + steps[0]);
         }
 
-        static double Difference(TextureCube a, TextureCube b)
+        static Color[] Face(TextureCube map)
         {
-            var pixelsA = new Color[a.Size * a.Size];
-            var pixelsB = new Color[pixelsA.Length];
-            a.GetData(CubeMapFace.PositiveX, pixelsA);
-            b.GetData(CubeMapFace.PositiveX, pixelsB);
-            return Enumerable.Range(0, pixelsA.Length).Average(i => Math.Abs(pixelsA[i].R - pixelsB[i].R) + Math.Abs(pixelsA[i].G - pixelsB[i].G) + Math.Abs(pixelsA[i].B - pixelsB[i].B));
+            var pixels = new Color[map.Size * map.Size];
+            map.GetData(CubeMapFace.PositiveX, pixels);
+            return pixels;
+        }
+
+        static double Difference(Color[] a, Color[] b)
+        {
+            return Enumerable.Range(0, a.Length).Average(i => Math.Abs(a[i].R - b[i].R) + Math.Abs(a[i].G - b[i].G) + Math.Abs(a[i].B - b[i].B));
         }
     }
 }

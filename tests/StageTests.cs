@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -48,21 +47,6 @@ namespace Selmetro.Tests
         bool UpdateUntil(Func<bool> condition, int max)
         {
             return game.StepUntil(condition, max, false);
-        }
-
-        /// <summary>Presses A through the guide's script, calling back with each balloon shown.</summary>
-        void PassScript(Action<string> onBalloon = null)
-        {
-            for (int i = 0; i < 400 && InScript; i++)
-            {
-                if (onBalloon != null && MyGame.Instance.naviBalloon != null)
-                    onBalloon(string.Join("\n", MyGame.Instance.naviBalloon.messages));
-                game.Hold(Keys.Z);
-                Update();
-                game.Release();
-                Update();
-            }
-            Assert.False(InScript);
         }
 
         static Keys Arrow(string token)
@@ -125,7 +109,7 @@ namespace Selmetro.Tests
             int balls = int.Parse(map[3 + boxes].Split(' ')[0]);
             Assert.Equal(boxes, ((System.Collections.IList)Get(TaskGame2.Instance, "boxes")).Count);
             Assert.Equal(balls, ((System.Collections.IList)Get(TaskGame2.Instance, "tamas")).Count);
-            PassScript();
+            game.PassScript();
 
             string[] tokens = Solutions[level][stage].Split(' ');
             foreach (string token in tokens)
@@ -164,7 +148,7 @@ namespace Selmetro.Tests
             {
                 Play(0, 0);
                 Assert.Equal("Clear", Mode);
-                PassScript();
+                game.PassScript();
                 // The stage fades out and the next one starts with its opening.
                 Assert.True(UpdateUntil(() => Mode == "Play" && InScript, 100));
                 Assert.Equal(0, (int)Get(TaskGame2.Instance, "dispStageLevel"));
@@ -181,7 +165,7 @@ namespace Selmetro.Tests
                 Play(1, 9);
                 Assert.Equal("ClearTrial", Mode);
                 string last = null;
-                PassScript(text => last = text);
+                game.PassScript(text => last = text);
                 Assert.Contains(last, new[] { MessageTable.M["b10_e4"], MessageTable.M["B10_e4"] });
                 Assert.True(UpdateUntil(() => game.CurrentTask == TaskTitle.Instance, 100));
             });
@@ -200,7 +184,7 @@ namespace Selmetro.Tests
                         Play(level, 9);
                         Assert.Equal("AllClear", Mode);
                         Assert.Equal(level == 4, TaskEnding.Instance.isAllClear);
-                        PassScript();
+                        game.PassScript();
                         Assert.True(UpdateUntil(() => game.CurrentTask == TaskEnding.Instance, 100));
                     }
                 }
