@@ -51,6 +51,16 @@ namespace Selmetro.Tests
             Assert.Equal(0, input.playerPadIndex);
             Assert.True(input.isPress(Buttons.DPadDown));
             game.Release();
+
+            // Start alone chooses the player too, as a player starts the game with it.
+            var starting = new Input();
+            starting.Initialize();
+            starting.Update();
+            game.Hold(Keys.Enter);
+            starting.Update();
+            Assert.Equal(0, starting.playerPadIndex);
+            Assert.True(starting.isTrigger(Buttons.Start));
+            game.Release();
         }
     }
 }

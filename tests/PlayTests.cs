@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Linq;
 using Microsoft.Xna.Framework.Input;
 using MySystem;
 using Xunit;
@@ -16,7 +17,12 @@ namespace Selmetro.Tests
         public PlayTests(GameFixture game)
         {
             this.game = game;
-            game.Do(() => { TaskGame2.Instance.SetStage(0, 0); Task.change(TaskGame2.Instance); });
+            Start(0);
+        }
+
+        void Start(int stage)
+        {
+            game.Do(() => { TaskGame2.Instance.SetStage(0, stage); Task.change(TaskGame2.Instance); });
             game.Step(1);
             PassScript();
         }
@@ -45,13 +51,20 @@ namespace Selmetro.Tests
         [Fact]
         public void BackUndoesAStep()
         {
+            // T-6: a stage with a ball.
+            Start(5);
             object start = Cell;
             StepUp();
             Assert.Equal(1, Step);
             Assert.NotEqual(start, Cell);
+            var balls = ((System.Collections.IEnumerable)Get("tamas")).Cast<object>().ToArray();
+            Assert.NotEmpty(balls);
             game.Press(Keys.Back);
             Assert.True(game.StepUntil(() => Step == 0, 30));
             Assert.Equal(start, Cell);
+            // The balls put back are new ones; the ones they replace have let go of their render
+            // targets.
+            Assert.All(balls, ball => Assert.True(GameFixture.Field<Microsoft.Xna.Framework.Graphics.RenderTargetCube>(ball, "renderTargetCube").IsDisposed));
         }
 
         [Fact]
@@ -79,8 +92,11 @@ namespace Selmetro.Tests
             game.Press(Keys.Down);
             game.Press(Keys.Z);
             Assert.Equal("Retry", Mode);
-            // The stage fades out and starts again from its opening.
+            // The stage fades out and starts again from its opening, and its music from the top:
+            // the audio engine lets go of the cue that was stopped.
             Assert.True(game.StepUntil(() => Step == 0 && Get("script") != null, 60));
+            var engine = game.Do(() => GameFixture.Field<Microsoft.Xna.Framework.Audio.AudioEngine>(Sound.Instance, "audioEngine"));
+            Assert.DoesNotContain(GameFixture.Field<System.Collections.Generic.List<Microsoft.Xna.Framework.Audio.Cue>>(engine, "ActiveCues"), cue => cue.IsDisposed);
             PassScript();
             Assert.Equal(start, Cell);
         }

@@ -54,6 +54,64 @@ namespace Selmetro.Tests
             Assert.True(wrap < 1.5 * steps.Take(steps.Length - 1).Average(), "wrap " + wrap + ", step " + steps[0]);
         }
 
+        /// <summary>
+        /// A scene's plain copy to the screen (no bloom) puts each pixel of the scene on its own
+        /// screen pixel: one-pixel stripes stay sharp.
+        /// </summary>
+        [Fact]
+        public void PlainCopyKeepsEachPixelOfTheScene()
+        {
+            Color[] row = game.Do(() =>
+            {
+                var scene = game.Game.backBuffer;
+                scene.SetData(Enumerable.Range(0, scene.Width * scene.Height).Select(i => i % 2 == 0 ? Color.Black : Color.White).ToArray());
+                MySystem.Filter.Instance.DrawLastRenderScreen();
+                var screen = new Color[scene.Width];
+                game.Game.GraphicsDevice.GetBackBufferData(new Rectangle(0, scene.Height / 2, scene.Width, 1), screen, 0, screen.Length);
+                return screen;
+            });
+            Assert.All(Enumerable.Range(0, row.Length), x => Assert.InRange(row[x].R, x % 2 == 0 ? 0 : 250, x % 2 == 0 ? 5 : 255));
+        }
+
+        /// <summary>
+        /// Mipmaps made on the CPU halve an odd-sized texture as a whole: the right-hand part of a
+        /// 5x5 texture is the right-hand texel of its 2x2 level.
+        /// </summary>
+        [Fact]
+        public void MipmapOfAnOddSizedTextureShrinksTheWholeImage()
+        {
+            Color[] level = game.Do(() =>
+            {
+                var texture = new Texture2D(game.Game.GraphicsDevice, 5, 5, true, SurfaceFormat.Color);
+                texture.SetData(Enumerable.Range(0, 25).Select(i => i % 5 >= 2 ? Color.White : Color.Black).ToArray());
+                Utility.Basic2D.GenerateMipmap(texture);
+                var texels = new Color[4];
+                texture.GetData(1, null, texels, 0, 4);
+                return texels;
+            });
+            Assert.Equal(new byte[] { 0, 255, 0, 255 }, level.Select(c => c.R).ToArray());
+        }
+
+        /// <summary>
+        /// Of many balls, only those in view are drawn, however many there are.
+        /// </summary>
+        [Fact]
+        public void OnlyBallsInViewAreDrawnAmongMoreThan32()
+        {
+            game.Do(() => MySystem.Task.change(TaskTitle.Instance));
+            game.Step(2);
+            long draws = game.Do(() =>
+            {
+                BoundingFrustum view = MySystem.SceneGraph.Instance.ViewFrustum;
+                Vector3 inView = view.GetCorners().Aggregate(Vector3.Zero, (sum, corner) => sum + corner) / 8;
+                var balls = Enumerable.Range(1, 33).Select(id => new ShapeBall(Matrix.CreateTranslation(id == 33 ? inView : new Vector3(1e6f)), Vector4.One, Vector4.One, Vector4.One, null, id, 1)).ToArray();
+                long before = game.Game.GraphicsDevice.Metrics.DrawCount;
+                ShapeBall.Draw(balls, false);
+                return game.Game.GraphicsDevice.Metrics.DrawCount - before;
+            });
+            Assert.Equal(1, draws);
+        }
+
         static Color[] Face(TextureCube map)
         {
             var pixels = new Color[map.Size * map.Size];

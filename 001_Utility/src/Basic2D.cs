@@ -162,10 +162,10 @@ namespace Utility
 
         for (int i = 1; i < tex.LevelCount; i++)
         {
-          // Rounds up so odd sizes keep a texel. Example: 5 becomes 3, step 1, so the 2x2 box
-          // collapses onto a single texel.
-          int NWidth = (Width + 1) / 2;
-          int NHeight = (Height + 1) / 2;
+          // Halves and rounds down, as the texture's own levels do. Example: 5 becomes 2, step 2,
+          // so each 2x2 box of the source gives one texel.
+          int NWidth = System.Math.Max(1, Width / 2);
+          int NHeight = System.Math.Max(1, Height / 2);
           int WDstep = Width / NWidth;
           int HDstep = Height / NHeight;
 
@@ -175,8 +175,7 @@ namespace Utility
           {
             for (int x = 0; x < NWidth; x++)
             {
-              // Averages the four corner texels of the source box; with a step of 1 these are the
-              // same texel.
+              // Averages the four corner texels of the source box.
               int a22 =
                   Level[(y * HDstep + 0) * Width + (x * WDstep + 0)] +
                   Level[(y * HDstep + 0) * Width + (x * WDstep + (WDstep - 1))] +
@@ -205,8 +204,8 @@ namespace Utility
 
         for (int i = 1; i < tex.LevelCount; i++)
         {
-          int NWidth = (Width + 1) / 2;
-          int NHeight = (Height + 1) / 2;
+          int NWidth = System.Math.Max(1, Width / 2);
+          int NHeight = System.Math.Max(1, Height / 2);
           int WDstep = Width / NWidth;
           int HDstep = Height / NHeight;
 

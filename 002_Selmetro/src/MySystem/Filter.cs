@@ -293,7 +293,7 @@ namespace MySystem
 			Utility.RenderStateManager.SetRenderState(Utility.MyRenderState.Default);
 			
 			device.SetRenderTarget(null);
-			DrawBackBuffer(backBuffer, "Blt", 0.75f);
+			DrawBackBuffer(backBuffer, "Blt", 0.5f);
 		}
 	}
 }

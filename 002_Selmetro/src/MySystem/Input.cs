@@ -201,6 +201,10 @@ namespace MySystem
                 return true;
             if (state.IsButtonDown(Buttons.RightStick))
                 return true;
+            if (state.IsButtonDown(Buttons.Start))
+                return true;
+            if (state.IsButtonDown(Buttons.Back))
+                return true;
             return false;
         }
 

@@ -69,6 +69,8 @@ namespace MySystem
             graphics.PreferredBackBufferHeight = backBufferHeight;
             graphics.PreferredBackBufferFormat = SurfaceFormat.Color;
             graphics.PreferredDepthStencilFormat = DepthFormat.Depth24;
+            // Pixel centres as on the Xbox 360, where a texel's centre is half a texel off its UV.
+            graphics.PreferHalfPixelOffset = true;
         }
 
         /// <summary>
@@ -332,8 +334,7 @@ namespace Selmetro
 
         /// <summary>
         /// Each entry pairs a content path with a sound name and a volume. Some also have a fourth
-        /// number. The rolling and camera entries have each other's names, so playing "camera"
-        /// plays wav\rolling.
+        /// number.
         /// </summary>
         private SeInfo[] seInfoList = new SeInfo[]{
             #region 効果音情報
@@ -350,9 +351,9 @@ namespace Selmetro
             new SeInfo(@"wav\jump", "jump",                      0.8f,2),
             new SeInfo(@"wav\menu_open", "menu_open",            0.5f),
             new SeInfo(@"wav\push", "push",                      0.5f,2),
-            new SeInfo(@"wav\rolling", "camera",                 0.25f),
+            new SeInfo(@"wav\rolling", "rolling",                0.25f),
             new SeInfo(@"wav\word", "word",                      0.3f),
-            new SeInfo(@"wav\camera", "rolling",                 0.3f),
+            new SeInfo(@"wav\camera", "camera",                  0.3f),
             new SeInfo(@"wav\zoom_in", "zoom_in",                0.5f),
             new SeInfo(@"wav\zoom_out", "zoom_out",              0.5f),
             new SeInfo(@"wav\jingle_clear", "jingle_clear",      0.7f,1),
@@ -488,7 +489,7 @@ namespace Selmetro
         void LoadSoundThread()
         {
             Thread.CurrentThread.SetProcessorAffinity(3);
-            Sound.Instance.LoadContent(Instance.Content, seInfoList);
+            Sound.Instance.LoadContent(new ContentManager(Instance.Content.ServiceProvider, Instance.Content.RootDirectory), seInfoList);
         }
 
         protected override void Update(GameTime gameTime)

@@ -264,6 +264,7 @@ namespace MySystem
             {
                 l.Reverse();
             }
+            CalcNormalList();
             return this;
         }
 
@@ -1101,8 +1102,8 @@ namespace MySystem
                     n = Vector3.Normalize(Vector3.Cross(v1, v0));
                     if (n.LengthSquared() > 0.5f) break;
                 }
-                // CreateLookAt with (0,0,1) as up fails (NaN) if a face normal is parallel to Z;
-                // Cut then retries forever with NaN data.
+                // With a face normal parallel to Z, CreateLookAt with (0,0,1) as up gives NaN in
+                // its X and Y columns only; Cut reads only the Z of each vertex, which stays right.
                 Matrix m =
                     im1 *
                     Matrix.CreateTranslation(-p0.world_vertex_list[l[0]]) *
@@ -1347,7 +1348,6 @@ namespace MySystem
                     }
                     break;
                 }
-                break;
             }
 
             {
@@ -1823,10 +1823,6 @@ namespace MySystem
                 new Vector3(-1, -0.5f, 1)
             });
 
-        /// <summary>
-        /// The last entry repeats the third face, so the face count and the volume and inertia sums
-        /// count that face twice.
-        /// </summary>
         public static List<List<int>> IsoscelesRightTrianglePrism_poly =
             new List<List<int>>(new List<int>[]
             {
@@ -1834,8 +1830,7 @@ namespace MySystem
                 new List<int>(new int[]{ 3,5,4 }),
                 new List<int>(new int[]{ 0,3,4,1 }),
                 new List<int>(new int[]{ 1,4,5,2 }),
-                new List<int>(new int[]{ 2,5,3,0 }),
-                new List<int>(new int[]{ 0,3,4,1 })
+                new List<int>(new int[]{ 2,5,3,0 })
             });
 
         public static Polyhedron CreateIsoscelesRightTrianglePrism()

@@ -111,7 +111,8 @@ namespace MySystem
                 }
 
                 newList.top = 0;
-                newList.lastFrame = 0;
+                // Counts as played long ago, so the first play is never skipped.
+                newList.lastFrame = updateCount - int.MaxValue;
 
                 // Multiplying by 0.5 and then 2 leaves the configured volume unchanged.
                 newList.volume = seInfo.volume * 0.5f * 2;
@@ -128,6 +129,7 @@ namespace MySystem
         public void Update()
         {
             ++updateCount;
+            audioEngine.Update();
 
             // Fades advance only while the cue is playing, so a paused track keeps its fade level.
             if (bgmCue != null && bgmCue.IsPlaying)

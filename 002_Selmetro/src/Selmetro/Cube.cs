@@ -33,10 +33,10 @@ namespace Selmetro
 			collision = new CollisionSkin( body );
 			// The box is built at the world position, then shifted by -com so the body sits at its
 			// centre of mass.
-			collision.AddPrimitive( new Box( position , Matrix.CreateFromQuaternion(quaternion) , new Vector3( radius , radius , radius )*2 ) , new MaterialProperties( 0.8f , 0.8f , 0.7f ) );
+			collision.AddPrimitive( new Box( position , Matrix.Identity , new Vector3( radius , radius , radius )*2 ) , new MaterialProperties( 0.8f , 0.8f , 0.7f ) );
 			body.CollisionSkin = collision;
 			Vector3 com = SetMass( 1 );
-			body.MoveTo( position , Matrix.Identity );
+			body.MoveTo( position , Matrix.CreateFromQuaternion(quaternion) );
 			collision.ApplyLocalTransform( new Transform( -com , Matrix.Identity ) );
 			
 			body.EnableBody();

@@ -74,7 +74,7 @@ namespace Selmetro
         public static void Draw(ICollection<ShapeBall> balls, bool isHigh)
         {
             //あたり判定
-            int bools = 0;
+            bool[] bools = new bool[balls.Count];
             {
                 int count = 0;
                 foreach (var ball in balls)
@@ -83,10 +83,9 @@ namespace Selmetro
                     {
                         if (SceneGraph.Instance.ViewFrustum.Contains(ball.boundingSphere) != ContainmentType.Disjoint)
                         {
-                            // Visibility is kept as one bit per ball in an int, so only the first
-                            // 31 balls in the collection can be marked; the second loop must go
+                            // Visibility is kept as one flag per ball; the second loop must go
                             // over the same collection in the same order.
-                            bools |= (1 << count);
+                            bools[count] = true;
                         }
                     }
                     count++;
@@ -94,7 +93,7 @@ namespace Selmetro
             }
 
             // Returns before any render state or effect is changed when no ball is visible.
-            if (bools == 0)
+            if (Array.IndexOf(bools, true) < 0)
                 return;
 
             GraphicsDevice device = MyGame.Instance.GraphicsDevice;
@@ -120,7 +119,7 @@ namespace Selmetro
                 int count = 0;
                 foreach (ShapeBall ball in balls)
                 {
-                    if ((bools & (1 << count)) != 0)
+                    if (bools[count])
                     {
                         effect.Parameters["World"].SetValue(ball.geometry);
                         effect.Parameters["MaterialAmbientColor"].SetValue(new Vector4(0.2f, 0.2f, 0.2f, 1f));

@@ -152,10 +152,11 @@ namespace Selmetro
 								container.DeleteFile( filename );
 							}
 							{
-								Stream stream = container.CreateFile( filename );
-								XmlSerializer serializer = new XmlSerializer( typeof( GameInfo ) );
-								serializer.Serialize( stream , targetData );
-								stream.Close();
+								using ( Stream stream = container.CreateFile( filename ) )
+								{
+									XmlSerializer serializer = new XmlSerializer( typeof( GameInfo ) );
+									serializer.Serialize( stream , targetData );
+								}
 								
 								storageResult = StorageResult.Succeeded;
 								
@@ -168,12 +169,12 @@ namespace Selmetro
 							if ( container.FileExists( filename ) )
 							{
 								// Open the file.
-								Stream stream = container.OpenFile( filename , FileMode.Open );
-								XmlSerializer serializer = new XmlSerializer( typeof( GameInfo ) );
-								
-								targetData = (GameInfo)serializer.Deserialize( stream );
-
-								stream.Close();
+								using ( Stream stream = container.OpenFile( filename , FileMode.Open ) )
+								{
+									XmlSerializer serializer = new XmlSerializer( typeof( GameInfo ) );
+									
+									targetData = (GameInfo)serializer.Deserialize( stream );
+								}
 								
 								storageResult = StorageResult.Succeeded;
 								
@@ -188,9 +189,9 @@ namespace Selmetro
 					}
 					
 				}
-				catch ( Exception )
+				catch ( Exception e )
 				{
-
+					StorageError = e.Message;
 				}
 				
 				container.Dispose();

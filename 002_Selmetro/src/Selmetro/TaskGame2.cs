@@ -420,6 +420,7 @@ namespace Selmetro
 			this.boxes.Clear();
 			this.tamas.Clear();
 			this.goals.Clear();
+			this.stepStats.Clear();
 
 			// setAvatar must run before MakeStage, because the Player is built from
 			// playerAvatarDescription.
@@ -1167,6 +1168,8 @@ namespace Selmetro
 				--player.step;
 				player.stepScale = 1.0f;
 
+				foreach (Tama tama in tamas)
+					tama.Dispose();
 				tamas.Clear();
 				foreach (TamaStat tamaStat in s.tamaList)
 				{
@@ -3201,7 +3204,7 @@ namespace Selmetro
 
 			Microsoft.Xna.Framework.Color stepCol = this.player.step >= 90 ? new Microsoft.Xna.Framework.Color(208, 48, 48) : (this.player.step >= 50 ? new Microsoft.Xna.Framework.Color(240, 208, 32) : col);
 			// Counter turns orange once the step count exceeds the recorded best.
-			if (this.player.step > MyGame.Instance.gameInfo.stepRecord[stageLevel][stageIndex])
+			if (this.player.step > MyGame.Instance.gameInfo.stepRecord[dispStageLevel][dispStageIndex])
 				stepCol = new Utility.Hsv(0.1f, 1.0f, 0.75f).ToColor();
 
 			MySystem.Text.DrawStringEdge(sb_, font, MessageTable.stepStr, new Microsoft.Xna.Framework.Vector2(1450, 920), stepCol, 2.0f);

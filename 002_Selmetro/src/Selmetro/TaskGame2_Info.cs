@@ -113,7 +113,7 @@ namespace Selmetro
 
 				this.avatar.enableFootstepSE = true;
 
-				// Hooks global callbacks. Dispose clears only the pad callback.
+				// Hooks global callbacks. Dispose clears both.
 				MySystem.Input.Instance.OnChangePlayerPadindex = ChangePlayerPadIndex;
 				Selmetro.MyGame.Instance.OnChangeSignedInAvatar = ChangeSignedInAvatar;
 			}
@@ -180,6 +180,7 @@ namespace Selmetro
 			public void Dispose()
 			{
 				MySystem.Input.Instance.OnChangePlayerPadindex = null;
+				Selmetro.MyGame.Instance.OnChangeSignedInAvatar = null;
 				this.avatar.Dispose();
 			}
 

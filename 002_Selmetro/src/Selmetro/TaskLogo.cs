@@ -215,8 +215,10 @@ namespace Selmetro {
         }
 
         protected override void Dispose() {
-            // The list is cleared before physics is torn down, so no object outlives the physics
-            // system.
+            // The objects are disposed and the list cleared before physics is torn down, so no
+            // object outlives the physics system.
+            foreach (PhysicsObject obj in physicsObjectManager.physicsObjectList)
+                obj.Dispose();
             physicsObjectManager.physicsObjectList.Clear();
             MyGame.Instance.finalizePhysics();
         }
