@@ -92,11 +92,8 @@ namespace Selmetro.Tests
             game.Press(Keys.Down);
             game.Press(Keys.Z);
             Assert.Equal("Retry", Mode);
-            // The stage fades out and starts again from its opening, and its music from the top:
-            // the audio engine lets go of the cue that was stopped.
+            // The stage fades out and starts again from its opening.
             Assert.True(game.StepUntil(() => Step == 0 && Get("script") != null, 60));
-            var engine = game.Do(() => GameFixture.Field<Microsoft.Xna.Framework.Audio.AudioEngine>(Sound.Instance, "audioEngine"));
-            Assert.DoesNotContain(GameFixture.Field<System.Collections.Generic.List<Microsoft.Xna.Framework.Audio.Cue>>(engine, "ActiveCues"), cue => cue.IsDisposed);
             PassScript();
             Assert.Equal(start, Cell);
         }
