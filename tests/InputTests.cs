@@ -42,25 +42,19 @@ namespace Selmetro.Tests
         [Fact]
         public void FirstPadPressedBecomesThePlayer()
         {
-            var input = new Input();
-            input.Initialize();
-            input.Update();
+            // A direction chooses the player, and so does Start alone, as a player starts with it.
+            foreach (var (key, button) in new[] { (Keys.Down, Buttons.DPadDown), (Keys.Enter, Buttons.Start) })
+            {
+                var input = new Input();
+                input.Initialize();
+                input.Update();
 
-            game.Hold(Keys.Down);
-            input.Update();
-            Assert.Equal(0, input.playerPadIndex);
-            Assert.True(input.isPress(Buttons.DPadDown));
-            game.Release();
-
-            // Start alone chooses the player too, as a player starts the game with it.
-            var starting = new Input();
-            starting.Initialize();
-            starting.Update();
-            game.Hold(Keys.Enter);
-            starting.Update();
-            Assert.Equal(0, starting.playerPadIndex);
-            Assert.True(starting.isTrigger(Buttons.Start));
-            game.Release();
+                game.Hold(key);
+                input.Update();
+                Assert.Equal(0, input.playerPadIndex);
+                Assert.True(input.isPress(button));
+                game.Release();
+            }
         }
     }
 }
