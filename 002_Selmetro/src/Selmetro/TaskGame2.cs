@@ -2667,7 +2667,7 @@ namespace Selmetro
 						{
 							// Hue cycles 256 units per frame on a 65536 scale, offset per box by
 							// its random seed.
-							Microsoft.Xna.Framework.Vector3 color2 = (new Utility.Hsv((float)((box.randomNumber + (frame << 8)) & 0xffff) / 65536.0f, 0.4f, 1.0f)).ToVector3();
+							Microsoft.Xna.Framework.Vector3 color2 = (new Utility.Hsv(((box.randomNumber + (frame << 8)) & 0xffff) / 65536.0f, 0.4f, 1.0f)).ToVector3();
 							color2 *= 1.1f + Utility.FMath.Sin((frame << 10) + (box.randomNumber >> 16)) * 0.2f;
 							Microsoft.Xna.Framework.Matrix transMat = turnMat * box.rotationMatrix * Microsoft.Xna.Framework.Matrix.CreateTranslation(ConvertBoxVector(box.position));
 							cards.Add(MySystem.ShapeType.Normal, transMat, color2);
@@ -2683,7 +2683,7 @@ namespace Selmetro
 						MySystem.ShapeBase seal = Shape.Get(this.dispBoxType.ToString());
 						foreach (Box box in boxes)
 						{
-							Microsoft.Xna.Framework.Vector3 color2 = (new Utility.Hsv((float)((box.randomNumber + (frame << 8)) & 0xffff) / 65536.0f, 0.4f, 1.0f)).ToVector3();
+							Microsoft.Xna.Framework.Vector3 color2 = (new Utility.Hsv(((box.randomNumber + (frame << 8)) & 0xffff) / 65536.0f, 0.4f, 1.0f)).ToVector3();
 							color2 *= 1.1f + Utility.FMath.Sin((frame << 10) + (box.randomNumber >> 16)) * 0.2f;
 							Microsoft.Xna.Framework.Matrix transMat = turnMat * Microsoft.Xna.Framework.Matrix.CreateTranslation(ConvertBoxVector(box.position));
 							seal.Add(MySystem.ShapeType.Normal, transMat, color2);

@@ -363,9 +363,9 @@ namespace Selmetro
 
 				// Random rotation in quarter turns, used by the dice and cards styles.
 				this.rotationMatrix =
-					Microsoft.Xna.Framework.Matrix.CreateRotationX((float)Utility.Rnd.Next(4) * Utility.FMath.PI / 2) *
-					Microsoft.Xna.Framework.Matrix.CreateRotationZ((float)Utility.Rnd.Next(4) * Utility.FMath.PI / 2) *
-					Microsoft.Xna.Framework.Matrix.CreateRotationY((float)Utility.Rnd.Next(4) * Utility.FMath.PI / 2);
+					Microsoft.Xna.Framework.Matrix.CreateRotationX(Utility.Rnd.Next(4) * Utility.FMath.PI / 2) *
+					Microsoft.Xna.Framework.Matrix.CreateRotationZ(Utility.Rnd.Next(4) * Utility.FMath.PI / 2) *
+					Microsoft.Xna.Framework.Matrix.CreateRotationY(Utility.Rnd.Next(4) * Utility.FMath.PI / 2);
 
 				this.randomNumber = Utility.Rnd.Next();
 			}
