@@ -411,14 +411,12 @@ namespace Selmetro
 			{
 				// Orbit: pushed back by distance, pitched, yawed, placed in the player's local
 				// frame, then moved to the target.
-				Microsoft.Xna.Framework.Matrix matrix =
+				return
 					Microsoft.Xna.Framework.Matrix.CreateTranslation(new Microsoft.Xna.Framework.Vector3(0.0f, 0.0f, this.distance + deltaDistance)) *
 					Microsoft.Xna.Framework.Matrix.CreateRotationX(Utility.FMath.AngleToRadian(this.pitch)) *
 					Microsoft.Xna.Framework.Matrix.CreateRotationY(Utility.FMath.AngleToRadian(this.yaw)) *
 					 this.local *
 					Microsoft.Xna.Framework.Matrix.CreateTranslation(this.target);
-
-				return matrix;
 			}
 
 			public Microsoft.Xna.Framework.Matrix getViewMatrix()
