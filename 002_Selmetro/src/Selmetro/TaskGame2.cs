@@ -2312,14 +2312,14 @@ namespace Selmetro
 						}
 						else if (tama.movePhase < (1.0f - separate))
 						{
-							float anlge = Utility.FMath.PI / 2 *
+							float angle = Utility.FMath.PI / 2 *
 								((tama.movePhase - separate) /
 								(1.0f - separate * 2));
 
 							diffMat =
 								Microsoft.Xna.Framework.Matrix.CreateTranslation(0.0f,
-								(1.0f - (float)System.Math.Cos(anlge)) * boxUnit / 2,
-								-boxUnit - boxUnit / 2 - (float)System.Math.Sin(anlge) * boxUnit / 2);
+								(1.0f - (float)System.Math.Cos(angle)) * boxUnit / 2,
+								-boxUnit - boxUnit / 2 - (float)System.Math.Sin(angle) * boxUnit / 2);
 						}
 						// 最後の部分
 						else
