@@ -1826,8 +1826,8 @@ namespace Selmetro
 
 					// Blend of cosine ease and linear progress over 30 frames; the ball uses the
 					// same curve, which keeps the two in sync.
-					float pLinear = 0.5f - (float)System.Math.Cos((System.Math.PI * p.movePhase)) * 0.5f;
-					float per = pLinear * 0.5f + p.movePhase * 0.5f;
+					float pEase = 0.5f - (float)System.Math.Cos((System.Math.PI * p.movePhase)) * 0.5f;
+					float per = pEase * 0.5f + p.movePhase * 0.5f;
 					p.localTrans = Microsoft.Xna.Framework.Vector3.Lerp(p.lastLocalTrans, newLocalTrans, per);
 
 					p.movePhase += 1.0f / 30.0f;
@@ -2190,8 +2190,8 @@ namespace Selmetro
 					}
 					else if (tama.moveType == Tama.MoveType.MoveByWalk)
 					{
-						float pLinear = 0.5f - (float)System.Math.Cos((System.Math.PI * tama.movePhase)) * 0.5f;
-						float per = pLinear * 0.5f + tama.movePhase * 0.5f;
+						float pEase = 0.5f - (float)System.Math.Cos((System.Math.PI * tama.movePhase)) * 0.5f;
+						float per = pEase * 0.5f + tama.movePhase * 0.5f;
 						boxPosition = Microsoft.Xna.Framework.Vector3.Lerp(
 							ConvertBoxVector(tama.targetBox),
 							ConvertBoxVector(tama.newTargetBox),
