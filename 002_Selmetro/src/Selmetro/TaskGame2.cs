@@ -1307,7 +1307,7 @@ namespace Selmetro
 
 					// Free-walk radius inside the cell: 0.5*0.35 = 0.175 normally, 0.0525 on a
 					// ball. Crossing it picks a neighbour and tries a move.
-					float viewportPosW = boxUnit * player.moveRangeScale;
+					float moveRange = boxUnit * player.moveRangeScale;
 
 					// 足元の踏み台亀
 					Tama tamaOnFoot = getMapTama(player.targetBox);
@@ -1315,11 +1315,11 @@ namespace Selmetro
 					if (tamaOnFoot != null)
 					{
 						// 踏み台亀の上は移動範囲が狭まる
-						viewportPosW *= 0.3f;
+						moveRange *= 0.3f;
 					}
 
 					// X is tested before Z, so a diagonal exit resolves along X.
-					if (player.localTrans.X < -viewportPosW)
+					if (player.localTrans.X < -moveRange)
 					{
 						// 向き調整&移動前処理
 						player.frontDir = getDir3D(
@@ -1327,7 +1327,7 @@ namespace Selmetro
 							new Microsoft.Xna.Framework.Vector3(-1.0f, 0.0f, 0.0f),
 							localMat));
 					}
-					else if (player.localTrans.X > viewportPosW)
+					else if (player.localTrans.X > moveRange)
 					{
 						// 向き調整&移動前処理
 						player.frontDir = getDir3D(
@@ -1335,7 +1335,7 @@ namespace Selmetro
 							new Microsoft.Xna.Framework.Vector3(1.0f, 0.0f, 0.0f),
 							localMat));
 					}
-					else if (player.localTrans.Z < -viewportPosW)
+					else if (player.localTrans.Z < -moveRange)
 					{
 						// 向き調整&移動前処理
 						player.frontDir = getDir3D(
@@ -1343,7 +1343,7 @@ namespace Selmetro
 							new Microsoft.Xna.Framework.Vector3(0.0f, 0.0f, -1.0f),
 							localMat));
 					}
-					else if (player.localTrans.Z > viewportPosW)
+					else if (player.localTrans.Z > moveRange)
 					{
 						// 向き調整&移動前処理
 						player.frontDir = getDir3D(
@@ -1365,8 +1365,8 @@ namespace Selmetro
 						if (player.step == 99)
 						{
 							// ステップ上限なので移動しない
-							player.localTrans.X = Utility.FMath.Clamp(player.localTrans.X, -viewportPosW, viewportPosW);
-							player.localTrans.Z = Utility.FMath.Clamp(player.localTrans.Z, -viewportPosW, viewportPosW);
+							player.localTrans.X = Utility.FMath.Clamp(player.localTrans.X, -moveRange, moveRange);
+							player.localTrans.Z = Utility.FMath.Clamp(player.localTrans.Z, -moveRange, moveRange);
 						}
 						else if (tamaOnFoot != null)
 						{
@@ -1397,8 +1397,8 @@ namespace Selmetro
 								else
 								{
 									// 歩けないので戻す
-									player.localTrans.X = Utility.FMath.Clamp(player.localTrans.X, -viewportPosW, viewportPosW);
-									player.localTrans.Z = Utility.FMath.Clamp(player.localTrans.Z, -viewportPosW, viewportPosW);
+									player.localTrans.X = Utility.FMath.Clamp(player.localTrans.X, -moveRange, moveRange);
+									player.localTrans.Z = Utility.FMath.Clamp(player.localTrans.Z, -moveRange, moveRange);
 								}
 							}
 							else
@@ -1456,8 +1456,8 @@ namespace Selmetro
 								else
 								{
 									// 進めないので戻す
-									player.localTrans.X = Utility.FMath.Clamp(player.localTrans.X, -viewportPosW, viewportPosW);
-									player.localTrans.Z = Utility.FMath.Clamp(player.localTrans.Z, -viewportPosW, viewportPosW);
+									player.localTrans.X = Utility.FMath.Clamp(player.localTrans.X, -moveRange, moveRange);
+									player.localTrans.Z = Utility.FMath.Clamp(player.localTrans.Z, -moveRange, moveRange);
 								}
 							}
 						}
@@ -1482,8 +1482,8 @@ namespace Selmetro
 								else
 								{
 									// 押せないので戻す
-									player.localTrans.X = Utility.FMath.Clamp(player.localTrans.X, -viewportPosW, viewportPosW);
-									player.localTrans.Z = Utility.FMath.Clamp(player.localTrans.Z, -viewportPosW, viewportPosW);
+									player.localTrans.X = Utility.FMath.Clamp(player.localTrans.X, -moveRange, moveRange);
+									player.localTrans.Z = Utility.FMath.Clamp(player.localTrans.Z, -moveRange, moveRange);
 								}
 							}
 							else
@@ -1590,8 +1590,8 @@ namespace Selmetro
 								else
 								{
 									// 進めないので戻す
-									player.localTrans.X = Utility.FMath.Clamp(player.localTrans.X, -viewportPosW, viewportPosW);
-									player.localTrans.Z = Utility.FMath.Clamp(player.localTrans.Z, -viewportPosW, viewportPosW);
+									player.localTrans.X = Utility.FMath.Clamp(player.localTrans.X, -moveRange, moveRange);
+									player.localTrans.Z = Utility.FMath.Clamp(player.localTrans.Z, -moveRange, moveRange);
 								}
 							}
 						}
