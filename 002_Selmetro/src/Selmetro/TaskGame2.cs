@@ -464,7 +464,7 @@ namespace Selmetro
 		/// </summary>
 		void MakeStage(string[] lines)
 		{
-			int lineNum = 0;
+			int cameraLocalYaw = 0;
 			int index;
 
 			int l;
@@ -482,9 +482,9 @@ namespace Selmetro
 			Dir3D playerDir = (Dir3D)System.Enum.Parse(typeof(Dir3D), textVecBuf[3], true);
 			// Angles are in 65536-per-turn units, so 16384 is a quarter turn; way 2 becomes 32768.
 			int playerWay = int.Parse(textVecBuf[4], ci) * 16384;
-			// lineNum is reused as the camera's initial local yaw in quarter turns, and is passed
+			// The camera's initial local yaw, read in quarter turns, is passed
 			// to the Camera below.
-			lineNum = int.Parse(textVecBuf[5], ci) * 16384;
+			cameraLocalYaw = int.Parse(textVecBuf[5], ci) * 16384;
 			player = new Player(playerBox, playerDir, playerWay, MyGame.Instance.playerAvatarDescription);
 
 			/*
@@ -541,7 +541,7 @@ namespace Selmetro
 				38.0f,
 				Scene.zNear,
 				Scene.zFar,
-				lineNum);
+				cameraLocalYaw);
 		}
 
 		void DumpStage()
