@@ -579,10 +579,10 @@ namespace Selmetro
 			stepStat.playerLocalWay = player.localWay;
 			foreach (Tama tama in tamas)
 			{
-				IVector3 targetBox = tama.targetBox + getDir3DIVector(tama.upDir);
+				IVector3 position = tama.targetBox + getDir3DIVector(tama.upDir);
 				// Transparency is stored as transmissivity > 0; undo restores only that flag and
 				// colour, not other per-ball state.
-				stepStat.tamaList.Add(new TamaStat(targetBox, tama.diffuse, tama.transmissivity > 0.0f));
+				stepStat.tamaList.Add(new TamaStat(position, tama.diffuse, tama.transmissivity > 0.0f));
 			}
 			stepStat.cameraFrontDir = player.cameraFrontDir;
 			stepStat.cameraLocalYaw = camera.targetLocalYaw;
