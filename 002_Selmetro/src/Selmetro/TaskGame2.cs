@@ -2552,7 +2552,7 @@ namespace Selmetro
 		{
 			float boxScale = isEditMode ? 0.85f : 1.0f;
 
-			Microsoft.Xna.Framework.Matrix turnMat = Microsoft.Xna.Framework.Matrix.CreateScale(boxUnit / 2 * boxScale);
+			Microsoft.Xna.Framework.Matrix scalingMat = Microsoft.Xna.Framework.Matrix.CreateScale(boxUnit / 2 * boxScale);
 			Microsoft.Xna.Framework.Color color = (new Utility.Hsv(0, 0, 0.9f)).ToColor();
 			switch (dispBoxType)
 			{
@@ -2564,7 +2564,7 @@ namespace Selmetro
 
 						foreach (Box box in boxes)
 						{
-							Microsoft.Xna.Framework.Matrix transMat = turnMat * Microsoft.Xna.Framework.Matrix.CreateTranslation(ConvertBoxVector(box.position));
+							Microsoft.Xna.Framework.Matrix transMat = scalingMat * Microsoft.Xna.Framework.Matrix.CreateTranslation(ConvertBoxVector(box.position));
 							// Checker colouring by coordinate parity.
 							sb.Add(MySystem.ShapeType.Normal, transMat, ((box.position.X + box.position.Y + box.position.Z) & 1) == 0 ? color : color2);
 						}
@@ -2584,7 +2584,7 @@ namespace Selmetro
 
 						foreach (Box box in boxes)
 						{
-							Microsoft.Xna.Framework.Matrix transMat = turnMat * Microsoft.Xna.Framework.Matrix.CreateTranslation(ConvertBoxVector(box.position));
+							Microsoft.Xna.Framework.Matrix transMat = scalingMat * Microsoft.Xna.Framework.Matrix.CreateTranslation(ConvertBoxVector(box.position));
 							sb.Add(MySystem.ShapeType.Normal, transMat, color);
 						}
 						break;
@@ -2596,7 +2596,7 @@ namespace Selmetro
 
 						foreach (Box box in boxes)
 						{
-							Microsoft.Xna.Framework.Matrix transMat = turnMat * box.rotationMatrix * Microsoft.Xna.Framework.Matrix.CreateTranslation(ConvertBoxVector(box.position));
+							Microsoft.Xna.Framework.Matrix transMat = scalingMat * box.rotationMatrix * Microsoft.Xna.Framework.Matrix.CreateTranslation(ConvertBoxVector(box.position));
 							dices[box.randomNumber & 1].Add(MySystem.ShapeType.Normal, transMat, color);
 						}
 						break;
@@ -2620,7 +2620,7 @@ namespace Selmetro
 						MySystem.ShapeBase sb = Shape.Get(this.dispBoxType.ToString());
 						foreach (Box box in boxes)
 						{
-							Microsoft.Xna.Framework.Matrix transMat = turnMat * Microsoft.Xna.Framework.Matrix.CreateTranslation(ConvertBoxVector(box.position));
+							Microsoft.Xna.Framework.Matrix transMat = scalingMat * Microsoft.Xna.Framework.Matrix.CreateTranslation(ConvertBoxVector(box.position));
 							sb.Add(MySystem.ShapeType.Normal, transMat, color);
 						}
 						break;
@@ -2642,7 +2642,7 @@ namespace Selmetro
 						MySystem.ShapeBase[] check = new MySystem.ShapeBase[] { Shape.Get("check" + this.dispBoxType.ToString()[5]), Shape.Get("check" + this.dispBoxType.ToString()[6]) };
 						foreach (Box box in boxes)
 						{
-							Microsoft.Xna.Framework.Matrix transMat = turnMat * Microsoft.Xna.Framework.Matrix.CreateTranslation(ConvertBoxVector(box.position));
+							Microsoft.Xna.Framework.Matrix transMat = scalingMat * Microsoft.Xna.Framework.Matrix.CreateTranslation(ConvertBoxVector(box.position));
 							check[(box.position.X + box.position.Y + box.position.Z) & 1].Add(MySystem.ShapeType.Normal, transMat, color);
 						}
 						break;
@@ -2654,7 +2654,7 @@ namespace Selmetro
 						MySystem.ShapeBase cards = Shape.Get(this.dispBoxType.ToString());
 						foreach (Box box in boxes)
 						{
-							Microsoft.Xna.Framework.Matrix transMat = turnMat * box.rotationMatrix * Microsoft.Xna.Framework.Matrix.CreateTranslation(ConvertBoxVector(box.position));
+							Microsoft.Xna.Framework.Matrix transMat = scalingMat * box.rotationMatrix * Microsoft.Xna.Framework.Matrix.CreateTranslation(ConvertBoxVector(box.position));
 							cards.Add(MySystem.ShapeType.Normal, transMat, color);
 						}
 						break;
@@ -2669,7 +2669,7 @@ namespace Selmetro
 							// its random seed.
 							Microsoft.Xna.Framework.Vector3 color2 = (new Utility.Hsv(((box.randomNumber + (frame << 8)) & 0xffff) / 65536.0f, 0.4f, 1.0f)).ToVector3();
 							color2 *= 1.1f + Utility.FMath.Sin((frame << 10) + (box.randomNumber >> 16)) * 0.2f;
-							Microsoft.Xna.Framework.Matrix transMat = turnMat * box.rotationMatrix * Microsoft.Xna.Framework.Matrix.CreateTranslation(ConvertBoxVector(box.position));
+							Microsoft.Xna.Framework.Matrix transMat = scalingMat * box.rotationMatrix * Microsoft.Xna.Framework.Matrix.CreateTranslation(ConvertBoxVector(box.position));
 							cards.Add(MySystem.ShapeType.Normal, transMat, color2);
 						}
 						break;
@@ -2685,7 +2685,7 @@ namespace Selmetro
 						{
 							Microsoft.Xna.Framework.Vector3 color2 = (new Utility.Hsv(((box.randomNumber + (frame << 8)) & 0xffff) / 65536.0f, 0.4f, 1.0f)).ToVector3();
 							color2 *= 1.1f + Utility.FMath.Sin((frame << 10) + (box.randomNumber >> 16)) * 0.2f;
-							Microsoft.Xna.Framework.Matrix transMat = turnMat * Microsoft.Xna.Framework.Matrix.CreateTranslation(ConvertBoxVector(box.position));
+							Microsoft.Xna.Framework.Matrix transMat = scalingMat * Microsoft.Xna.Framework.Matrix.CreateTranslation(ConvertBoxVector(box.position));
 							seal.Add(MySystem.ShapeType.Normal, transMat, color2);
 						}
 						break;
