@@ -3132,7 +3132,7 @@ namespace Selmetro
 						color = new Microsoft.Xna.Framework.Vector4(1.0f, 0.9f, 0.7f, 1.0f);
 					}
 
-					Microsoft.Xna.Framework.Matrix localTransversalMat =
+					Microsoft.Xna.Framework.Matrix billboardMat =
 						Microsoft.Xna.Framework.Matrix.CreateRotationX(Utility.FMath.PI / 2) *
 						MySystem.SceneGraph.Instance.ViewInverseRotation *
 						Microsoft.Xna.Framework.Matrix.CreateTranslation(ConvertBoxVector(goal.position));
@@ -3140,12 +3140,12 @@ namespace Selmetro
 					Microsoft.Xna.Framework.Matrix scalingMat = Microsoft.Xna.Framework.Matrix.CreateScale(boxUnit * 0.5f);
 					Microsoft.Xna.Framework.Matrix turnMat = Microsoft.Xna.Framework.Matrix.CreateRotationY(Utility.FMath.AngleToRadian(frame << 6));
 
-					Arrow.Draw(scalingMat * turnMat * localTransversalMat, color * (0.25f + goalBrightness * 0.5f), ArrowType.Marker);
+					Arrow.Draw(scalingMat * turnMat * billboardMat, color * (0.25f + goalBrightness * 0.5f), ArrowType.Marker);
 
 					scalingMat = Microsoft.Xna.Framework.Matrix.CreateScale(boxUnit * 0.25f);
 					turnMat = Microsoft.Xna.Framework.Matrix.CreateRotationY(Utility.FMath.AngleToRadian(frame << 7));
 
-					Arrow.Draw(scalingMat * turnMat * localTransversalMat, color * (0.5f + goalBrightness * 0.5f), ArrowType.Marker);
+					Arrow.Draw(scalingMat * turnMat * billboardMat, color * (0.5f + goalBrightness * 0.5f), ArrowType.Marker);
 				}
 
 				sparkManager.Draw();
