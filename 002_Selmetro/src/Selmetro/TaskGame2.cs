@@ -3194,13 +3194,13 @@ namespace Selmetro
 
 			MySystem.Text.DrawStringEdge(sb_, font, str, new Microsoft.Xna.Framework.Vector2(100, 70), col, 2.0f);
 
-			string ad = (MyGame.Instance.isJapanese ? this.dispStageCaptionJpn : this.dispStageCaptionEng);
-			ad = ad.Replace("\n", "");
-			ad = System.Text.RegularExpressions.Regex.Replace(ad, @"\s+", " ");
-			ad = "「" + ad + "」";
-			Microsoft.Xna.Framework.Vector2 t = font.MeasureString(ad);
+			string caption = (MyGame.Instance.isJapanese ? this.dispStageCaptionJpn : this.dispStageCaptionEng);
+			caption = caption.Replace("\n", "");
+			caption = System.Text.RegularExpressions.Regex.Replace(caption, @"\s+", " ");
+			caption = "「" + caption + "」";
+			Microsoft.Xna.Framework.Vector2 t = font.MeasureString(caption);
 
-			MySystem.Text.DrawStringEdge(sb_, font, ad, new Microsoft.Xna.Framework.Vector2(1800 - t.X * 2, 70), col, 2.0f);
+			MySystem.Text.DrawStringEdge(sb_, font, caption, new Microsoft.Xna.Framework.Vector2(1800 - t.X * 2, 70), col, 2.0f);
 
 			Microsoft.Xna.Framework.Color stepCol = this.player.step >= 90 ? new Microsoft.Xna.Framework.Color(208, 48, 48) : (this.player.step >= 50 ? new Microsoft.Xna.Framework.Color(240, 208, 32) : col);
 			// Counter turns orange once the step count exceeds the recorded best.
