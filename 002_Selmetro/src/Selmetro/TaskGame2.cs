@@ -3220,12 +3220,12 @@ namespace Selmetro
 			Microsoft.Xna.Framework.Graphics.SpriteFont controller = MyGame.Instance.fonts["Controller"];
 
 			Microsoft.Xna.Framework.Color wh = new Microsoft.Xna.Framework.Color(255, 255, 255);
-			float movez = isShiftActionArrows ? 2 : 0;
-			float movem = isShiftActionArrows ? 5 : 0;
-			Microsoft.Xna.Framework.Color tampa = isShiftActionArrows ? new Microsoft.Xna.Framework.Color(192, 192, 192) : col;
+			float pressX = isShiftActionArrows ? 2 : 0;
+			float pressY = isShiftActionArrows ? 5 : 0;
+			Microsoft.Xna.Framework.Color pressCol = isShiftActionArrows ? new Microsoft.Xna.Framework.Color(192, 192, 192) : col;
 
 			MySystem.Text.DrawStringEdge(sb_, controller, "'", new Microsoft.Xna.Framework.Vector2(100, 865), wh, 1.0f);
-			MySystem.Text.DrawStringEdge(sb_, controller, "'", new Microsoft.Xna.Framework.Vector2(100 + movez, 865 + movem), tampa, isShiftActionArrows ? 0.95f : 1.0f);
+			MySystem.Text.DrawStringEdge(sb_, controller, "'", new Microsoft.Xna.Framework.Vector2(100 + pressX, 865 + pressY), pressCol, isShiftActionArrows ? 0.95f : 1.0f);
 
 			Microsoft.Xna.Framework.Color[] emo = new Microsoft.Xna.Framework.Color[3];
 			{
