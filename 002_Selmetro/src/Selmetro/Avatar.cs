@@ -155,12 +155,12 @@ namespace Selmetro
         /// <summary>
         /// A random talking mouth.
         /// </summary>
-        public void ChangeMouse()
+        public void ChangeMouth()
         {
             avatarExpression.Mouth = talkingMouths[Utility.Rnd.Next(talkingMouths.Length)];
         }
 
-        public void ChangeDefaultMouse()
+        public void ChangeDefaultMouth()
         {
             avatarExpression.Mouth = expressionMouths[(int)expression];
         }

@@ -110,13 +110,13 @@ namespace Selmetro
 					// talk while text is revealed.
 					if (MyGame.Instance.naviBalloon.frame % 3 == 0)
 					{
-						MyGame.Instance.naviAvatar.ChangeMouse();
+						MyGame.Instance.naviAvatar.ChangeMouth();
 					}
 					MyGame.Instance.naviBalloon.Update();
 					if (MyGame.Instance.naviBalloon.isDispAll)
 					{
 						mode = Mode.Prompt;
-						MyGame.Instance.naviAvatar.ChangeDefaultMouse();
+						MyGame.Instance.naviAvatar.ChangeDefaultMouth();
 						break;
 					}
 					// The first press reveals the whole message; a second press in Prompt closes
@@ -126,7 +126,7 @@ namespace Selmetro
 						MySystem.Sound.Instance.PlaySeScriptSkip();
 						MyGame.Instance.naviBalloon.DispAll();
 						mode = Mode.Prompt;
-						MyGame.Instance.naviAvatar.ChangeDefaultMouse();
+						MyGame.Instance.naviAvatar.ChangeDefaultMouth();
 						break;
 					}
 					else
