@@ -113,18 +113,18 @@ namespace Selmetro
 			
 		public override void Draw()
 		{
-			float SAHRINKING = 0.13f;
+			float Fb = 0.13f;
 			
 			// A scored ball is drawn grey regardless of its colour; adding 0.1 keeps the
 			// refraction divisor nonzero when the index is zero.
-			Shape.AddBall( new ShapeBall( getGeometry() , isScored ? new Vector4( 0.5f , 0.5f , 0.5f , 1f ) : diffuseColor.ToVector4() , new Vector4( specularColor.ToVector3() , specularPower ) , new Vector4( reflectance , transmissivity , SAHRINKING , 1f / ( refractiveIndex + 0.1f ) ) , renderTargetCube , id & int.MaxValue , radius ) );
+			Shape.AddBall( new ShapeBall( getGeometry() , isScored ? new Vector4( 0.5f , 0.5f , 0.5f , 1f ) : diffuseColor.ToVector4() , new Vector4( specularColor.ToVector3() , specularPower ) , new Vector4( reflectance , transmissivity , Fb , 1f / ( refractiveIndex + 0.1f ) ) , renderTargetCube , id & int.MaxValue , radius ) );
 		}
 		
 		public Matrix getGeometry()
 		{
-			const float growing = 0.975f;
+			const float shrinking = 0.975f;
 			const float resilience = 1f;
-			return Matrix.CreateScale( growing * radius * new Vector3( 1 , resilience , 1 ) ) * orientation * Matrix.CreateTranslation(position);
+			return Matrix.CreateScale( shrinking * radius * new Vector3( 1 , resilience , 1 ) ) * orientation * Matrix.CreateTranslation(position);
 		}
 	}
 }

@@ -54,9 +54,9 @@ namespace Selmetro
 		
 		public override void Draw()
 		{
-			float SAHRINKING = 0.975f;
+			float SHRINKING = 0.975f;
 			// Drawn slightly smaller than the collision box so touching cubes show a gap.
-			Matrix m = Matrix.CreateScale( SAHRINKING * radius ) * orientation * Matrix.CreateTranslation(position);
+			Matrix m = Matrix.CreateScale( SHRINKING * radius ) * orientation * Matrix.CreateTranslation(position);
 			Shape.Get("cube").Add( MySystem.ShapeType.Normal , m , diffuseColor );
 		}
 	}
