@@ -40,15 +40,14 @@ namespace Selmetro
         {
             updateCount++;
             List<PhysicsObject> removeList = new List<PhysicsObject>();
-            int n = 0;
+            int activeCount = 0;
             foreach (PhysicsObject obj in physicsObjectList)
             {
                 obj.Update();
                 if (obj.body.IsActive)
                 {
-                    n++;
+                    activeCount++;
                 }
-                Controller ctrl = obj.controller;
                 if (obj.isRemove())
                 {
                     removeList.Add(obj);
@@ -68,7 +67,7 @@ namespace Selmetro
         {
             MySystem.SceneGraph.Instance.ClearBall();
             MySystem.SceneGraph.Instance.ClearPointLight();
-            int num = 0;
+            int pointLightNum = 0;
             foreach (PhysicsObject physicsObject in physicsObjectList)
             {
                 if (physicsObject.GetType() == typeof(Ball))
@@ -79,11 +78,11 @@ namespace Selmetro
                     MySystem.SceneGraph.Instance.AddBall(ball.position, ball.radius, ball.diffuseColor.ToVector3() * ball.transmissivity * (1.0f / 0.4f),
                         alpha,
                         ball.transmissivity);
-                    MySystem.SceneGraph.Instance.SetPointLight(num, ball.position, 1.0f, ball.diffuseColor.ToVector3() * (ball.reflectance + ball.transmissivity) * 0.3f);
-                    num++;
+                    MySystem.SceneGraph.Instance.SetPointLight(pointLightNum, ball.position, 1.0f, ball.diffuseColor.ToVector3() * (ball.reflectance + ball.transmissivity) * 0.3f);
+                    pointLightNum++;
                     // Stops after four balls, so balls beyond the fourth in list order get no
                     // scene-graph ball entry and no point light.
-                    if (num == 4)
+                    if (pointLightNum == 4)
                     {
                         break;
                     }
@@ -116,7 +115,7 @@ namespace Selmetro
                 lookAt[i] = MySystem.SceneGraph.CubeMapLookAtMatrix((CubeMapFace)i);
             }
 
-            int num = 0;
+            int ballCount = 0;
             foreach (PhysicsObject physicsObject in physicsObjectList)
             {
                 if (physicsObject.GetType() == typeof(Ball))
@@ -127,14 +126,14 @@ namespace Selmetro
                         graphicsDevice.SetRenderTarget(ball.renderTargetCube, (CubeMapFace)i);
                         // Translating by the negated ball position puts the ball at the origin, so
                         // each face looks out from the ball's centre.
-                        Matrix view = Matrix.CreateTranslation(-ball.position) * (Matrix)lookAt[i];
+                        Matrix view = Matrix.CreateTranslation(-ball.position) * lookAt[i];
                         MySystem.SceneGraph.Instance.SetCamera(view, proj);
                         // Set before each scene draw so the ball whose cube map is being filled is
                         // left out of its own reflection.
                         ShapeBall.except_id = ball.id;
                         scene.Draw(false);
                     }
-                    num++;
+                    ballCount++;
                 }
             }
 
