@@ -61,8 +61,6 @@ namespace Selmetro
 
         public void SetBall()
         {
-            ShapeBall shapeBall = this.shapeBall;
-
             shapeBall.diffuse = diffuse;
             shapeBall.specular = new Vector4(1, 1, 1, 40);
             float refractiveIndex = 1.77f;
@@ -107,7 +105,7 @@ namespace Selmetro
             SceneGraph.Instance.PointLightEnable = false;
 
             GraphicsDevice gd = MyGame.Instance.GraphicsDevice;
-            Viewport bV = gd.Viewport;
+            Viewport viewport = gd.Viewport;
 
             Matrix projection = SceneGraph.CubeMapProjection(Scene.zNear, Scene.zFar);
             Matrix[] lookAt = new Matrix[6];
@@ -142,7 +140,7 @@ namespace Selmetro
             }
 
             gd.SetRenderTarget(null);
-            gd.Viewport = bV;
+            gd.Viewport = viewport;
             SceneGraph.Instance.PointLightEnable = true;
         }
     }
