@@ -74,7 +74,7 @@ namespace Selmetro
         public static void Draw(ICollection<ShapeBall> balls, bool isHigh)
         {
             //あたり判定
-            bool[] bools = new bool[balls.Count];
+            bool[] visible = new bool[balls.Count];
             {
                 int count = 0;
                 foreach (var ball in balls)
@@ -85,7 +85,7 @@ namespace Selmetro
                         {
                             // Visibility is kept as one flag per ball; the second loop must go
                             // over the same collection in the same order.
-                            bools[count] = true;
+                            visible[count] = true;
                         }
                     }
                     count++;
@@ -93,7 +93,7 @@ namespace Selmetro
             }
 
             // Returns before any render state or effect is changed when no ball is visible.
-            if (Array.IndexOf(bools, true) < 0)
+            if (Array.IndexOf(visible, true) < 0)
                 return;
 
             GraphicsDevice device = MyGame.Instance.GraphicsDevice;
@@ -119,7 +119,7 @@ namespace Selmetro
                 int count = 0;
                 foreach (ShapeBall ball in balls)
                 {
-                    if (bools[count])
+                    if (visible[count])
                     {
                         effect.Parameters["World"].SetValue(ball.geometry);
                         effect.Parameters["MaterialAmbientColor"].SetValue(new Vector4(0.2f, 0.2f, 0.2f, 1f));
