@@ -69,8 +69,7 @@ namespace Selmetro
 			try
 			{
 				System.Xml.Serialization.XmlSerializer seri = new System.Xml.Serialization.XmlSerializer(typeof(GameInfo));
-				GameInfo result = (GameInfo)seri.Deserialize(stream);
-				return result;
+				return (GameInfo)seri.Deserialize(stream);
 			}
 			catch (Exception)
 			{

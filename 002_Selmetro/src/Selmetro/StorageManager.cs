@@ -162,7 +162,7 @@ namespace Selmetro
 								
 								// A snapshot of the last written data lets the next auto save
 								// detect unchanged data.
-								lastTargetData = (GameInfo)targetData.Clone();
+								lastTargetData = targetData.Clone();
 							}
 							break;
 						case "load":
@@ -178,7 +178,7 @@ namespace Selmetro
 								
 								storageResult = StorageResult.Succeeded;
 								
-								lastTargetData = (GameInfo)targetData.Clone();
+								lastTargetData = targetData.Clone();
 							}
 							else
 							{
