@@ -25,23 +25,23 @@ namespace Selmetro
         {
             // Unit plate in the XZ plane from -1 to 1, written as a 2x2 grid so a triangle strip
             // of 4 vertices covers it with two triangles.
-            VertexPositionTexture[] array = new VertexPositionTexture[4];
+            VertexPositionTexture[] plateVertices = new VertexPositionTexture[4];
             for (int j = 0; j < 2; j++)
             {
                 for (int i = 0; i < 2; i++)
                 {
-                    array[j * 2 + i].Position = new Vector3(i * 2 - 1, 0, j * 2 - 1);
-                    array[j * 2 + i].TextureCoordinate = new Vector2(i, j);
+                    plateVertices[j * 2 + i].Position = new Vector3(i * 2 - 1, 0, j * 2 - 1);
+                    plateVertices[j * 2 + i].TextureCoordinate = new Vector2(i, j);
                 }
             }
 
-            vertexBufferPlate = new VertexBuffer(graphicsDevice, typeof(VertexPositionTexture), array.Length, BufferUsage.WriteOnly);
-            vertexBufferPlate.SetData(array);
+            vertexBufferPlate = new VertexBuffer(graphicsDevice, typeof(VertexPositionTexture), plateVertices.Length, BufferUsage.WriteOnly);
+            vertexBufferPlate.SetData(plateVertices);
 
             // Each arc is 8 segments, so 9 vertex pairs, 18 vertices and a 16-triangle strip;
             // texture V runs 0 to 1 along the bend.
             int div = 8;
-            VertexPositionTexture[] array2 = new VertexPositionTexture[2 * (div + 1)];
+            VertexPositionTexture[] quarterArcVertices = new VertexPositionTexture[2 * (div + 1)];
             for (int j = 0; j <= div; j++)
             {
                 float rot = (float)j / div;
@@ -52,16 +52,16 @@ namespace Selmetro
                     // The rotation turns the edge from height 1 down through a quarter turn about
                     // X, and the offset moves the pivot so the arc starts at the origin and ends
                     // at (y -1, z -1).
-                    array2[j * 2 + i].Position = Vector3.Transform(position, mat) + new Vector3(0, -1, -1);
-                    array2[j * 2 + i].TextureCoordinate = new Vector2(i, rot);
+                    quarterArcVertices[j * 2 + i].Position = Vector3.Transform(position, mat) + new Vector3(0, -1, -1);
+                    quarterArcVertices[j * 2 + i].TextureCoordinate = new Vector2(i, rot);
                 }
             }
 
-            vertexBufferQuarterArc = new VertexBuffer(graphicsDevice, typeof(VertexPositionTexture), array2.Length, BufferUsage.WriteOnly);
-            vertexBufferQuarterArc.SetData(array2);
+            vertexBufferQuarterArc = new VertexBuffer(graphicsDevice, typeof(VertexPositionTexture), quarterArcVertices.Length, BufferUsage.WriteOnly);
+            vertexBufferQuarterArc.SetData(quarterArcVertices);
 
             div = 8;
-            VertexPositionTexture[] array3 = new VertexPositionTexture[2 * (div + 1)];
+            VertexPositionTexture[] halfArcVertices = new VertexPositionTexture[2 * (div + 1)];
             for (int j = 0; j <= div; j++)
             {
                 float rot = (float)j / div;
@@ -71,13 +71,13 @@ namespace Selmetro
                     // Starting at z -1 as well as y 1 sweeps a wider quarter circle than the bend
                     // arc, which gives the jump shape.
                     Vector3 position = new Vector3(i * 2 - 1, 1, -1);
-                    array3[j * 2 + i].Position = Vector3.Transform(position, mat) + new Vector3(0, -1, 0);
-                    array3[j * 2 + i].TextureCoordinate = new Vector2(i, rot);
+                    halfArcVertices[j * 2 + i].Position = Vector3.Transform(position, mat) + new Vector3(0, -1, 0);
+                    halfArcVertices[j * 2 + i].TextureCoordinate = new Vector2(i, rot);
                 }
             }
 
-            vertexBufferHalfArc = new VertexBuffer(graphicsDevice, typeof(VertexPositionTexture), array3.Length, BufferUsage.WriteOnly);
-            vertexBufferHalfArc.SetData(array3);
+            vertexBufferHalfArc = new VertexBuffer(graphicsDevice, typeof(VertexPositionTexture), halfArcVertices.Length, BufferUsage.WriteOnly);
+            vertexBufferHalfArc.SetData(halfArcVertices);
 
             // These loads go through the game's own content manager, not the content parameter.
             textureArrow = MyGame.Instance.Content.Load<Texture2D>("texture\\arrow");
