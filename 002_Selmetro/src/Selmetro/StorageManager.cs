@@ -82,15 +82,15 @@ namespace Selmetro
 					// same file ?
 					if ( new_ms.Length == last_ms.Length )
 					{
-						byte[] ary1 = new_ms.ToArray();
-						byte[] ary2 = last_ms.ToArray();
+						byte[] newBytes = new_ms.ToArray();
+						byte[] lastBytes = last_ms.ToArray();
 						int i;
-						for ( i = 0 ; i < ary1.Length ; i++ )
+						for ( i = 0 ; i < newBytes.Length ; i++ )
 						{
-							if ( ary1[i] != ary2[i] ) break;
+							if ( newBytes[i] != lastBytes[i] ) break;
 						}
 						
-						if ( i == ary1.Length )
+						if ( i == newBytes.Length )
 						{
 							// don't save
 							StorageBusy = false;
