@@ -46,7 +46,7 @@ namespace MySystem
         {
             CurrentTask.Draw();
         }
-        public static void preDdraw()
+        public static void preDraw()
         {
             CurrentTask.PreDraw();
         }
