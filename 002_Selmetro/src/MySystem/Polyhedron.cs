@@ -1133,7 +1133,7 @@ namespace MySystem
                     Matrix.CreateTranslation(
                         0,
                         0,
-                        0.4f + 0.2f * (float)i / 64);
+                        0.4f + 0.2f * i / 64);
                 r0 = Polyhedron.Cut(r0, m);
             }
 
@@ -1671,7 +1671,7 @@ namespace MySystem
             {
                 for (int i = 0; i < 2; i++)
                 {
-                    Vector3 v; v = new Vector3();
+                    Vector3 v = new Vector3();
                     float r = i == 0 ? 1 : ir;
                     v.X = (float)(System.Math.Cos(System.Math.PI / n) * r);
                     v.Y = j - 0.5f;
@@ -1924,8 +1924,7 @@ namespace MySystem
 
         public static Polyhedron CreateRegularPolyhedron(int n)
         {
-            int _n = n;
-            switch (_n)
+            switch (n)
             {
                 // Any unlisted n, including 4, falls through to the tetrahedron.
                 default: return new Polyhedron(tetrahedron_vertex, tetrahedron_poly);
