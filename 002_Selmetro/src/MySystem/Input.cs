@@ -98,7 +98,7 @@ namespace MySystem
                     }
                     else
                     {
-                        autoRepeatFrame[bi][(int)p] = 0;
+                        autoRepeatFrame[bi][p] = 0;
                     }
                 }
             }
