@@ -62,7 +62,7 @@ namespace MySystem
         public static readonly Input Instance = new Input();
         public Input() { }
 
-        public ChangePlayerPadIndex OnChangePlayerPadindex;
+        public ChangePlayerPadIndex OnChangePlayerPadIndex;
 
         // 初期化
         public void Initialize()
@@ -124,8 +124,8 @@ namespace MySystem
             }
              
             // 変更通知
-            if (oldPlayer != playerPadIndex && OnChangePlayerPadindex != null)
-                OnChangePlayerPadindex();
+            if (oldPlayer != playerPadIndex && OnChangePlayerPadIndex != null)
+                OnChangePlayerPadIndex();
         }
         // --------------- ---------------
         // ボタンの押しているか

@@ -114,7 +114,7 @@ namespace Selmetro
 				this.avatar.enableFootstepSE = true;
 
 				// Hooks global callbacks. Dispose clears both.
-				MySystem.Input.Instance.OnChangePlayerPadindex = ChangePlayerPadIndex;
+				MySystem.Input.Instance.OnChangePlayerPadIndex = ChangePlayerPadIndex;
 				Selmetro.MyGame.Instance.OnChangeSignedInAvatar = ChangeSignedInAvatar;
 			}
 
@@ -179,7 +179,7 @@ namespace Selmetro
 
 			public void Dispose()
 			{
-				MySystem.Input.Instance.OnChangePlayerPadindex = null;
+				MySystem.Input.Instance.OnChangePlayerPadIndex = null;
 				Selmetro.MyGame.Instance.OnChangeSignedInAvatar = null;
 				this.avatar.Dispose();
 			}
