@@ -399,7 +399,7 @@ namespace MySystem
             effect.Parameters["DirLightVector"].SetValue(SceneGraph.Instance.DirLightVector);
             effect.Parameters["DirLightColor"].SetValue(SceneGraph.Instance.DirLightColor);
             effect.Parameters["CameraPosition"].SetValue(SceneGraph.Instance.CameraPosition);
-            effect.Parameters["ViewProjection"].SetValue(SceneGraph.Instance.ViewPreojection);
+            effect.Parameters["ViewProjection"].SetValue(SceneGraph.Instance.ViewProjection);
             effect.Parameters["View"].SetValue(SceneGraph.Instance.View);
             effect.Parameters["PointLightPosition"].SetValue(SceneGraph.Instance.PointLightPosition);
             effect.Parameters["PointLightColor"].SetValue(SceneGraph.Instance.PointLightColor);

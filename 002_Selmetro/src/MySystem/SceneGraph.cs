@@ -90,11 +90,11 @@ namespace MySystem
     {
       get { return projection; }
     }
-    public Matrix ViewPreojection
+    public Matrix ViewProjection
     {
       get { return viewProjection; }
     }
-    public Matrix ViewPreojectionInverse
+    public Matrix ViewProjectionInverse
     {
       get { return viewProjectionInverse; }
     }

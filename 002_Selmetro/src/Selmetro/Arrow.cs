@@ -117,7 +117,7 @@ namespace Selmetro
                 tex = textureMarker;
             effect.Parameters["ColorTexture"].SetValue(tex);
 
-            effect.Parameters["ViewProjection"].SetValue(SceneGraph.Instance.ViewPreojection);
+            effect.Parameters["ViewProjection"].SetValue(SceneGraph.Instance.ViewProjection);
             // Markers use the DrawSpark pass, which also needs separate View and Projection; every
             // other type uses DrawTex.
             if (arrowType == ArrowType.Marker)
@@ -148,7 +148,7 @@ namespace Selmetro
             device.SetVertexBuffer(vb);
 
             effect.Parameters["ColorTexture"].SetValue(textureMarker);
-            effect.Parameters["ViewProjection"].SetValue(SceneGraph.Instance.ViewPreojection);
+            effect.Parameters["ViewProjection"].SetValue(SceneGraph.Instance.ViewProjection);
             effect.CurrentTechnique = effect.Techniques["RenderBall"];
             effect.Parameters["View"].SetValue(SceneGraph.Instance.View);
             effect.Parameters["Projection"].SetValue(SceneGraph.Instance.Projection);

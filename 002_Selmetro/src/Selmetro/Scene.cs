@@ -133,7 +133,7 @@ namespace Selmetro
             device.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, fogColor, 1, 0);
 
             effect.CurrentTechnique = effect.Techniques["RenderBall"];
-            effect.Parameters["ViewProjection"].SetValue(sg.ViewPreojection);
+            effect.Parameters["ViewProjection"].SetValue(sg.ViewProjection);
             effect.Parameters["CameraPosition"].SetValue(sg.CameraPosition);
             effect.Parameters["AmbientColor"].SetValue(sg.AmbientColor);
             effect.Parameters["DirLightVector"].SetValue(sg.DirLightVector);

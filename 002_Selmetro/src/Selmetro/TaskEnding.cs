@@ -337,7 +337,7 @@ namespace Selmetro {
                 return;
             }
             effect.CurrentTechnique = effect.Techniques["RenderPaper"];
-            effect.Parameters["ViewProjection"].SetValue(SceneGraph.Instance.ViewPreojection);
+            effect.Parameters["ViewProjection"].SetValue(SceneGraph.Instance.ViewProjection);
             effect.CurrentTechnique.Passes["DrawPaper"].Apply();
             RenderStateManager.SetRenderState(MyRenderState.PaperCondition);
             MyGame.Instance.GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleList, papers_vt, 0, papers.Count * 2);
