@@ -56,10 +56,10 @@ namespace MySystem
             instanceIndexBuffer.SetData(instanceIndex);
         }
         //シェープを作成します。
-        public EdgeShape(Polyhedron polyhedron, CoodinateInfo coodinateInfo)
+        public EdgeShape(Polyhedron polyhedron, CoordinateInfo coordinateInfo)
         {
             // Polyhedronからシェープ描画用の頂点配列を作成します。
-            VertexDecl[] vertexDecls = CreateVertexDecl(polyhedron, coodinateInfo);
+            VertexDecl[] vertexDecls = CreateVertexDecl(polyhedron, coordinateInfo);
 
             // 頂点バッファを作り、頂点配列をバッファに埋めます。
             vb = new VertexBuffer(device, typeof(VertexDecl), vertexDecls.Length, BufferUsage.WriteOnly);
@@ -127,8 +127,8 @@ namespace MySystem
         //Polyhedronから頂点配列を作る。
         public static VertexDecl[] CreateVertexDecl(Polyhedron polyhedron)
         {
-            // Uses a default CoodinateInfo, so UVs come from its default type and transforms.
-            return CreateVertexDecl(polyhedron, new CoodinateInfo());
+            // Uses a default CoordinateInfo, so UVs come from its default type and transforms.
+            return CreateVertexDecl(polyhedron, new CoordinateInfo());
         }
 
         /// <summary>
@@ -136,7 +136,7 @@ namespace MySystem
         /// the whole triangle, its neighbouring vertices and the normals of adjacent faces, which
         /// the effect needs to bevel edges per vertex.
         /// </summary>
-        public static VertexDecl[] CreateVertexDecl(Polyhedron polyhedron, CoodinateInfo coodinateInfo)
+        public static VertexDecl[] CreateVertexDecl(Polyhedron polyhedron, CoordinateInfo coordinateInfo)
         {
 
             //Polyhedronを頂点配列に変換
@@ -176,13 +176,13 @@ namespace MySystem
                     vd2.Position = new Vector4(polyhedron.vertex_list[g_index], 0f);
                     vd3.Position = new Vector4(polyhedron.vertex_list[h_index], 0f);
                     //テクスチャ座標計算
-                    Vector3 v = Vector3.Transform(polyhedron.vertex_list[p_index], coodinateInfo.transformUV);
-                    Vector3 vd2v = Vector3.Transform(polyhedron.vertex_list[g_index], coodinateInfo.transformUV);
-                    Vector3 vd3v = Vector3.Transform(polyhedron.vertex_list[h_index], coodinateInfo.transformUV);
+                    Vector3 v = Vector3.Transform(polyhedron.vertex_list[p_index], coordinateInfo.transformUV);
+                    Vector3 vd2v = Vector3.Transform(polyhedron.vertex_list[g_index], coordinateInfo.transformUV);
+                    Vector3 vd3v = Vector3.Transform(polyhedron.vertex_list[h_index], coordinateInfo.transformUV);
                     //座標タイプ
-                    switch (coodinateInfo.type)
+                    switch (coordinateInfo.type)
                     {
-                        case CoodinateType.Cube:
+                        case CoordinateType.Cube:
                             {
                                 // Face normal picks the side: 0 +X, 1 -X, 2 +Y, 3 -Y, 4 +Z, 5 -Z.
                                 // The cases flip axes so each side's texture reads the right way
@@ -225,22 +225,22 @@ namespace MySystem
                             break;
                         // Ortho types ignore the normal and project every face along one axis, so
                         // faces parallel to that axis get stretched UVs.
-                        case CoodinateType.OrthoX:
+                        case CoordinateType.OrthoX:
                             vd1.UV = new Vector2(-v.Z, -v.Y);
                             vd2.UV = new Vector2(-vd2v.Z, -vd2v.Y);
                             vd3.UV = new Vector2(-vd3v.Z, -vd3v.Y);
                             break;
-                        case CoodinateType.OrthoY:
+                        case CoordinateType.OrthoY:
                             vd1.UV = new Vector2(v.X, v.Z);
                             vd2.UV = new Vector2(vd2v.X, vd2v.Z);
                             vd3.UV = new Vector2(vd3v.X, vd3v.Z);
                             break;
-                        case CoodinateType.OrthoZ:
+                        case CoordinateType.OrthoZ:
                             vd1.UV = new Vector2(v.X, -v.Y);
                             vd2.UV = new Vector2(vd2v.X, -vd2v.Y);
                             vd3.UV = new Vector2(vd3v.X, -vd3v.Y);
                             break;
-                        case CoodinateType.Dice:
+                        case CoordinateType.Dice:
                             {
                                 // Dice lays the six sides out as a 3 by 2 atlas, a third wide and
                                 // a half high each. Example for +X at Z=0, Y=0: U = 1/3 + 2/3 = 1,
@@ -284,9 +284,9 @@ namespace MySystem
                     }
                     // Applied after every coordinate type, including Ortho, so a final atlas
                     // offset or rotation goes here.
-                    vd1.UV = Vector2.Transform(vd1.UV, coodinateInfo.postTransformUV);
-                    vd2.UV = Vector2.Transform(vd2.UV, coodinateInfo.postTransformUV);
-                    vd3.UV = Vector2.Transform(vd3.UV, coodinateInfo.postTransformUV);
+                    vd1.UV = Vector2.Transform(vd1.UV, coordinateInfo.postTransformUV);
+                    vd2.UV = Vector2.Transform(vd2.UV, coordinateInfo.postTransformUV);
+                    vd3.UV = Vector2.Transform(vd3.UV, coordinateInfo.postTransformUV);
                     //エッジ描画用インデックスを求める
                     int sp_index = h_index;
                     int sq_index = polyIndexList[(j + 2) % polyhedron.polygon_list[i].Count];

@@ -134,22 +134,22 @@ namespace MySystem {
 
         public ShapeOne(Polyhedron p)
         {
-            shape = new EdgeShape(p, new CoodinateInfo());
+            shape = new EdgeShape(p, new CoordinateInfo());
         }
-        public ShapeOne(Polyhedron p, Texture2D texture, CoodinateInfo coodinateInfo)
+        public ShapeOne(Polyhedron p, Texture2D texture, CoordinateInfo coordinateInfo)
         {
-            shape = new EdgeShape(p, coodinateInfo);
+            shape = new EdgeShape(p, coordinateInfo);
 
             this.texture = texture;
         }
         public ShapeOne(Polyhedron p, float bevelWidth)
         {
-            shape = new EdgeShape(p, new CoodinateInfo());
+            shape = new EdgeShape(p, new CoordinateInfo());
             base.BevelWidth = bevelWidth;
         }
-        public ShapeOne(Polyhedron p, Texture2D texture, CoodinateInfo coodinateInfo, float bevelWidth)
+        public ShapeOne(Polyhedron p, Texture2D texture, CoordinateInfo coordinateInfo, float bevelWidth)
         {
-            shape = new EdgeShape(p, coodinateInfo);
+            shape = new EdgeShape(p, coordinateInfo);
 
             this.texture = texture;
             base.BevelWidth = bevelWidth;
@@ -250,27 +250,27 @@ namespace MySystem {
     // --------------- ---------------
     // テクスチャの貼りかた
     // --------------- ---------------
-    public class CoodinateInfo
+    public class CoordinateInfo
     {
-        public CoodinateType type;
+        public CoordinateType type;
         public Matrix transformUV;
         public Matrix postTransformUV;
         /// <summary>
         /// Defaults to cube mapping with identity UV transforms.
         /// </summary>
-        public CoodinateInfo()
+        public CoordinateInfo()
         {
-            type = CoodinateType.Cube;
+            type = CoordinateType.Cube;
             transformUV = Matrix.Identity;
             postTransformUV = Matrix.Identity;
         }
-        public CoodinateInfo(CoodinateType type, Matrix transformUV)
+        public CoordinateInfo(CoordinateType type, Matrix transformUV)
         {
             this.type = type;
             this.transformUV = transformUV;
             postTransformUV = Matrix.Identity;
         }
-        public CoodinateInfo(CoodinateType type, Matrix transformUV, Matrix postTransformUV)
+        public CoordinateInfo(CoordinateType type, Matrix transformUV, Matrix postTransformUV)
         {
             this.type = type;
             this.transformUV = transformUV;

@@ -84,56 +84,56 @@ namespace Selmetro
 			// texture gives aspect 0.5, so X scale is 10 and Y and Z are 20.
 			float aspect = (float)tex.Height / tex.Width;
 			float factor = 20f;
-			Add("cubeLogo", new ShapeOne(Polyhedron.CreateRegularPolyhedron(6).Scale(FMath.Sqrt(3f)), tex, new CoodinateInfo(CoodinateType.OrthoY, Matrix.CreateScale(aspect * factor, factor, factor) * Matrix.CreateTranslation(0.5f, 0.5f, 0.5f)), 0.03f));
+			Add("cubeLogo", new ShapeOne(Polyhedron.CreateRegularPolyhedron(6).Scale(FMath.Sqrt(3f)), tex, new CoordinateInfo(CoordinateType.OrthoY, Matrix.CreateScale(aspect * factor, factor, factor) * Matrix.CreateTranslation(0.5f, 0.5f, 0.5f)), 0.03f));
 			for (int i = 0; i < 4; i++)
 			{
 				Texture2D tex2 = MyGame.Instance.Content.Load<Texture2D>("texture\\cube" + i.ToString());
-				Add("cube" + i.ToString(), new ShapeOne(Polyhedron.CreateRegularPolyhedron(6).Scale(FMath.Sqrt(3f)), tex2, new CoodinateInfo(CoodinateType.Cube, Matrix.CreateScale(0.5f) * Matrix.CreateTranslation(0.5f, 0.5f, 0.5f)), 0.03f));
+				Add("cube" + i.ToString(), new ShapeOne(Polyhedron.CreateRegularPolyhedron(6).Scale(FMath.Sqrt(3f)), tex2, new CoordinateInfo(CoordinateType.Cube, Matrix.CreateScale(0.5f) * Matrix.CreateTranslation(0.5f, 0.5f, 0.5f)), 0.03f));
 			}
 			for (int i = 0; i < 4; i++)
 			{
 				Texture2D tex2 = MyGame.Instance.Content.Load<Texture2D>("texture\\seal" + i.ToString());
-				Add("seal" + i.ToString(), new ShapeOne(Polyhedron.CreateRegularPolyhedron(6).Scale(FMath.Sqrt(3f)), tex2, new CoodinateInfo(CoodinateType.Cube, Matrix.CreateScale(0.5f) * Matrix.CreateTranslation(0.5f, 0.5f, 0.5f)), 0.03f));
+				Add("seal" + i.ToString(), new ShapeOne(Polyhedron.CreateRegularPolyhedron(6).Scale(FMath.Sqrt(3f)), tex2, new CoordinateInfo(CoordinateType.Cube, Matrix.CreateScale(0.5f) * Matrix.CreateTranslation(0.5f, 0.5f, 0.5f)), 0.03f));
 			}
 			{
 				Texture2D tex2 = MyGame.Instance.Content.Load<Texture2D>("texture\\rubik");
-				Add("rubik", new ShapeOne(Polyhedron.CreateRegularPolyhedron(6).Scale(FMath.Sqrt(3f)), tex2, new CoodinateInfo(CoodinateType.Dice, Matrix.CreateScale(0.495f) * Matrix.CreateTranslation(0.5f, 0.5f, 0.5f)), 0.03f));
+				Add("rubik", new ShapeOne(Polyhedron.CreateRegularPolyhedron(6).Scale(FMath.Sqrt(3f)), tex2, new CoordinateInfo(CoordinateType.Dice, Matrix.CreateScale(0.495f) * Matrix.CreateTranslation(0.5f, 0.5f, 0.5f)), 0.03f));
 			}
 
 			{
 				Texture2D tex2 = MyGame.Instance.Content.Load<Texture2D>("texture\\cards");
-				Add("cards", new ShapeOne(Polyhedron.CreateRegularPolyhedron(6).Scale(FMath.Sqrt(3f)), tex2, new CoodinateInfo(CoodinateType.Dice, Matrix.CreateScale(0.495f) * Matrix.CreateTranslation(0.5f, 0.5f, 0.5f)), 0.03f));
+				Add("cards", new ShapeOne(Polyhedron.CreateRegularPolyhedron(6).Scale(FMath.Sqrt(3f)), tex2, new CoordinateInfo(CoordinateType.Dice, Matrix.CreateScale(0.495f) * Matrix.CreateTranslation(0.5f, 0.5f, 0.5f)), 0.03f));
 			}
 
 			{
 				Texture2D tex2 = MyGame.Instance.Content.Load<Texture2D>("texture\\cardsWB");
-				Add("cardsWB", new ShapeOne(Polyhedron.CreateRegularPolyhedron(6).Scale(FMath.Sqrt(3f)), tex2, new CoodinateInfo(CoodinateType.Dice, Matrix.CreateScale(0.495f) * Matrix.CreateTranslation(0.5f, 0.5f, 0.5f)), 0.03f));
+				Add("cardsWB", new ShapeOne(Polyhedron.CreateRegularPolyhedron(6).Scale(FMath.Sqrt(3f)), tex2, new CoordinateInfo(CoordinateType.Dice, Matrix.CreateScale(0.495f) * Matrix.CreateTranslation(0.5f, 0.5f, 0.5f)), 0.03f));
 			}
 			for (int i = 0; i < 6; i++)
 			{
 				Texture2D tex2 = MyGame.Instance.Content.Load<Texture2D>("texture\\dots" + i.ToString());
 				// Dots textures are mapped with a 22.5 degree Z rotation, half the 45 degrees used
 				// by the check and tile patterns.
-				Add("dots" + i.ToString(), new ShapeOne(Polyhedron.CreateRegularPolyhedron(6).Scale(FMath.Sqrt(3f)), tex2, new CoodinateInfo(CoodinateType.Cube, Matrix.CreateScale(1f) * Matrix.CreateTranslation(0.5f, 0.5f, 0.5f), Matrix.CreateRotationZ(45f * FMath.PI / 180f / 2f)), 0.03f));
+				Add("dots" + i.ToString(), new ShapeOne(Polyhedron.CreateRegularPolyhedron(6).Scale(FMath.Sqrt(3f)), tex2, new CoordinateInfo(CoordinateType.Cube, Matrix.CreateScale(1f) * Matrix.CreateTranslation(0.5f, 0.5f, 0.5f), Matrix.CreateRotationZ(45f * FMath.PI / 180f / 2f)), 0.03f));
 			}
 			for (int i = 0; i < 5; i++)
 			{
 				Texture2D tex2 = MyGame.Instance.Content.Load<Texture2D>("texture\\check" + i.ToString());
 				// 2.82844 is about 2*sqrt(2) and 0.70711 for tiles is about 1/sqrt(2); together
 				// with the 45 degree turn they set how many pattern repeats fit on a face.
-				Add("check" + i.ToString(), new ShapeOne(Polyhedron.CreateRegularPolyhedron(6).Scale(FMath.Sqrt(3f)), tex2, new CoodinateInfo(CoodinateType.Cube, Matrix.CreateScale(2.82844f) * Matrix.CreateTranslation(0.5f, 0.5f, 0.5f), Matrix.CreateRotationZ(45f * FMath.PI / 180f)), 0.03f));
+				Add("check" + i.ToString(), new ShapeOne(Polyhedron.CreateRegularPolyhedron(6).Scale(FMath.Sqrt(3f)), tex2, new CoordinateInfo(CoordinateType.Cube, Matrix.CreateScale(2.82844f) * Matrix.CreateTranslation(0.5f, 0.5f, 0.5f), Matrix.CreateRotationZ(45f * FMath.PI / 180f)), 0.03f));
 			}
 			for (int i = 0; i < 3; i++)
 			{
 				Texture2D tex2 = MyGame.Instance.Content.Load<Texture2D>("texture\\tile" + i.ToString());
-				Add("tile" + i.ToString(), new ShapeOne(Polyhedron.CreateRegularPolyhedron(6).Scale(FMath.Sqrt(3f)), tex2, new CoodinateInfo(CoodinateType.Cube, Matrix.CreateScale(0.70711f) * Matrix.CreateTranslation(0.5f, 0.5f, 0.5f), Matrix.CreateRotationZ(45f * FMath.PI / 180f)), 0.03f));
+				Add("tile" + i.ToString(), new ShapeOne(Polyhedron.CreateRegularPolyhedron(6).Scale(FMath.Sqrt(3f)), tex2, new CoordinateInfo(CoordinateType.Cube, Matrix.CreateScale(0.70711f) * Matrix.CreateTranslation(0.5f, 0.5f, 0.5f), Matrix.CreateRotationZ(45f * FMath.PI / 180f)), 0.03f));
 			}
 			for (int i = 1; i <= 2; i++)
 			{
 				// The "d2" format pads to two digits, so the keys and texture names are dice01 and
 				// dice02, not dice1.
 				Texture2D tex2 = MyGame.Instance.Content.Load<Texture2D>("texture\\dice" + i.ToString("d2"));
-				Add("dice" + i.ToString("d2"), new ShapeOne(Polyhedron.CreateRegularPolyhedron(6).Scale(FMath.Sqrt(3f)), tex2, new CoodinateInfo(CoodinateType.Dice, Matrix.CreateScale(0.5f) * Matrix.CreateTranslation(0.5f, 0.5f, 0.5f)), 0.03f));
+				Add("dice" + i.ToString("d2"), new ShapeOne(Polyhedron.CreateRegularPolyhedron(6).Scale(FMath.Sqrt(3f)), tex2, new CoordinateInfo(CoordinateType.Dice, Matrix.CreateScale(0.5f) * Matrix.CreateTranslation(0.5f, 0.5f, 0.5f)), 0.03f));
 			}
 		}
 

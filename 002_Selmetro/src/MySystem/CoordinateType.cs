@@ -3,7 +3,7 @@ namespace MySystem
 	/// <summary>
 	/// Mapping modes for coordinates.
 	/// </summary>
-	public enum CoodinateType
+	public enum CoordinateType
 	{
 		Cube,
 		OrthoX,
