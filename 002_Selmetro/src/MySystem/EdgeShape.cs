@@ -65,14 +65,14 @@ namespace MySystem
             vb = new VertexBuffer(device, typeof(VertexDecl), vertexDecls.Length, BufferUsage.WriteOnly);
             vb.SetData<VertexDecl>(vertexDecls);
             // インデックス バッファを作ります。
-            ushort[] indeces = new ushort[MaxInstanceCount * vertexDecls.Length];
-            for (int i = 0; i < indeces.Length; i++)
+            ushort[] indices = new ushort[MaxInstanceCount * vertexDecls.Length];
+            for (int i = 0; i < indices.Length; i++)
             {
-                indeces[i] = (ushort)i;
+                indices[i] = (ushort)i;
             }
             // The buffer is declared as 16-bit and filled from ushort values.
-            ib = new IndexBuffer(device, IndexElementSize.SixteenBits, indeces.Length, BufferUsage.WriteOnly);
-            ib.SetData<ushort>(indeces);
+            ib = new IndexBuffer(device, IndexElementSize.SixteenBits, indices.Length, BufferUsage.WriteOnly);
+            ib.SetData<ushort>(indices);
         }
         //Polyhedron群からシェープを作成します。
         public EdgeShape(Polyhedron[] polyhedrons)
@@ -116,13 +116,13 @@ namespace MySystem
             vb = new VertexBuffer(device, typeof(VertexDecl), vertexDeclList.Count, BufferUsage.WriteOnly);
             vb.SetData<VertexDecl>(vertexDeclList.ToArray());
             // インデックス バッファを作ります。
-            ushort[] indeces = new ushort[MaxInstanceCount * MaxVertexCount];
-            for (int i = 0; i < indeces.Length; i++)
+            ushort[] indices = new ushort[MaxInstanceCount * MaxVertexCount];
+            for (int i = 0; i < indices.Length; i++)
             {
-                indeces[i] = (ushort)i;
+                indices[i] = (ushort)i;
             }
             ib = new IndexBuffer(device, IndexElementSize.SixteenBits, MaxInstanceCount * MaxVertexCount, BufferUsage.WriteOnly);
-            ib.SetData<ushort>(indeces);
+            ib.SetData<ushort>(indices);
         }
         //Polyhedronから頂点配列を作る。
         public static VertexDecl[] CreateVertexDecl(Polyhedron polyhedron)
