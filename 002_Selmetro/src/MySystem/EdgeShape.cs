@@ -155,7 +155,7 @@ namespace MySystem
                 totalPolygonVertexCount += ((polyhedron.polygon_list[i].Count - 2) * 3);
             }
             //配列をつくる。
-            VertexDecl[] temp = new VertexDecl[totalPolygonVertexCount];
+            VertexDecl[] vertexDecls = new VertexDecl[totalPolygonVertexCount];
             //ポリゴンを分割して配列生成する
             int vertexArrayCounter = 0;
             for (int i = 0; i < polyhedron.polygon_list.Count; i++)
@@ -349,12 +349,12 @@ namespace MySystem
                     vd2.tv = new Microsoft.Xna.Framework.Graphics.PackedVector.HalfVector4(1f, shinshin, shinsin, 0f);
                     vd3.tv = new Microsoft.Xna.Framework.Graphics.PackedVector.HalfVector4(2f, shinshin, shinsin, 0f);
                     //頂点配列に入れる
-                    temp[vertexArrayCounter++] = vd1;
-                    temp[vertexArrayCounter++] = vd2;
-                    temp[vertexArrayCounter++] = vd3;
+                    vertexDecls[vertexArrayCounter++] = vd1;
+                    vertexDecls[vertexArrayCounter++] = vd2;
+                    vertexDecls[vertexArrayCounter++] = vd3;
                 }
             }
-            return temp;
+            return vertexDecls;
         }
 
         public void Dispose()
@@ -452,7 +452,7 @@ namespace MySystem
             SetupEffect(texture, bevel_width, vertex_count);
             // Unfilled tail entries in the last batch are still uploaded, but only cnt instances
             // are drawn.
-            Matrix[] temp = new Matrix[MaxInstanceCount];
+            Matrix[] worlds = new Matrix[MaxInstanceCount];
             {//描画
                 // Apply is repeated after each Worlds upload, because parameters set after Apply
                 // reach the device only on the next Apply.
@@ -460,11 +460,11 @@ namespace MySystem
                 int cnt = 0;
                 foreach (Matrix m in mcs)
                 {
-                    temp[cnt] = m;
+                    worlds[cnt] = m;
                     cnt++;
                     if (cnt == MaxInstanceCount)//上限
                     {
-                        effect.Parameters["Worlds"].SetValue(temp);
+                        effect.Parameters["Worlds"].SetValue(worlds);
                         effect.CurrentTechnique.Passes[pass].Apply();
                         // Draws cnt instances of the shape at once.
                         device.DrawInstancedPrimitives(PrimitiveType.TriangleList, 0, 0, vertex_count / 3, cnt);
@@ -473,7 +473,7 @@ namespace MySystem
                 }
                 if (cnt > 0)
                 {
-                    effect.Parameters["Worlds"].SetValue(temp);
+                    effect.Parameters["Worlds"].SetValue(worlds);
                     effect.CurrentTechnique.Passes[pass].Apply();
                     device.DrawInstancedPrimitives(PrimitiveType.TriangleList, 0, 0, vertex_count / 3, cnt);
                 }
