@@ -74,7 +74,7 @@ namespace MySystem
         /// Frame counter for throttling, advanced once per Update; playSe compares against it with
         /// unsigned subtraction.
         /// </summary>
-        uint updateCount = new uint();
+        uint updateCount;
 
         public void Initialize()
         {
