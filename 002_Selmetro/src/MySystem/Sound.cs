@@ -96,28 +96,28 @@ namespace MySystem
                 // Dictionary.Add throws if two entries share a name, so names must be unique
                 // across all LoadContent calls.
                 seIndexList.Add(seInfo.name, seStatList.Count);
-                SoundStat newList = new SoundStat();
+                SoundStat stat = new SoundStat();
 
                 // Enough instances to cover the sound's length when replayed every
                 // minimumSePlayInterval frames at 60 fps. With 4 frames (about 66.7 ms) and a 1000
                 // ms sound: 1000 / 66.7 = 15, plus 1 gives 16.
-                int num = (int)(se.Duration.TotalMilliseconds / (minimumSePlayInterval * 1000 / 60.0f)) + 1;
-                num = Math.Min(num, seInfo.maxInstance);
-                newList.sei = new SoundEffectInstance[num];
-                for (int i = 0; i < newList.sei.Length; ++i)
+                int instanceCount = (int)(se.Duration.TotalMilliseconds / (minimumSePlayInterval * 1000 / 60.0f)) + 1;
+                instanceCount = Math.Min(instanceCount, seInfo.maxInstance);
+                stat.sei = new SoundEffectInstance[instanceCount];
+                for (int i = 0; i < stat.sei.Length; ++i)
                 {
-                    newList.sei[i] = se.CreateInstance();
+                    stat.sei[i] = se.CreateInstance();
                     ++se_instance_sum;
                 }
 
-                newList.top = 0;
+                stat.top = 0;
                 // Counts as played long ago, so the first play is never skipped.
-                newList.lastFrame = updateCount - int.MaxValue;
+                stat.lastFrame = updateCount - int.MaxValue;
 
                 // Multiplying by 0.5 and then 2 leaves the configured volume unchanged.
-                newList.volume = seInfo.volume * 0.5f * 2;
+                stat.volume = seInfo.volume * 0.5f * 2;
 
-                seStatList.Add(newList);
+                seStatList.Add(stat);
 
             }
         }
