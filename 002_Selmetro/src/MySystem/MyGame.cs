@@ -40,7 +40,7 @@ namespace MySystem
         //RenderTarget
         public virtual int backBufferWidth { get { return 1280; } }
         public virtual int backBufferHeight { get { return 720; } }
-        public float aspectRatio { get { return (float)backBufferWidth / (float)backBufferHeight; } }
+        public float aspectRatio { get { return (float)backBufferWidth / backBufferHeight; } }
         public virtual int multiSampleCount { get { return 4; } }
 
         public void SetRenderTargetBackBuffer()
@@ -509,7 +509,7 @@ namespace Selmetro
             // Physics steps only between initializePhysics and finalizePhysics. It steps by the
             // frame's elapsed time, about 0.033 s at 30 fps, and it keeps stepping while the Guide
             // is visible.
-            if ((physicsSystem != null)) physicsSystem.Integrate((float)MyGame.Instance.gameTime.ElapsedGameTime.TotalSeconds);
+            if (physicsSystem != null) physicsSystem.Integrate((float)MyGame.Instance.gameTime.ElapsedGameTime.TotalSeconds);
         }
 
         protected override void postDraw()
