@@ -471,19 +471,19 @@ namespace Selmetro
             Interlocked.Increment(ref counterLoadMotion);
         }
         /// <summary>
-        /// The name reads backwards. This returns true while counterLoadMotion is still 0, meaning
+        /// This returns true while counterLoadMotion is still 0, meaning
         /// the avatar is not loaded yet. Once the counter is non-zero it joins the thread once,
         /// clears the handle, and returns false from then on.
         /// </summary>
         public bool isLoadMotionBusy()
         {
-            bool isAllLoaded = (counterLoadMotion == 0);
-            if (!isAllLoaded && threadLoadMotion != null)
+            bool isBusy = (counterLoadMotion == 0);
+            if (!isBusy && threadLoadMotion != null)
             {
                 threadLoadMotion.Join();
                 threadLoadMotion = null;
             }
-            return isAllLoaded;
+            return isBusy;
         }
 
         void LoadSoundThread()
