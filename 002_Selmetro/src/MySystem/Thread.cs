@@ -100,7 +100,7 @@ namespace MySystem
 		}
 	}
 
-	public class WM
+	public class NullWorkMeter
 	{
 		static public void Add(Microsoft.Xna.Framework.Color color)
 		{
