@@ -60,7 +60,7 @@ namespace MySystem
             // TargetElapsedTime is set in 100 ns ticks, so 10,000,000 / 60 gives 166,666 ticks
             // (about 16.7 ms) and 10,000,000 / 30 gives 333,333 ticks. Integer division drops the
             // remainder, so the real rate comes out just above framePerSecond.
-            TargetElapsedTime = new TimeSpan(10000000 / framePerSecond);
+            TargetElapsedTime = new TimeSpan(TimeSpan.TicksPerSecond / framePerSecond);
 
             // Multisampling is left off on the device back buffer. Antialiasing, where wanted,
             // comes from the backBuffer render target made with multiSampleCount in LoadContent.
