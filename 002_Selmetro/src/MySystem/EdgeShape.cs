@@ -538,8 +538,7 @@ namespace MySystem
                     // M44 carries the shape number on input. It is replaced with the first
                     // triangle of that shape's slot plus one. Example: MaxVertexCount 36 and shape
                     // 2 give 2*36/3+1 = 25.
-                    int mtl = (int)m.M44;
-                    Worlds[cnt].M44 = mtl * MaxVertexCount / 3 + 1;
+                    Worlds[cnt].M44 = (int)m.M44 * MaxVertexCount / 3 + 1;
                     cnt++;
                     if (cnt == MaxInstanceCount)//上限
                     {
