@@ -56,23 +56,23 @@ namespace MySystem
             instanceIndexBuffer.SetData(instanceIndex);
         }
         //シェープを作成します。
-        public EdgeShape(Polyhedron polyhedron, CoodinateInfo coodinateInfo)
+        public EdgeShape(Polyhedron polyhedron, CoordinateInfo coordinateInfo)
         {
             // Polyhedronからシェープ描画用の頂点配列を作成します。
-            VertexDecl[] vertexDecls = CreateVertexDecl(polyhedron, coodinateInfo);
+            VertexDecl[] vertexDecls = CreateVertexDecl(polyhedron, coordinateInfo);
 
             // 頂点バッファを作り、頂点配列をバッファに埋めます。
             vb = new VertexBuffer(device, typeof(VertexDecl), vertexDecls.Length, BufferUsage.WriteOnly);
             vb.SetData<VertexDecl>(vertexDecls);
             // インデックス バッファを作ります。
-            ushort[] indeces = new ushort[MaxInstanceCount * vertexDecls.Length];
-            for (int i = 0; i < indeces.Length; i++)
+            ushort[] indices = new ushort[MaxInstanceCount * vertexDecls.Length];
+            for (int i = 0; i < indices.Length; i++)
             {
-                indeces[i] = (ushort)i;
+                indices[i] = (ushort)i;
             }
             // The buffer is declared as 16-bit and filled from ushort values.
-            ib = new IndexBuffer(device, IndexElementSize.SixteenBits, indeces.Length, BufferUsage.WriteOnly);
-            ib.SetData<ushort>(indeces);
+            ib = new IndexBuffer(device, IndexElementSize.SixteenBits, indices.Length, BufferUsage.WriteOnly);
+            ib.SetData<ushort>(indices);
         }
         //Polyhedron群からシェープを作成します。
         public EdgeShape(Polyhedron[] polyhedrons)
@@ -116,19 +116,19 @@ namespace MySystem
             vb = new VertexBuffer(device, typeof(VertexDecl), vertexDeclList.Count, BufferUsage.WriteOnly);
             vb.SetData<VertexDecl>(vertexDeclList.ToArray());
             // インデックス バッファを作ります。
-            ushort[] indeces = new ushort[MaxInstanceCount * MaxVertexCount];
-            for (int i = 0; i < indeces.Length; i++)
+            ushort[] indices = new ushort[MaxInstanceCount * MaxVertexCount];
+            for (int i = 0; i < indices.Length; i++)
             {
-                indeces[i] = (ushort)i;
+                indices[i] = (ushort)i;
             }
             ib = new IndexBuffer(device, IndexElementSize.SixteenBits, MaxInstanceCount * MaxVertexCount, BufferUsage.WriteOnly);
-            ib.SetData<ushort>(indeces);
+            ib.SetData<ushort>(indices);
         }
         //Polyhedronから頂点配列を作る。
         public static VertexDecl[] CreateVertexDecl(Polyhedron polyhedron)
         {
-            // Uses a default CoodinateInfo, so UVs come from its default type and transforms.
-            return CreateVertexDecl(polyhedron, new CoodinateInfo());
+            // Uses a default CoordinateInfo, so UVs come from its default type and transforms.
+            return CreateVertexDecl(polyhedron, new CoordinateInfo());
         }
 
         /// <summary>
@@ -136,7 +136,7 @@ namespace MySystem
         /// the whole triangle, its neighbouring vertices and the normals of adjacent faces, which
         /// the effect needs to bevel edges per vertex.
         /// </summary>
-        public static VertexDecl[] CreateVertexDecl(Polyhedron polyhedron, CoodinateInfo coodinateInfo)
+        public static VertexDecl[] CreateVertexDecl(Polyhedron polyhedron, CoordinateInfo coordinateInfo)
         {
 
             //Polyhedronを頂点配列に変換
@@ -155,7 +155,7 @@ namespace MySystem
                 totalPolygonVertexCount += ((polyhedron.polygon_list[i].Count - 2) * 3);
             }
             //配列をつくる。
-            VertexDecl[] temp = new VertexDecl[totalPolygonVertexCount];
+            VertexDecl[] vertexDecls = new VertexDecl[totalPolygonVertexCount];
             //ポリゴンを分割して配列生成する
             int vertexArrayCounter = 0;
             for (int i = 0; i < polyhedron.polygon_list.Count; i++)
@@ -176,13 +176,13 @@ namespace MySystem
                     vd2.Position = new Vector4(polyhedron.vertex_list[g_index], 0f);
                     vd3.Position = new Vector4(polyhedron.vertex_list[h_index], 0f);
                     //テクスチャ座標計算
-                    Vector3 v = Vector3.Transform(polyhedron.vertex_list[p_index], coodinateInfo.transformUV);
-                    Vector3 vd2v = Vector3.Transform(polyhedron.vertex_list[g_index], coodinateInfo.transformUV);
-                    Vector3 vd3v = Vector3.Transform(polyhedron.vertex_list[h_index], coodinateInfo.transformUV);
+                    Vector3 v = Vector3.Transform(polyhedron.vertex_list[p_index], coordinateInfo.transformUV);
+                    Vector3 vd2v = Vector3.Transform(polyhedron.vertex_list[g_index], coordinateInfo.transformUV);
+                    Vector3 vd3v = Vector3.Transform(polyhedron.vertex_list[h_index], coordinateInfo.transformUV);
                     //座標タイプ
-                    switch (coodinateInfo.type)
+                    switch (coordinateInfo.type)
                     {
-                        case CoodinateType.Cube:
+                        case CoordinateType.Cube:
                             {
                                 // Face normal picks the side: 0 +X, 1 -X, 2 +Y, 3 -Y, 4 +Z, 5 -Z.
                                 // The cases flip axes so each side's texture reads the right way
@@ -225,22 +225,22 @@ namespace MySystem
                             break;
                         // Ortho types ignore the normal and project every face along one axis, so
                         // faces parallel to that axis get stretched UVs.
-                        case CoodinateType.OrthoX:
+                        case CoordinateType.OrthoX:
                             vd1.UV = new Vector2(-v.Z, -v.Y);
                             vd2.UV = new Vector2(-vd2v.Z, -vd2v.Y);
                             vd3.UV = new Vector2(-vd3v.Z, -vd3v.Y);
                             break;
-                        case CoodinateType.OrthoY:
+                        case CoordinateType.OrthoY:
                             vd1.UV = new Vector2(v.X, v.Z);
                             vd2.UV = new Vector2(vd2v.X, vd2v.Z);
                             vd3.UV = new Vector2(vd3v.X, vd3v.Z);
                             break;
-                        case CoodinateType.OrthoZ:
+                        case CoordinateType.OrthoZ:
                             vd1.UV = new Vector2(v.X, -v.Y);
                             vd2.UV = new Vector2(vd2v.X, -vd2v.Y);
                             vd3.UV = new Vector2(vd3v.X, -vd3v.Y);
                             break;
-                        case CoodinateType.Dice:
+                        case CoordinateType.Dice:
                             {
                                 // Dice lays the six sides out as a 3 by 2 atlas, a third wide and
                                 // a half high each. Example for +X at Z=0, Y=0: U = 1/3 + 2/3 = 1,
@@ -284,9 +284,9 @@ namespace MySystem
                     }
                     // Applied after every coordinate type, including Ortho, so a final atlas
                     // offset or rotation goes here.
-                    vd1.UV = Vector2.Transform(vd1.UV, coodinateInfo.postTransformUV);
-                    vd2.UV = Vector2.Transform(vd2.UV, coodinateInfo.postTransformUV);
-                    vd3.UV = Vector2.Transform(vd3.UV, coodinateInfo.postTransformUV);
+                    vd1.UV = Vector2.Transform(vd1.UV, coordinateInfo.postTransformUV);
+                    vd2.UV = Vector2.Transform(vd2.UV, coordinateInfo.postTransformUV);
+                    vd3.UV = Vector2.Transform(vd3.UV, coordinateInfo.postTransformUV);
                     //エッジ描画用インデックスを求める
                     int sp_index = h_index;
                     int sq_index = polyIndexList[(j + 2) % polyhedron.polygon_list[i].Count];
@@ -349,12 +349,12 @@ namespace MySystem
                     vd2.tv = new Microsoft.Xna.Framework.Graphics.PackedVector.HalfVector4(1f, shinshin, shinsin, 0f);
                     vd3.tv = new Microsoft.Xna.Framework.Graphics.PackedVector.HalfVector4(2f, shinshin, shinsin, 0f);
                     //頂点配列に入れる
-                    temp[vertexArrayCounter++] = vd1;
-                    temp[vertexArrayCounter++] = vd2;
-                    temp[vertexArrayCounter++] = vd3;
+                    vertexDecls[vertexArrayCounter++] = vd1;
+                    vertexDecls[vertexArrayCounter++] = vd2;
+                    vertexDecls[vertexArrayCounter++] = vd3;
                 }
             }
-            return temp;
+            return vertexDecls;
         }
 
         public void Dispose()
@@ -399,7 +399,7 @@ namespace MySystem
             effect.Parameters["DirLightVector"].SetValue(SceneGraph.Instance.DirLightVector);
             effect.Parameters["DirLightColor"].SetValue(SceneGraph.Instance.DirLightColor);
             effect.Parameters["CameraPosition"].SetValue(SceneGraph.Instance.CameraPosition);
-            effect.Parameters["ViewProjection"].SetValue(SceneGraph.Instance.ViewPreojection);
+            effect.Parameters["ViewProjection"].SetValue(SceneGraph.Instance.ViewProjection);
             effect.Parameters["View"].SetValue(SceneGraph.Instance.View);
             effect.Parameters["PointLightPosition"].SetValue(SceneGraph.Instance.PointLightPosition);
             effect.Parameters["PointLightColor"].SetValue(SceneGraph.Instance.PointLightColor);
@@ -452,7 +452,7 @@ namespace MySystem
             SetupEffect(texture, bevel_width, vertex_count);
             // Unfilled tail entries in the last batch are still uploaded, but only cnt instances
             // are drawn.
-            Matrix[] temp = new Matrix[MaxInstanceCount];
+            Matrix[] worlds = new Matrix[MaxInstanceCount];
             {//描画
                 // Apply is repeated after each Worlds upload, because parameters set after Apply
                 // reach the device only on the next Apply.
@@ -460,11 +460,11 @@ namespace MySystem
                 int cnt = 0;
                 foreach (Matrix m in mcs)
                 {
-                    temp[cnt] = m;
+                    worlds[cnt] = m;
                     cnt++;
                     if (cnt == MaxInstanceCount)//上限
                     {
-                        effect.Parameters["Worlds"].SetValue(temp);
+                        effect.Parameters["Worlds"].SetValue(worlds);
                         effect.CurrentTechnique.Passes[pass].Apply();
                         // Draws cnt instances of the shape at once.
                         device.DrawInstancedPrimitives(PrimitiveType.TriangleList, 0, 0, vertex_count / 3, cnt);
@@ -473,7 +473,7 @@ namespace MySystem
                 }
                 if (cnt > 0)
                 {
-                    effect.Parameters["Worlds"].SetValue(temp);
+                    effect.Parameters["Worlds"].SetValue(worlds);
                     effect.CurrentTechnique.Passes[pass].Apply();
                     device.DrawInstancedPrimitives(PrimitiveType.TriangleList, 0, 0, vertex_count / 3, cnt);
                 }
@@ -538,8 +538,7 @@ namespace MySystem
                     // M44 carries the shape number on input. It is replaced with the first
                     // triangle of that shape's slot plus one. Example: MaxVertexCount 36 and shape
                     // 2 give 2*36/3+1 = 25.
-                    int mtl = (int)m.M44;
-                    Worlds[cnt].M44 = mtl * MaxVertexCount / 3 + 1;
+                    Worlds[cnt].M44 = (int)m.M44 * MaxVertexCount / 3 + 1;
                     cnt++;
                     if (cnt == MaxInstanceCount)//上限
                     {

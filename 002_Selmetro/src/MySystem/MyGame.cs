@@ -40,7 +40,7 @@ namespace MySystem
         //RenderTarget
         public virtual int backBufferWidth { get { return 1280; } }
         public virtual int backBufferHeight { get { return 720; } }
-        public float aspectRatio { get { return (float)backBufferWidth / (float)backBufferHeight; } }
+        public float aspectRatio { get { return (float)backBufferWidth / backBufferHeight; } }
         public virtual int multiSampleCount { get { return 4; } }
 
         public void SetRenderTargetBackBuffer()
@@ -60,7 +60,7 @@ namespace MySystem
             // TargetElapsedTime is set in 100 ns ticks, so 10,000,000 / 60 gives 166,666 ticks
             // (about 16.7 ms) and 10,000,000 / 30 gives 333,333 ticks. Integer division drops the
             // remainder, so the real rate comes out just above framePerSecond.
-            TargetElapsedTime = new TimeSpan(10000000 / framePerSecond);
+            TargetElapsedTime = new TimeSpan(TimeSpan.TicksPerSecond / framePerSecond);
 
             // Multisampling is left off on the device back buffer. Antialiasing, where wanted,
             // comes from the backBuffer render target made with multiSampleCount in LoadContent.
@@ -471,19 +471,19 @@ namespace Selmetro
             Interlocked.Increment(ref counterLoadMotion);
         }
         /// <summary>
-        /// The name reads backwards. This returns true while counterLoadMotion is still 0, meaning
+        /// This returns true while counterLoadMotion is still 0, meaning
         /// the avatar is not loaded yet. Once the counter is non-zero it joins the thread once,
         /// clears the handle, and returns false from then on.
         /// </summary>
         public bool isLoadMotionBusy()
         {
-            bool isAllLoaded = (counterLoadMotion == 0);
-            if (!isAllLoaded && threadLoadMotion != null)
+            bool isBusy = (counterLoadMotion == 0);
+            if (!isBusy && threadLoadMotion != null)
             {
                 threadLoadMotion.Join();
                 threadLoadMotion = null;
             }
-            return isAllLoaded;
+            return isBusy;
         }
 
         void LoadSoundThread()
@@ -509,7 +509,7 @@ namespace Selmetro
             // Physics steps only between initializePhysics and finalizePhysics. It steps by the
             // frame's elapsed time, about 0.033 s at 30 fps, and it keeps stepping while the Guide
             // is visible.
-            if ((physicsSystem != null)) physicsSystem.Integrate((float)MyGame.Instance.gameTime.ElapsedGameTime.TotalSeconds);
+            if (physicsSystem != null) physicsSystem.Integrate((float)MyGame.Instance.gameTime.ElapsedGameTime.TotalSeconds);
         }
 
         protected override void postDraw()
