@@ -128,8 +128,8 @@ namespace Selmetro
 
         protected override void Update()
         {
-            GamePadState curPad = Input.Instance.playerLastPad;
-            GamePadState newPad = Input.Instance.playerNowPad;
+            GamePadState lastPad = Input.Instance.playerLastPad;
+            GamePadState nowPad = Input.Instance.playerNowPad;
 
             frame++;
             
@@ -267,7 +267,7 @@ namespace Selmetro
                     {
                         menuCursorCount++;
 
-                        if ((newPad.ThumbSticks.Left.Y < -0.5f && curPad.ThumbSticks.Left.Y >= -0.5f)
+                        if ((nowPad.ThumbSticks.Left.Y < -0.5f && lastPad.ThumbSticks.Left.Y >= -0.5f)
                             || Input.Instance.isTrigger(Buttons.DPadDown))
                         {
                             menuCursor++;
@@ -276,7 +276,7 @@ namespace Selmetro
                             MySystem.Sound.Instance.PlaySeCursor();
                         }
 
-                        if ((newPad.ThumbSticks.Left.Y > 0.5f && curPad.ThumbSticks.Left.Y <= 0.5f)
+                        if ((nowPad.ThumbSticks.Left.Y > 0.5f && lastPad.ThumbSticks.Left.Y <= 0.5f)
                             || Input.Instance.isTrigger(Buttons.DPadUp))
                         {
                             menuCursor--;
@@ -363,7 +363,7 @@ namespace Selmetro
                     {
                         infoCursorCount++;
 
-                        if ((newPad.ThumbSticks.Left.Y < -0.5f && curPad.ThumbSticks.Left.Y >= -0.5f)
+                        if ((nowPad.ThumbSticks.Left.Y < -0.5f && lastPad.ThumbSticks.Left.Y >= -0.5f)
                             || Input.Instance.isTrigger(Buttons.DPadDown))
                         {
                             infoCursor++;
@@ -372,7 +372,7 @@ namespace Selmetro
                             MySystem.Sound.Instance.PlaySeCursor();
                         }
 
-                        if ((newPad.ThumbSticks.Left.Y > 0.5f && curPad.ThumbSticks.Left.Y <= 0.5f)
+                        if ((nowPad.ThumbSticks.Left.Y > 0.5f && lastPad.ThumbSticks.Left.Y <= 0.5f)
                             || Input.Instance.isTrigger(Buttons.DPadUp))
                         {
                             infoCursor--;
@@ -409,7 +409,7 @@ namespace Selmetro
                     {
                         settingCursorCount++;
 
-                        if ((newPad.ThumbSticks.Left.Y < -0.5f && curPad.ThumbSticks.Left.Y >= -0.5f)
+                        if ((nowPad.ThumbSticks.Left.Y < -0.5f && lastPad.ThumbSticks.Left.Y >= -0.5f)
                             || Input.Instance.isTrigger(Buttons.DPadDown))
                         {
                             settingCursor++;
@@ -418,7 +418,7 @@ namespace Selmetro
                             MySystem.Sound.Instance.PlaySeCursor();
                         }
 
-                        if ((newPad.ThumbSticks.Left.Y > 0.5f && curPad.ThumbSticks.Left.Y <= 0.5f)
+                        if ((nowPad.ThumbSticks.Left.Y > 0.5f && lastPad.ThumbSticks.Left.Y <= 0.5f)
                             || Input.Instance.isTrigger(Buttons.DPadUp))
                         {
                             settingCursor--;
@@ -433,7 +433,7 @@ namespace Selmetro
                         int lastSeVolume = MyGame.Instance.gameInfo.seVolume;
 
                         if (Input.Instance.isAutoRepeat(Buttons.LeftThumbstickLeft)
-                            || (newPad.ThumbSticks.Left.X < -0.5f && curPad.ThumbSticks.Left.X >=-0.5f)
+                            || (nowPad.ThumbSticks.Left.X < -0.5f && lastPad.ThumbSticks.Left.X >=-0.5f)
                             || Input.Instance.isTrigger(Buttons.DPadLeft)
                             || Input.Instance.isAutoRepeat(Buttons.DPadLeft))
                         {
@@ -445,7 +445,7 @@ namespace Selmetro
                         }
 
                         if (Input.Instance.isAutoRepeat(Buttons.LeftThumbstickRight)
-                            || (newPad.ThumbSticks.Left.X > 0.5f && curPad.ThumbSticks.Left.X <= 0.5f)
+                            || (nowPad.ThumbSticks.Left.X > 0.5f && lastPad.ThumbSticks.Left.X <= 0.5f)
                             || Input.Instance.isTrigger(Buttons.DPadRight)
                             || Input.Instance.isAutoRepeat(Buttons.DPadRight))
                         {
@@ -553,7 +553,7 @@ namespace Selmetro
                             int lastLevel = selectLevel;
                             int lastStage = selectStage;
 
-                            if ((newPad.ThumbSticks.Left.Y < -0.5f && curPad.ThumbSticks.Left.Y >= -0.5f)
+                            if ((nowPad.ThumbSticks.Left.Y < -0.5f && lastPad.ThumbSticks.Left.Y >= -0.5f)
                                 || Input.Instance.isTrigger(Buttons.DPadDown))
                             {
                                 int max = 4;
@@ -570,7 +570,7 @@ namespace Selmetro
                                 }
                             }
 
-                            if ((newPad.ThumbSticks.Left.Y > 0.5f && curPad.ThumbSticks.Left.Y <= 0.5f)
+                            if ((nowPad.ThumbSticks.Left.Y > 0.5f && lastPad.ThumbSticks.Left.Y <= 0.5f)
                                 || Input.Instance.isTrigger(Buttons.DPadUp))
                             {
                                 if (selectLevel > 0)
@@ -581,7 +581,7 @@ namespace Selmetro
                             selectTarget.Y = selectLevel;
 
                             if (Input.Instance.isAutoRepeat(Buttons.LeftThumbstickLeft)
-                                || (newPad.ThumbSticks.Left.X < -0.5f && curPad.ThumbSticks.Left.X >=-0.5f)
+                                || (nowPad.ThumbSticks.Left.X < -0.5f && lastPad.ThumbSticks.Left.X >=-0.5f)
                                 || Input.Instance.isTrigger(Buttons.DPadLeft)
                                 || Input.Instance.isAutoRepeat(Buttons.DPadLeft))
                             {
@@ -592,7 +592,7 @@ namespace Selmetro
                             }
 
                             if (Input.Instance.isAutoRepeat(Buttons.LeftThumbstickRight)
-                                || (newPad.ThumbSticks.Left.X > 0.5f && curPad.ThumbSticks.Left.X <= 0.5f)
+                                || (nowPad.ThumbSticks.Left.X > 0.5f && lastPad.ThumbSticks.Left.X <= 0.5f)
                                 || Input.Instance.isTrigger(Buttons.DPadRight)
                                 || Input.Instance.isAutoRepeat(Buttons.DPadRight))
                             {
