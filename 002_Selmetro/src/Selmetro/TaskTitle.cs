@@ -690,10 +690,10 @@ namespace Selmetro
 
             Shape.ClearDraw();
             
-            float meterParIndex = 0.5f;
+            float meterPerIndex = 0.5f;
             ShapeBase shape = Shape.Get("cube2");
 
-            Matrix tmp = Matrix.CreateScale(meterParIndex * 0.5f);
+            Matrix scale = Matrix.CreateScale(meterPerIndex * 0.5f);
             Random r = new Random(999);
             for (int z = -2; z <= 2; z += 2)
             {
@@ -701,11 +701,11 @@ namespace Selmetro
                 {
                     for (int x = -2; x <= 2; x += 2)
                     {
-                        Matrix geometry = tmp
+                        Matrix geometry = scale
                             * Matrix.CreateRotationX(FMath.PI / 2 * r.Next(4))
                             * Matrix.CreateRotationY(FMath.PI / 2 * r.Next(4))
                             * Matrix.CreateRotationZ(FMath.PI / 2 * r.Next(4))
-                            * Matrix.CreateTranslation(x * meterParIndex, y * meterParIndex, z * meterParIndex);
+                            * Matrix.CreateTranslation(x * meterPerIndex, y * meterPerIndex, z * meterPerIndex);
 
                         Color diffuseColor = (((x + y + z) & 2) == 0)
                             ? new Hsv(0.0f, 0.0f, 0.9f).ToColor()
