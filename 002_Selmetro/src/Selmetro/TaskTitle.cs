@@ -987,7 +987,7 @@ namespace Selmetro
         {
             // Eases the zoom-out over 30 frames, spreading the other previews away from the chosen
             // stage, while the cursor splits into two halves and fades out.
-            float sin = FMath.Pow(modeFrame / 30.0f, 0.75f);
+            float progress = FMath.Pow(modeFrame / 30.0f, 0.75f);
 
             SpriteFont font = MyGame.Instance.fonts["Anzu"];
 
@@ -1001,24 +1001,24 @@ namespace Selmetro
 
                 for (int i = 0; i < 10; i++)
                 {
-                    DrawMiniStage(j, i, new Vector2(i - selectStage, j - selectLevel) * sin * LevelHeight);
+                    DrawMiniStage(j, i, new Vector2(i - selectStage, j - selectLevel) * progress * LevelHeight);
                 }
 
                 Text.DrawStringEdge(sb, font, MessageTable.levelNames[j], new Vector2(250, 260 + (j - selectCursor.Y) * LevelHeight), fontColor, 2);
             }
             sb.End();
 
-            // a drops to 0 when sin reaches 0.75, so the cursor halves vanish before the
+            // a drops to 0 when progress reaches 0.75, so the cursor halves vanish before the
             // transition ends.
-            float a = 0.75f - sin * 1;
+            float a = 0.75f - progress * 1;
 
             if (a > 0)
             {
                 Vector2 v = new Vector2(300 + 120 * selectCursor.X + 150 - MyGame.Instance.textureCursor.Width / 2,
-                    400 + FMath.Sin(frame << 11) * 30 * FMath.Pow(1 - sin, 2) + 150 - MyGame.Instance.textureCursor.Height / 2);
+                    400 + FMath.Sin(frame << 11) * 30 * FMath.Pow(1 - progress, 2) + 150 - MyGame.Instance.textureCursor.Height / 2);
                 int textureCursorWidth = MyGame.Instance.textureCursor.Width;
                 int textureCursorHeight = MyGame.Instance.textureCursor.Height;
-                float distance = sin * 120;
+                float distance = progress * 120;
 
                 sb.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
