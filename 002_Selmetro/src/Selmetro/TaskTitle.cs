@@ -973,7 +973,7 @@ namespace Selmetro
             }
             sb.End();
 
-            Vector2 v = new Vector2(Rnd.NextFloat(-1, 1), Rnd.NextFloat(-1, 1)) * (float)vibrationCount * 10.0f / 30;
+            Vector2 v = new Vector2(Rnd.NextFloat(-1, 1), Rnd.NextFloat(-1, 1)) * vibrationCount * 10.0f / 30;
 
             sb.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
@@ -1216,8 +1216,7 @@ namespace Selmetro
                         max.X = Math.Max(max.X, x + texture.Width);
                         max.Y = Math.Max(max.Y, y + texture.Height);
 
-                        int nz = chip.x + chip.z;
-                        fz = Math.Max(fz, nz);
+                        fz = Math.Max(fz, chip.x + chip.z);
                     }
                     else
                     {
