@@ -944,7 +944,7 @@ namespace Selmetro
             int idx = 0;
 
             sb.Begin();
-            for (int j = 0; j < 5; j++)
+            for (int j = 0; j < TaskGame2.LevelCount; j++)
             {
                 if (j == 4 && MyGame.Instance.gameInfo.clearStage[j] == -2)
                     continue;
@@ -994,7 +994,7 @@ namespace Selmetro
             Color fontColor = new Color(240, 240, 240);
 
             sb.Begin();
-            for (int j = 0; j < 5; j++)
+            for (int j = 0; j < TaskGame2.LevelCount; j++)
             {
                 if (Math.Abs(j - selectCursor.Y) >= 2)
                     continue;
