@@ -70,11 +70,11 @@ namespace Selmetro {
                 // Angles here are on a 65536-per-turn scale, as passed to AngleToRadian. Each ball
                 // adds 128 per frame, a full orbit every 512 frames. The 65536 * i / 4 term spaces
                 // the four balls a quarter turn apart.
-                int ang1 = (frame * (1 << 7)) + 65536 * i / 4;
+                int angle = (frame * (1 << 7)) + 65536 * i / 4;
                 // Math.Abs on the sine below makes each ball bounce above its base height and
                 // never dip under it.
                 float y = FMath.Sin(frame * (500 + i * 50) + ((9607) * i / 4)) * TaskGame2.boxUnit * 0.5f;
-                tama.position = Vector3.Transform(new Vector3(TaskGame2.boxUnit * 2, TaskGame2.boxUnit / 2 + Math.Abs(y), 0), Matrix.CreateRotationY(FMath.AngleToRadian(ang1)));
+                tama.position = Vector3.Transform(new Vector3(TaskGame2.boxUnit * 2, TaskGame2.boxUnit / 2 + Math.Abs(y), 0), Matrix.CreateRotationY(FMath.AngleToRadian(angle)));
                 tama.shapeBall.boundingSphere = new BoundingSphere(tama.position, tama.radius);
             }
             UpdatePapers();
@@ -83,12 +83,12 @@ namespace Selmetro {
             // About one frame in twenty launches a burst of 64 sparks. They share one color and
             // one origin and fly out in random unit directions.
             if (Rnd.NextFloat() < 0.05f) {
-                Vector4 col2 = new Vector4(new Hsv(Rnd.NextFloat(), 0.5f, 1f).ToVector3(), 1);
-                Vector3 pos2 = new Vector3(Rnd.NextFloat(-2f, 2f), Rnd.NextFloat(0.5f, 1.5f), Rnd.NextFloat(-2f, 2f));
+                Vector4 sparkColor = new Vector4(new Hsv(Rnd.NextFloat(), 0.5f, 1f).ToVector3(), 1);
+                Vector3 sparkOrigin = new Vector3(Rnd.NextFloat(-2f, 2f), Rnd.NextFloat(0.5f, 1.5f), Rnd.NextFloat(-2f, 2f));
                 for (int i = 0; i < 64; i++) {
                     Vector3 vel = new Vector3(Rnd.NextFloat() - .5f, Rnd.NextFloat() - .5f, Rnd.NextFloat() - .5f);
                     vel.Normalize();
-                    sparkManager.Add(new Spark(pos2 + vel*.01f, vel * Rnd.NextFloat(0.005f, 0.02f), col2));
+                    sparkManager.Add(new Spark(sparkOrigin + vel*.01f, vel * Rnd.NextFloat(0.005f, 0.02f), sparkColor));
                 }
             }
 
@@ -350,11 +350,11 @@ namespace Selmetro {
             sb.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied);
             // The title fades in from 0.5 s to 1 s, and the thank-you image from 1.5 s to 2 s.
             float a = FMath.LinearGraph(new float[,] { { 0, 0 }, { 60 * 0.5f, 0 }, { 60, 1 } }, frame);
-            Color col = new Color(1, 1, 1, a);
-            sb.Draw(textureCongratulations, new Vector2((MyGame.Instance.backBufferWidth - textureCongratulations.Width) / 2, 650), col);
+            Color congratulationsColor = new Color(1, 1, 1, a);
+            sb.Draw(textureCongratulations, new Vector2((MyGame.Instance.backBufferWidth - textureCongratulations.Width) / 2, 650), congratulationsColor);
             float b = FMath.LinearGraph(new float[,] { { 0, 0 }, { 60 * 1.5f, 0 }, { 60 * 2, 1 } }, frame);
-            Color col_2 = new Color(1, 1, 1, b);
-            sb.Draw(textureThankyou, new Vector2((MyGame.Instance.backBufferWidth - textureThankyou.Width) / 2, 800), col_2);
+            Color thankyouColor = new Color(1, 1, 1, b);
+            sb.Draw(textureThankyou, new Vector2((MyGame.Instance.backBufferWidth - textureThankyou.Width) / 2, 800), thankyouColor);
             sb.End();
         }
     }
