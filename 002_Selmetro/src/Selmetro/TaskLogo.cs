@@ -131,9 +131,9 @@ namespace Selmetro {
             public override void Draw() {
                 TamaBase tama = this.tama;
                 float thickness = 0.13f;
-                float refractability = 1.77f;
+                float refractiveIndex = 1.77f;
                 tama.shapeBall.diffuse = tama.diffuse;
-                tama.shapeBall.param = new Vector4(tama.reflectance, tama.transmissivity, thickness, 1f / (refractability + 0.1f));
+                tama.shapeBall.param = new Vector4(tama.reflectance, tama.transmissivity, thickness, 1f / (refractiveIndex + 0.1f));
                 tama.shapeBall.geometry = Matrix.CreateScale(tama.radius) * Matrix.CreateTranslation(position);
                 Shape.AddBall(tama.shapeBall);
             }
