@@ -207,7 +207,7 @@ namespace Selmetro {
                 // The horizontal velocity points back toward the centre with a little jitter, so
                 // the balls roll onto the floor and meet there.
                 Vector3 vel = new Vector3(-1 * position.X + Utility.Rnd.NextFloat(-0.5f, 0.5f), 0, -1 * position.Z + Utility.Rnd.NextFloat(-0.5f, 0.5f));
-                Ball ball = new Ball(position, quaternion, vel); ;
+                Ball ball = new Ball(position, quaternion, vel);
                 ball.scene = scene;
                 physicsObjectManager.physicsObjectList.Add(ball);
             }
@@ -281,7 +281,7 @@ namespace Selmetro {
             Shape.ClearDraw();
             this.physicsObjectManager.Draw();
 
-            this.scene.DrawShadowMap(new Vector3(0, (float)0 * TaskGame2.boxUnit, 0));
+            this.scene.DrawShadowMap(new Vector3(0, 0 * TaskGame2.boxUnit, 0));
 
             // The mask keeps the index non-negative when frame wraps past int.MaxValue, so the
             // cube target rotates through the array each frame.
