@@ -299,9 +299,9 @@ namespace Selmetro {
                 // Elevation swings between -75 and -55 degrees as the camera orbits.
                 float elevation = -65.0f + 10 * FMath.Sin(frame<<4);
                 float cameraRadius = 2.5f;
-                Matrix tempView = Matrix.CreateTranslation(0, 0, cameraRadius) * Matrix.CreateRotationX(elevation * FMath.PI / 180) * Matrix.CreateRotationY(FMath.AngleToRadian(frame<<6));
-                // tempView places the camera in the world; inverting it gives the view matrix.
-                Matrix cameraView = Matrix.Invert(tempView);
+                Matrix cameraWorld = Matrix.CreateTranslation(0, 0, cameraRadius) * Matrix.CreateRotationX(elevation * FMath.PI / 180) * Matrix.CreateRotationY(FMath.AngleToRadian(frame<<6));
+                // cameraWorld places the camera in the world; inverting it gives the view matrix.
+                Matrix cameraView = Matrix.Invert(cameraWorld);
 
                 Matrix cameraProjection = Matrix.CreatePerspectiveFieldOfView(45 * FMath.PI / 180, MyGame.Instance.aspectRatio, Scene.zNear, Scene.zFar);
                 SceneGraph.Instance.SetCamera(cameraView, cameraProjection);
