@@ -113,8 +113,8 @@ namespace Selmetro
         protected override void Draw()
         {
             // Scales the avatar to 0.9 of boxUnit in height, whatever the description's height is.
-            Matrix world = Matrix.CreateScale(TaskGame2.boxUnit / MyGame.Instance.naviAvatar.avatarDescription.Height * 0.9f);
-            avatarGeometry = world * Matrix.CreateTranslation(avatarPosition);
+            Matrix scale = Matrix.CreateScale(TaskGame2.boxUnit / MyGame.Instance.naviAvatar.avatarDescription.Height * 0.9f);
+            avatarGeometry = scale * Matrix.CreateTranslation(avatarPosition);
 
             scene.setupSceneGraph();
             SceneGraph.Instance.ClearBall();
@@ -129,8 +129,8 @@ namespace Selmetro
 
             // Orbit camera: it moves back by distance, is tilted, turned, then raised to targetY;
             // the view is the inverse of this camera world matrix.
-            Matrix cw = Matrix.CreateTranslation(0, 0, distance) * Matrix.CreateRotationX(pitch * FMath.PI / 180.0f) * Matrix.CreateRotationY(yaw) * Matrix.CreateTranslation(0, targetY, 0);
-            Matrix view = Matrix.Invert(cw);
+            Matrix cameraWorld = Matrix.CreateTranslation(0, 0, distance) * Matrix.CreateRotationX(pitch * FMath.PI / 180.0f) * Matrix.CreateRotationY(yaw) * Matrix.CreateTranslation(0, targetY, 0);
+            Matrix view = Matrix.Invert(cameraWorld);
 
             float fovy = 45;
             Matrix projection = Matrix.CreatePerspectiveFieldOfView(fovy * FMath.PI / 180.0f, MyGame.Instance.aspectRatio, Scene.zNear, Scene.zFar);
