@@ -160,10 +160,10 @@ namespace Selmetro
                 int tileSize = 20;
                 int tileMargin = 4;
 
-                int size = tileSize * heloliWidth + tileMargin * (heloliWidth - 1);
-                int size2 = tileSize * heloliHeight + tileMargin * (heloliHeight - 1);
-                int x = (MyGame.Instance.backBufferWidth - size) / 2;
-                int y = (MyGame.Instance.backBufferHeight - size2) / 2;
+                int gridWidth = tileSize * heloliWidth + tileMargin * (heloliWidth - 1);
+                int gridHeight = tileSize * heloliHeight + tileMargin * (heloliHeight - 1);
+                int x = (MyGame.Instance.backBufferWidth - gridWidth) / 2;
+                int y = (MyGame.Instance.backBufferHeight - gridHeight) / 2;
                 Color backColor = new Hsv(0.55f, 0.2f, 0.1f).ToColor();
 
                 // Reseeded every draw so the tiles get the same draws in the same order each
@@ -181,11 +181,11 @@ namespace Selmetro
                         var limit = (rnd.Next() & int.MaxValue) % tileCount;
                         // The 1.1 factor makes every tile visible a little before progress reaches
                         // 1.
-                        bool b = limit < progress * tileCount * 1.1f;
-                        if (b)
+                        bool visible = limit < progress * tileCount * 1.1f;
+                        if (visible)
                         {
                             sb.Draw(MyGame.Instance.texture1x1white,
-                                new Rectangle(x + dx * (tileSize + tileMargin), y + dy * (tileSize + tileMargin), tileSize, tileSize), b ? col : backColor);
+                                new Rectangle(x + dx * (tileSize + tileMargin), y + dy * (tileSize + tileMargin), tileSize, tileSize), visible ? col : backColor);
                         }
                     }
                 }
