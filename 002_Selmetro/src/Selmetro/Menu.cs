@@ -15,36 +15,36 @@ namespace Selmetro
 		/// </summary>
 		public static void DrawBalloon(SpriteBatch sb, int x, int y, int width, int lines, Color color)
 		{
-			Rectangle qua = new Rectangle(0, 0, 900, 384);
-			Rectangle text = new Rectangle(1024 - (width - 900), 0, width - 900, 384);
+			Rectangle leftStrip = new Rectangle(0, 0, 900, 384);
+			Rectangle rightStrip = new Rectangle(1024 - (width - 900), 0, width - 900, 384);
 			if (lines == 1)
 			{
 				// One line is drawn as the top 100 rows followed by source rows 199 to 383, which
 				// skips the middle of the texture and gives a 285-pixel-tall balloon.
-				qua.Height = text.Height = 100;
-				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x, y), qua, color);
-				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x + 900, y), text, color);
-				qua.Y = text.Y = 199;
-				qua.Height = text.Height = 185;
-				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x, y + 100), qua, color);
-				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x + 900, y + 100), text, color);
+				leftStrip.Height = rightStrip.Height = 100;
+				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x, y), leftStrip, color);
+				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x + 900, y), rightStrip, color);
+				leftStrip.Y = rightStrip.Y = 199;
+				leftStrip.Height = rightStrip.Height = 185;
+				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x, y + 100), leftStrip, color);
+				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x + 900, y + 100), rightStrip, color);
 			}
 			else if (lines == 2)
 			{
-				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x, y), qua, color);
-				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x + 900, y), text, color);
+				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x, y), leftStrip, color);
+				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x + 900, y), rightStrip, color);
 			}
 			else if (lines == 3)
 			{
 				// Three lines stack rows 0 to 199 over rows 104 to 383, which repeats part of the
 				// middle and gives a 480-pixel-tall balloon.
-				qua.Height = text.Height = 200;
-				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x, y), qua, color);
-				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x + 900, y), text, color);
-				qua.Y = text.Y = 104;
-				qua.Height = text.Height = 280;
-				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x, y + 200), qua, color);
-				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x + 900, y + 200), text, color);
+				leftStrip.Height = rightStrip.Height = 200;
+				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x, y), leftStrip, color);
+				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x + 900, y), rightStrip, color);
+				leftStrip.Y = rightStrip.Y = 104;
+				leftStrip.Height = rightStrip.Height = 280;
+				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x, y + 200), leftStrip, color);
+				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x + 900, y + 200), rightStrip, color);
 			}
 		}
 
