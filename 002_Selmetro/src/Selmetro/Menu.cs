@@ -73,10 +73,9 @@ namespace Selmetro
 		public static string NumberToZenkaku(String number)
 		{
 			String retString = "";
-			char t, c;
+			char c;
 			foreach (char ch in number)
 			{
-				t = ch;
 				c = ch;
 
 				switch (c)
