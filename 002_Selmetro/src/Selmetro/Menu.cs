@@ -146,11 +146,11 @@ namespace Selmetro
 			if(menuCursor>=0){
 				// The phase is scaled by 65536, which suggests one full turn per 1.0 of phase. The
 				// cursor sways between 30 and 50 pixels from the left edge.
-				float m = Utility.FMath.Sin((int)(phase * 65536)) * 10 + 40;
-				MySystem.Text.DrawString(sb, normalFont, MessageTable.menuCursor, new Vector2(x+ m, y + topBlank + menuCursor * lineHeight), Color.Gray, 2.0f);
+				float cursorOffset = Utility.FMath.Sin((int)(phase * 65536)) * 10 + 40;
+				MySystem.Text.DrawString(sb, normalFont, MessageTable.menuCursor, new Vector2(x+ cursorOffset, y + topBlank + menuCursor * lineHeight), Color.Gray, 2.0f);
 				// The pink copy is drawn 8 pixels up and to the left of the gray copy, so the gray
 				// one shows as its shadow.
-				MySystem.Text.DrawString(sb, normalFont, MessageTable.menuCursor, new Vector2(x+m-8, y + topBlank + menuCursor * lineHeight-8), Color.Pink, 2.0f);
+				MySystem.Text.DrawString(sb, normalFont, MessageTable.menuCursor, new Vector2(x+cursorOffset-8, y + topBlank + menuCursor * lineHeight-8), Color.Pink, 2.0f);
 			}
 		}
 
