@@ -39,8 +39,8 @@ namespace Selmetro
         {
             // Japanese text shows one character every 2 frames; other languages show one every
             // frame.
-            int t = MyGame.Instance.isJapanese ? 2 : 1;
-            if (frame++ % t == 0 && count < wordCount)
+            int framesPerChar = MyGame.Instance.isJapanese ? 2 : 1;
+            if (frame++ % framesPerChar == 0 && count < wordCount)
             {
                 count++;
                 // A sound plays on every second character only.
@@ -88,19 +88,19 @@ namespace Selmetro
             //2016/3/7 セリフは2倍角です
             float scale = ((MyGame.Instance.isJapanese) ? 2f : 1.7f);
             Vector2 position = new Vector2(x + 100, y2 + 16 * 4);
-            int count = 0;
+            int lineStart = 0;
             for (int i = 0; i < messages.Length; ++i)
             {
                 // A line is drawn in full only when the visible count goes strictly past its end;
                 // otherwise it is cut at the count and no later lines are drawn.
-                if (messages[i].Length < this.count - count)
+                if (messages[i].Length < this.count - lineStart)
                 {
                     MySystem.Text.DrawString(sb, font, messages[i], position, color, scale);
-                    count += messages[i].Length;
+                    lineStart += messages[i].Length;
                 }
                 else
                 {
-                    MySystem.Text.DrawString(sb, font, messages[i].Substring(0, this.count - count), position, color, scale);
+                    MySystem.Text.DrawString(sb, font, messages[i].Substring(0, this.count - lineStart), position, color, scale);
                     break;
                 }
                 position.Y += 48 * 2;
