@@ -158,10 +158,10 @@ namespace Selmetro
 			// throws if missing.
 			if (!MyGame.Instance.isJapanese && message[0] >= 'a' && message[0] <= 'z')
 			{
-				string lowerKey = message.Substring(0, 1).ToUpper() + message.Substring(1);
-				if (MessageTable.M.ContainsKey(lowerKey))
+				string upperKey = message.Substring(0, 1).ToUpper() + message.Substring(1);
+				if (MessageTable.M.ContainsKey(upperKey))
 				{
-					message = lowerKey;
+					message = upperKey;
 				}
 			}
 			MyGame.Instance.naviBalloon = new Balloon(MessageTable.M[message]);
@@ -198,12 +198,12 @@ namespace Selmetro
 						// The motion token may be "name*count" to set a loop count; mes plays the
 						// motion once (true) and mesl loops it.
 						string mot = tokens[2];
-						var monoTokens = mot.Split('*');
+						var motionTokens = mot.Split('*');
 						int loopCount = 1;
-						if (monoTokens.Length > 1)
+						if (motionTokens.Length > 1)
 						{
-							mot = monoTokens[0];
-							loopCount = int.Parse(monoTokens[1], ci);
+							mot = motionTokens[0];
+							loopCount = int.Parse(motionTokens[1], ci);
 						}
 						MyGame.Instance.naviAvatar.ChangeAnimation(mot, tokens[0].ToLower() == "mes");
 						MyGame.Instance.naviAvatar.loopCount = loopCount;
