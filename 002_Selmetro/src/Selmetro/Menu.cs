@@ -15,36 +15,36 @@ namespace Selmetro
 		/// </summary>
 		public static void DrawBalloon(SpriteBatch sb, int x, int y, int width, int lines, Color color)
 		{
-			Rectangle qua = new Rectangle(0, 0, 900, 384);
-			Rectangle text = new Rectangle(1024 - (width - 900), 0, width - 900, 384);
+			Rectangle leftStrip = new Rectangle(0, 0, 900, 384);
+			Rectangle rightStrip = new Rectangle(1024 - (width - 900), 0, width - 900, 384);
 			if (lines == 1)
 			{
 				// One line is drawn as the top 100 rows followed by source rows 199 to 383, which
 				// skips the middle of the texture and gives a 285-pixel-tall balloon.
-				qua.Height = text.Height = 100;
-				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x, y), qua, color);
-				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x + 900, y), text, color);
-				qua.Y = text.Y = 199;
-				qua.Height = text.Height = 185;
-				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x, y + 100), qua, color);
-				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x + 900, y + 100), text, color);
+				leftStrip.Height = rightStrip.Height = 100;
+				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x, y), leftStrip, color);
+				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x + 900, y), rightStrip, color);
+				leftStrip.Y = rightStrip.Y = 199;
+				leftStrip.Height = rightStrip.Height = 185;
+				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x, y + 100), leftStrip, color);
+				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x + 900, y + 100), rightStrip, color);
 			}
 			else if (lines == 2)
 			{
-				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x, y), qua, color);
-				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x + 900, y), text, color);
+				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x, y), leftStrip, color);
+				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x + 900, y), rightStrip, color);
 			}
 			else if (lines == 3)
 			{
 				// Three lines stack rows 0 to 199 over rows 104 to 383, which repeats part of the
 				// middle and gives a 480-pixel-tall balloon.
-				qua.Height = text.Height = 200;
-				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x, y), qua, color);
-				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x + 900, y), text, color);
-				qua.Y = text.Y = 104;
-				qua.Height = text.Height = 280;
-				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x, y + 200), qua, color);
-				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x + 900, y + 200), text, color);
+				leftStrip.Height = rightStrip.Height = 200;
+				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x, y), leftStrip, color);
+				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x + 900, y), rightStrip, color);
+				leftStrip.Y = rightStrip.Y = 104;
+				leftStrip.Height = rightStrip.Height = 280;
+				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x, y + 200), leftStrip, color);
+				sb.Draw(MyGame.Instance.textureBalloon, new Vector2(x + 900, y + 200), rightStrip, color);
 			}
 		}
 
@@ -73,10 +73,9 @@ namespace Selmetro
 		public static string NumberToZenkaku(String number)
 		{
 			String retString = "";
-			char t, c;
+			char c;
 			foreach (char ch in number)
 			{
-				t = ch;
 				c = ch;
 
 				switch (c)
@@ -147,11 +146,11 @@ namespace Selmetro
 			if(menuCursor>=0){
 				// The phase is scaled by 65536, which suggests one full turn per 1.0 of phase. The
 				// cursor sways between 30 and 50 pixels from the left edge.
-				float m = Utility.FMath.Sin((int)(phase * 65536)) * 10 + 40;
-				MySystem.Text.DrawString(sb, normalFont, MessageTable.menuCursor, new Vector2(x+ m, y + topBlank + menuCursor * lineHeight), Color.Gray, 2.0f);
+				float cursorOffset = Utility.FMath.Sin((int)(phase * 65536)) * 10 + 40;
+				MySystem.Text.DrawString(sb, normalFont, MessageTable.menuCursor, new Vector2(x+ cursorOffset, y + topBlank + menuCursor * lineHeight), Color.Gray, 2.0f);
 				// The pink copy is drawn 8 pixels up and to the left of the gray copy, so the gray
 				// one shows as its shadow.
-				MySystem.Text.DrawString(sb, normalFont, MessageTable.menuCursor, new Vector2(x+m-8, y + topBlank + menuCursor * lineHeight-8), Color.Pink, 2.0f);
+				MySystem.Text.DrawString(sb, normalFont, MessageTable.menuCursor, new Vector2(x+cursorOffset-8, y + topBlank + menuCursor * lineHeight-8), Color.Pink, 2.0f);
 			}
 		}
 

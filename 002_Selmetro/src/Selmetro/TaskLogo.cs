@@ -131,9 +131,9 @@ namespace Selmetro {
             public override void Draw() {
                 TamaBase tama = this.tama;
                 float thickness = 0.13f;
-                float refractability = 1.77f;
+                float refractiveIndex = 1.77f;
                 tama.shapeBall.diffuse = tama.diffuse;
-                tama.shapeBall.param = new Vector4(tama.reflectance, tama.transmissivity, thickness, 1f / (refractability + 0.1f));
+                tama.shapeBall.param = new Vector4(tama.reflectance, tama.transmissivity, thickness, 1f / (refractiveIndex + 0.1f));
                 tama.shapeBall.geometry = Matrix.CreateScale(tama.radius) * Matrix.CreateTranslation(position);
                 Shape.AddBall(tama.shapeBall);
             }
@@ -207,7 +207,7 @@ namespace Selmetro {
                 // The horizontal velocity points back toward the centre with a little jitter, so
                 // the balls roll onto the floor and meet there.
                 Vector3 vel = new Vector3(-1 * position.X + Utility.Rnd.NextFloat(-0.5f, 0.5f), 0, -1 * position.Z + Utility.Rnd.NextFloat(-0.5f, 0.5f));
-                Ball ball = new Ball(position, quaternion, vel); ;
+                Ball ball = new Ball(position, quaternion, vel);
                 ball.scene = scene;
                 physicsObjectManager.physicsObjectList.Add(ball);
             }
@@ -281,7 +281,7 @@ namespace Selmetro {
             Shape.ClearDraw();
             this.physicsObjectManager.Draw();
 
-            this.scene.DrawShadowMap(new Vector3(0, (float)0 * TaskGame2.boxUnit, 0));
+            this.scene.DrawShadowMap(new Vector3(0, 0 * TaskGame2.boxUnit, 0));
 
             // The mask keeps the index non-negative when frame wraps past int.MaxValue, so the
             // cube target rotates through the array each frame.
@@ -299,9 +299,9 @@ namespace Selmetro {
                 // Elevation swings between -75 and -55 degrees as the camera orbits.
                 float elevation = -65.0f + 10 * FMath.Sin(frame<<4);
                 float cameraRadius = 2.5f;
-                Matrix tempView = Matrix.CreateTranslation(0, 0, cameraRadius) * Matrix.CreateRotationX(elevation * FMath.PI / 180) * Matrix.CreateRotationY(FMath.AngleToRadian(frame<<6));
-                // tempView places the camera in the world; inverting it gives the view matrix.
-                Matrix cameraView = Matrix.Invert(tempView);
+                Matrix cameraWorld = Matrix.CreateTranslation(0, 0, cameraRadius) * Matrix.CreateRotationX(elevation * FMath.PI / 180) * Matrix.CreateRotationY(FMath.AngleToRadian(frame<<6));
+                // cameraWorld places the camera in the world; inverting it gives the view matrix.
+                Matrix cameraView = Matrix.Invert(cameraWorld);
 
                 Matrix cameraProjection = Matrix.CreatePerspectiveFieldOfView(45 * FMath.PI / 180, MyGame.Instance.aspectRatio, Scene.zNear, Scene.zFar);
                 SceneGraph.Instance.SetCamera(cameraView, cameraProjection);

@@ -128,8 +128,8 @@ namespace Selmetro
 
         protected override void Update()
         {
-            GamePadState curPad = Input.Instance.playerLastPad;
-            GamePadState newPad = Input.Instance.playerNowPad;
+            GamePadState lastPad = Input.Instance.playerLastPad;
+            GamePadState nowPad = Input.Instance.playerNowPad;
 
             frame++;
             
@@ -267,7 +267,7 @@ namespace Selmetro
                     {
                         menuCursorCount++;
 
-                        if ((newPad.ThumbSticks.Left.Y < -0.5f && curPad.ThumbSticks.Left.Y >= -0.5f)
+                        if ((nowPad.ThumbSticks.Left.Y < -0.5f && lastPad.ThumbSticks.Left.Y >= -0.5f)
                             || Input.Instance.isTrigger(Buttons.DPadDown))
                         {
                             menuCursor++;
@@ -276,7 +276,7 @@ namespace Selmetro
                             MySystem.Sound.Instance.PlaySeCursor();
                         }
 
-                        if ((newPad.ThumbSticks.Left.Y > 0.5f && curPad.ThumbSticks.Left.Y <= 0.5f)
+                        if ((nowPad.ThumbSticks.Left.Y > 0.5f && lastPad.ThumbSticks.Left.Y <= 0.5f)
                             || Input.Instance.isTrigger(Buttons.DPadUp))
                         {
                             menuCursor--;
@@ -363,7 +363,7 @@ namespace Selmetro
                     {
                         infoCursorCount++;
 
-                        if ((newPad.ThumbSticks.Left.Y < -0.5f && curPad.ThumbSticks.Left.Y >= -0.5f)
+                        if ((nowPad.ThumbSticks.Left.Y < -0.5f && lastPad.ThumbSticks.Left.Y >= -0.5f)
                             || Input.Instance.isTrigger(Buttons.DPadDown))
                         {
                             infoCursor++;
@@ -372,7 +372,7 @@ namespace Selmetro
                             MySystem.Sound.Instance.PlaySeCursor();
                         }
 
-                        if ((newPad.ThumbSticks.Left.Y > 0.5f && curPad.ThumbSticks.Left.Y <= 0.5f)
+                        if ((nowPad.ThumbSticks.Left.Y > 0.5f && lastPad.ThumbSticks.Left.Y <= 0.5f)
                             || Input.Instance.isTrigger(Buttons.DPadUp))
                         {
                             infoCursor--;
@@ -409,7 +409,7 @@ namespace Selmetro
                     {
                         settingCursorCount++;
 
-                        if ((newPad.ThumbSticks.Left.Y < -0.5f && curPad.ThumbSticks.Left.Y >= -0.5f)
+                        if ((nowPad.ThumbSticks.Left.Y < -0.5f && lastPad.ThumbSticks.Left.Y >= -0.5f)
                             || Input.Instance.isTrigger(Buttons.DPadDown))
                         {
                             settingCursor++;
@@ -418,7 +418,7 @@ namespace Selmetro
                             MySystem.Sound.Instance.PlaySeCursor();
                         }
 
-                        if ((newPad.ThumbSticks.Left.Y > 0.5f && curPad.ThumbSticks.Left.Y <= 0.5f)
+                        if ((nowPad.ThumbSticks.Left.Y > 0.5f && lastPad.ThumbSticks.Left.Y <= 0.5f)
                             || Input.Instance.isTrigger(Buttons.DPadUp))
                         {
                             settingCursor--;
@@ -433,7 +433,7 @@ namespace Selmetro
                         int lastSeVolume = MyGame.Instance.gameInfo.seVolume;
 
                         if (Input.Instance.isAutoRepeat(Buttons.LeftThumbstickLeft)
-                            || (newPad.ThumbSticks.Left.X < -0.5f && curPad.ThumbSticks.Left.X >=-0.5f)
+                            || (nowPad.ThumbSticks.Left.X < -0.5f && lastPad.ThumbSticks.Left.X >=-0.5f)
                             || Input.Instance.isTrigger(Buttons.DPadLeft)
                             || Input.Instance.isAutoRepeat(Buttons.DPadLeft))
                         {
@@ -445,7 +445,7 @@ namespace Selmetro
                         }
 
                         if (Input.Instance.isAutoRepeat(Buttons.LeftThumbstickRight)
-                            || (newPad.ThumbSticks.Left.X > 0.5f && curPad.ThumbSticks.Left.X <= 0.5f)
+                            || (nowPad.ThumbSticks.Left.X > 0.5f && lastPad.ThumbSticks.Left.X <= 0.5f)
                             || Input.Instance.isTrigger(Buttons.DPadRight)
                             || Input.Instance.isAutoRepeat(Buttons.DPadRight))
                         {
@@ -553,7 +553,7 @@ namespace Selmetro
                             int lastLevel = selectLevel;
                             int lastStage = selectStage;
 
-                            if ((newPad.ThumbSticks.Left.Y < -0.5f && curPad.ThumbSticks.Left.Y >= -0.5f)
+                            if ((nowPad.ThumbSticks.Left.Y < -0.5f && lastPad.ThumbSticks.Left.Y >= -0.5f)
                                 || Input.Instance.isTrigger(Buttons.DPadDown))
                             {
                                 int max = 4;
@@ -570,7 +570,7 @@ namespace Selmetro
                                 }
                             }
 
-                            if ((newPad.ThumbSticks.Left.Y > 0.5f && curPad.ThumbSticks.Left.Y <= 0.5f)
+                            if ((nowPad.ThumbSticks.Left.Y > 0.5f && lastPad.ThumbSticks.Left.Y <= 0.5f)
                                 || Input.Instance.isTrigger(Buttons.DPadUp))
                             {
                                 if (selectLevel > 0)
@@ -581,7 +581,7 @@ namespace Selmetro
                             selectTarget.Y = selectLevel;
 
                             if (Input.Instance.isAutoRepeat(Buttons.LeftThumbstickLeft)
-                                || (newPad.ThumbSticks.Left.X < -0.5f && curPad.ThumbSticks.Left.X >=-0.5f)
+                                || (nowPad.ThumbSticks.Left.X < -0.5f && lastPad.ThumbSticks.Left.X >=-0.5f)
                                 || Input.Instance.isTrigger(Buttons.DPadLeft)
                                 || Input.Instance.isAutoRepeat(Buttons.DPadLeft))
                             {
@@ -592,7 +592,7 @@ namespace Selmetro
                             }
 
                             if (Input.Instance.isAutoRepeat(Buttons.LeftThumbstickRight)
-                                || (newPad.ThumbSticks.Left.X > 0.5f && curPad.ThumbSticks.Left.X <= 0.5f)
+                                || (nowPad.ThumbSticks.Left.X > 0.5f && lastPad.ThumbSticks.Left.X <= 0.5f)
                                 || Input.Instance.isTrigger(Buttons.DPadRight)
                                 || Input.Instance.isAutoRepeat(Buttons.DPadRight))
                             {
@@ -690,10 +690,10 @@ namespace Selmetro
 
             Shape.ClearDraw();
             
-            float meterParIndex = 0.5f;
+            float meterPerIndex = 0.5f;
             ShapeBase shape = Shape.Get("cube2");
 
-            Matrix tmp = Matrix.CreateScale(meterParIndex * 0.5f);
+            Matrix scale = Matrix.CreateScale(meterPerIndex * 0.5f);
             Random r = new Random(999);
             for (int z = -2; z <= 2; z += 2)
             {
@@ -701,11 +701,11 @@ namespace Selmetro
                 {
                     for (int x = -2; x <= 2; x += 2)
                     {
-                        Matrix geometry = tmp
+                        Matrix geometry = scale
                             * Matrix.CreateRotationX(FMath.PI / 2 * r.Next(4))
                             * Matrix.CreateRotationY(FMath.PI / 2 * r.Next(4))
                             * Matrix.CreateRotationZ(FMath.PI / 2 * r.Next(4))
-                            * Matrix.CreateTranslation(x * meterParIndex, y * meterParIndex, z * meterParIndex);
+                            * Matrix.CreateTranslation(x * meterPerIndex, y * meterPerIndex, z * meterPerIndex);
 
                         Color diffuseColor = (((x + y + z) & 2) == 0)
                             ? new Hsv(0.0f, 0.0f, 0.9f).ToColor()
@@ -944,7 +944,7 @@ namespace Selmetro
             int idx = 0;
 
             sb.Begin();
-            for (int j = 0; j < 5; j++)
+            for (int j = 0; j < TaskGame2.LevelCount; j++)
             {
                 if (j == 4 && MyGame.Instance.gameInfo.clearStage[j] == -2)
                     continue;
@@ -973,7 +973,7 @@ namespace Selmetro
             }
             sb.End();
 
-            Vector2 v = new Vector2(Rnd.NextFloat(-1, 1), Rnd.NextFloat(-1, 1)) * (float)vibrationCount * 10.0f / 30;
+            Vector2 v = new Vector2(Rnd.NextFloat(-1, 1), Rnd.NextFloat(-1, 1)) * vibrationCount * 10.0f / 30;
 
             sb.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
@@ -987,38 +987,38 @@ namespace Selmetro
         {
             // Eases the zoom-out over 30 frames, spreading the other previews away from the chosen
             // stage, while the cursor splits into two halves and fades out.
-            float sin = FMath.Pow(modeFrame / 30.0f, 0.75f);
+            float progress = FMath.Pow(modeFrame / 30.0f, 0.75f);
 
             SpriteFont font = MyGame.Instance.fonts["Anzu"];
 
             Color fontColor = new Color(240, 240, 240);
 
             sb.Begin();
-            for (int j = 0; j < 5; j++)
+            for (int j = 0; j < TaskGame2.LevelCount; j++)
             {
                 if (Math.Abs(j - selectCursor.Y) >= 2)
                     continue;
 
                 for (int i = 0; i < 10; i++)
                 {
-                    DrawMiniStage(j, i, new Vector2(i - selectStage, j - selectLevel) * sin * LevelHeight);
+                    DrawMiniStage(j, i, new Vector2(i - selectStage, j - selectLevel) * progress * LevelHeight);
                 }
 
                 Text.DrawStringEdge(sb, font, MessageTable.levelNames[j], new Vector2(250, 260 + (j - selectCursor.Y) * LevelHeight), fontColor, 2);
             }
             sb.End();
 
-            // a drops to 0 when sin reaches 0.75, so the cursor halves vanish before the
+            // a drops to 0 when progress reaches 0.75, so the cursor halves vanish before the
             // transition ends.
-            float a = 0.75f - sin * 1;
+            float a = 0.75f - progress * 1;
 
             if (a > 0)
             {
                 Vector2 v = new Vector2(300 + 120 * selectCursor.X + 150 - MyGame.Instance.textureCursor.Width / 2,
-                    400 + FMath.Sin(frame << 11) * 30 * FMath.Pow(1 - sin, 2) + 150 - MyGame.Instance.textureCursor.Height / 2);
+                    400 + FMath.Sin(frame << 11) * 30 * FMath.Pow(1 - progress, 2) + 150 - MyGame.Instance.textureCursor.Height / 2);
                 int textureCursorWidth = MyGame.Instance.textureCursor.Width;
                 int textureCursorHeight = MyGame.Instance.textureCursor.Height;
-                float distance = sin * 120;
+                float distance = progress * 120;
 
                 sb.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
@@ -1216,8 +1216,7 @@ namespace Selmetro
                         max.X = Math.Max(max.X, x + texture.Width);
                         max.Y = Math.Max(max.Y, y + texture.Height);
 
-                        int nz = chip.x + chip.z;
-                        fz = Math.Max(fz, nz);
+                        fz = Math.Max(fz, chip.x + chip.z);
                     }
                     else
                     {
