@@ -6,12 +6,12 @@ namespace Utility
 		{
 			// Clamping keeps each blended channel within 0..255 before the byte cast.
 			t = FMath.Clamp(t, 0f, 1f);
-			float r = (float)x.R * (1f - t) + (float)y.R * t;
-			float g = (float)x.G * (1f - t) + (float)y.G * t;
-			float b = (float)x.B * (1f - t) + (float)y.B * t;
+			float r = x.R * (1f - t) + y.R * t;
+			float g = x.G * (1f - t) + y.G * t;
+			float b = x.B * (1f - t) + y.B * t;
 			// The byte casts truncate instead of rounding, and the result takes Color's default
 			// opaque alpha.
-			return new Microsoft.Xna.Framework.Color((int)((byte)r), (int)((byte)g), (int)((byte)b));
+			return new Microsoft.Xna.Framework.Color((byte)r, (byte)g, (byte)b);
 		}
 	}
 }
