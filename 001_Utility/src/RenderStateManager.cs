@@ -28,15 +28,14 @@ namespace Utility
         {
             // XOR leaves set bits only in the fields that differ, so unchanged groups cost no
             // device call.
-            MyRenderState myState = state ^ CurrentState;
-            if (myState != MyRenderState.Opaque)
+            MyRenderState changed = state ^ CurrentState;
+            if (changed != 0)
             {
-                // BlendReserved3 equals 7, so it serves as the blend field mask here.
-                if ((myState & MyRenderState.BlendReserved3) != MyRenderState.Opaque)
+                if ((changed & MyRenderState.BlendModeMask) != 0)
                 {
                     // Fields 5 to 7 match no case and leave BlendState unchanged, while
                     // CurrentState still records them.
-                    switch (state & MyRenderState.BlendReserved3)
+                    switch (state & MyRenderState.BlendModeMask)
                     {
                         case MyRenderState.Opaque:
                             device.BlendState = BlendState.Opaque;
@@ -67,12 +66,11 @@ namespace Utility
                             break;
                     }
                 }
-                // DepthReserved equals DepthBufferMask, 24, which isolates the depth field.
-                if ((myState & MyRenderState.DepthReserved) != MyRenderState.Opaque)
+                if ((changed & MyRenderState.DepthBufferMask) != 0)
                 {
-                    switch (state & MyRenderState.DepthReserved)
+                    switch (state & MyRenderState.DepthBufferMask)
                     {
-                        case MyRenderState.Opaque:
+                        case MyRenderState.DepthDisable:
                             device.DepthStencilState = DepthStencilState.None;
                             break;
 
@@ -85,12 +83,11 @@ namespace Utility
                             break;
                     }
                 }
-                // CullModeReserved equals CullModeMask, 96, which isolates the cull field.
-                if ((myState & MyRenderState.CullModeReserved) != MyRenderState.Opaque)
+                if ((changed & MyRenderState.CullModeMask) != 0)
                 {
-                    switch (state & MyRenderState.CullModeReserved)
+                    switch (state & MyRenderState.CullModeMask)
                     {
-                        case MyRenderState.Opaque:
+                        case MyRenderState.CullModeNone:
                             device.RasterizerState = RasterizerState.CullNone;
                             break;
 
