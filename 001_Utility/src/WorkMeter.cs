@@ -50,11 +50,11 @@ namespace Utility
 
       spriteBatch = new SpriteBatch(device);
 
-      int halfWidth = device.PresentationParameters.BackBufferWidth * 7 / 10;
-      int cx = (device.PresentationParameters.BackBufferWidth - halfWidth) / 2;
+      int barWidth = device.PresentationParameters.BackBufferWidth * 7 / 10;
+      int cx = (device.PresentationParameters.BackBufferWidth - barWidth) / 2;
       int cy = device.PresentationParameters.BackBufferHeight * 9 / 10;
       // A bar 70% of the back buffer wide, centred, at 90% height, 16 pixels tall.
-      DisplayArea = new Rectangle(cx, cy, halfWidth, 16);
+      DisplayArea = new Rectangle(cx, cy, barWidth, 16);
 
       Alpha = 128;
       TargetFps = 60;
