@@ -41,7 +41,7 @@ namespace Utility
 		}
 		public static float NextFloatPI()
 		{
-			return random.NextFloat() * 3.1415927f;
+			return random.NextFloat() * FMath.PI;
 		}
 		public static float Gaussian()
 		{
@@ -60,14 +60,14 @@ namespace Utility
 		private const int SphereV2Max = 2048;
 		private const int SphereV2Mask = 2047;
 		private static RandomMT random = new RandomMT();
-		private static Microsoft.Xna.Framework.Vector3[] SphereVector = new Microsoft.Xna.Framework.Vector3[2048];
+		private static Microsoft.Xna.Framework.Vector3[] SphereVector = new Microsoft.Xna.Framework.Vector3[SphereMax];
 		/// <summary>
 		/// Top is the read index and Count the stocked items, so slots Top..Top+Count-1 (masked)
 		/// are filled.
 		/// </summary>
 		private static int SphereTop = 0;
 		private static int SphereCount = 0;
-		private static Microsoft.Xna.Framework.Vector2[] SphereVector2 = new Microsoft.Xna.Framework.Vector2[2048];
+		private static Microsoft.Xna.Framework.Vector2[] SphereVector2 = new Microsoft.Xna.Framework.Vector2[SphereV2Max];
 		private static int SphereV2Top = 0;
 		private static int SphereV2Count = 0;
 		public static int GetSphereCount()
@@ -86,21 +86,21 @@ namespace Utility
 		{
 			for (int i = 0; i < 32; i++)
 			{
-				if (SphereCount >= 2048)
+				if (SphereCount >= SphereMax)
 				{
 					break;
 				}
 				// The write slot is one past the last stocked point; Count rises only after the
 				// index is computed.
-				Rnd.SphereVector[Rnd.SphereTop + Rnd.SphereCount++ & 2047] = Rnd._Sphere();
+				Rnd.SphereVector[Rnd.SphereTop + Rnd.SphereCount++ & SphereMask] = Rnd._Sphere();
 			}
 			for (int j = 0; j < 32; j++)
 			{
-				if (SphereV2Count >= 2048)
+				if (SphereV2Count >= SphereV2Max)
 				{
 					break;
 				}
-				Rnd.SphereVector2[Rnd.SphereV2Top + Rnd.SphereV2Count++ & 2047] = Rnd._SphereV2();
+				Rnd.SphereVector2[Rnd.SphereV2Top + Rnd.SphereV2Count++ & SphereV2Mask] = Rnd._SphereV2();
 			}
 		}
 		/// <summary>
@@ -114,7 +114,7 @@ namespace Utility
 				return _Sphere();
 			}
 			Rnd.SphereCount--;
-			return Rnd.SphereVector[Rnd.SphereTop++ & 2047];
+			return Rnd.SphereVector[Rnd.SphereTop++ & SphereMask];
 		}
 		/// <summary>
 		/// Rejection sampling inside the unit ball; near-zero points are rejected so callers can
@@ -189,7 +189,7 @@ namespace Utility
 				return _SphereV2();
 			}
 			Rnd.SphereV2Count--;
-			return Rnd.SphereVector2[Rnd.SphereV2Top++ & 2047];
+			return Rnd.SphereVector2[Rnd.SphereV2Top++ & SphereV2Mask];
 		}
 		public static Microsoft.Xna.Framework.Vector2 SphereV2Normal()
 		{
