@@ -125,15 +125,15 @@ namespace Utility
 			float x;
 			float y;
 			float z;
-			float num;
+			float lengthSquared;
 			do
 			{
 				x = Rnd.random.NextFloat() * 2f - 1f;
 				y = Rnd.random.NextFloat() * 2f - 1f;
 				z = Rnd.random.NextFloat() * 2f - 1f;
-				num = x * x + y * y + z * z;
+				lengthSquared = x * x + y * y + z * z;
 			}
-			while (num <= 1E-05f || num >= 1f);
+			while (lengthSquared <= 1E-05f || lengthSquared >= 1f);
 			return new Microsoft.Xna.Framework.Vector3(x, y, z);
 		}
 		public static Microsoft.Xna.Framework.Vector3 SphereNormal()
@@ -146,9 +146,8 @@ namespace Utility
 		/// </summary>
 		public static Microsoft.Xna.Framework.Vector3 Sphere(float minRadius, float maxRadius)
 		{
-			Microsoft.Xna.Framework.Vector3 value = Rnd.Sphere();
-			Microsoft.Xna.Framework.Vector3 value2 = Microsoft.Xna.Framework.Vector3.Normalize(value);
-			return value2 * minRadius + value * (maxRadius - minRadius);
+			Microsoft.Xna.Framework.Vector3 point = Rnd.Sphere();
+			return Microsoft.Xna.Framework.Vector3.Normalize(point) * minRadius + point * (maxRadius - minRadius);
 		}
 		/// <summary>
 		/// Here ir bounds the squared length, so ir 0.25 keeps points with length above 0.5; ir of
@@ -158,28 +157,28 @@ namespace Utility
 		{
 			float x;
 			float y;
-			float num;
+			float lengthSquared;
 			do
 			{
 				x = Rnd.random.NextFloat() * 2f - 1f;
 				y = Rnd.random.NextFloat() * 2f - 1f;
-				num = x * x + y * y;
+				lengthSquared = x * x + y * y;
 			}
-			while (num <= ir || num >= 1f);
+			while (lengthSquared <= ir || lengthSquared >= 1f);
 			return new Microsoft.Xna.Framework.Vector2(x, y);
 		}
 		private static Microsoft.Xna.Framework.Vector2 _SphereV2()
 		{
 			float x;
 			float y;
-			float num;
+			float lengthSquared;
 			do
 			{
 				x = Rnd.random.NextFloat() * 2f - 1f;
 				y = Rnd.random.NextFloat() * 2f - 1f;
-				num = x * x + y * y;
+				lengthSquared = x * x + y * y;
 			}
-			while (num <= 1E-05f || num >= 1f);
+			while (lengthSquared <= 1E-05f || lengthSquared >= 1f);
 			return new Microsoft.Xna.Framework.Vector2(x, y);
 		}
 		public static Microsoft.Xna.Framework.Vector2 SphereV2()
