@@ -39,7 +39,7 @@ namespace Utility
 		{
 			// The angle is masked to 0..0xffff first, so negative or wrapped angles map into [0,
 			// 2π); 0x4000 gives π/2.
-			return 2f * PI / (float)0x10000 * (th & 0xffff);
+			return 2f * PI / 0x10000 * (th & 0xffff);
 		}
 		/// <summary>
 		///		DegreeのRadianへ変更します
@@ -56,7 +56,7 @@ namespace Utility
 		{
 			// Shifting left by one and dividing by 0x10000 scales by 2π/0x10000, the same as
 			// AngleToRadian, but in double precision.
-			return (float)(Math.Sin(((th & 0xffff) << 1) * Math.PI / (float)0x10000));
+			return (float)(Math.Sin(((th & 0xffff) << 1) * Math.PI / 0x10000));
 		}
 		/// <summary>
 		///		Cosを計算します。
@@ -64,14 +64,14 @@ namespace Utility
 		/// <param name="th">何故か64k分割</param>
 		static public float Cos(int th)
 		{
-			return (float)(Math.Cos(((th & 0xffff) << 1) * Math.PI / (float)0x10000));
+			return (float)(Math.Cos(((th & 0xffff) << 1) * Math.PI / 0x10000));
 		}
 		/// <summary>
 		///		Tanを計算します
 		/// </summary>
 		static public float Tan(int th)
 		{
-			return (float)(Math.Tan(((th & 0xffff) << 1) * Math.PI / (float)0x10000));
+			return (float)(Math.Tan(((th & 0xffff) << 1) * Math.PI / 0x10000));
 		}
 		/// <summary>
 		///		Atan2を計算します
@@ -80,7 +80,7 @@ namespace Utility
 		{
 			// The result runs from -0x8000 to 0x8000 and is not masked, so it can be negative;
 			// casting to int truncates toward zero.
-			return (int)(Math.Atan2(y, x) * (float)0x10000 / (Math.PI * 2));
+			return (int)(Math.Atan2(y, x) * 0x10000 / (Math.PI * 2));
 		}
 		/// <summary>
 		///		Asinを計算します
@@ -89,7 +89,7 @@ namespace Utility
 		{
 			// Gives -0x4000..0x4000 for d in [-1, 1]; a d outside that range gives NaN, and the
 			// int cast of NaN is unspecified.
-			return (int)(Math.Asin(d) * (float)0x10000 / (Math.PI * 2));
+			return (int)(Math.Asin(d) * 0x10000 / (Math.PI * 2));
 		}
 		/// <summary>
 		///		Acosを計算します
@@ -97,7 +97,7 @@ namespace Utility
 		static public int Acos(float d)
 		{
 			// Gives 0..0x8000 for d in [-1, 1].
-			return (int)(Math.Acos(d) * (float)0x10000 / (Math.PI * 2));
+			return (int)(Math.Acos(d) * 0x10000 / (Math.PI * 2));
 		}
 		/// <summary>
 		///		Floorを計算します
