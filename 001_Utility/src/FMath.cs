@@ -199,24 +199,24 @@ namespace Utility
 			// keys is an N×2 table of (t, value) rows, so Length/2 is the row count; at least one
 			// row is needed or keys[0, 0] throws, and with one row every t returns that row's
 			// value.
-			int num = keys.Length / 2;
+			int rowCount = keys.Length / 2;
 			if (t <= keys[0, 0])
 			{
 				return keys[0, 1];
 			}
-			else if (t >= keys[num - 1, 0])
+			else if (t >= keys[rowCount - 1, 0])
 			{
-				return keys[num - 1, 1];
+				return keys[rowCount - 1, 1];
 			}
 			else
 			{
 				//2分探索
 				int a, b;
 				a = -1;
-				b = num;
+				b = rowCount;
 				int mid;
 				// Finds the last row whose key is <= t; the loop runs only when t lies strictly
-				// between the first and last keys, so the result a stays within 0..num-2 and a+1
+				// between the first and last keys, so the result a stays within 0..rowCount-2 and a+1
 				// is valid.
 				while (a < b)
 				{
