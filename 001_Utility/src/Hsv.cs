@@ -71,8 +71,7 @@ namespace Utility
 
     public static Color ToColor(float h, float s, float v)
     {
-      Hsv temp = new Hsv(h, s, v);
-      return temp.ToColor();
+      return new Hsv(h, s, v).ToColor();
     }
 
     private static int Max(int a, int b, int c)
