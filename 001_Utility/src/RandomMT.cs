@@ -123,7 +123,7 @@ namespace Utility
       k = (N > init_key.Length ? N : init_key.Length);
       for (; k > 0; k--)
       {
-        mt[i] = (mt[i] ^ ((uint)(mt[i - 1] ^ (mt[i - 1] >> 30)) * 1664525)) + init_key[j] + j;
+        mt[i] = (mt[i] ^ ((mt[i - 1] ^ (mt[i - 1] >> 30)) * 1664525)) + init_key[j] + j;
         i++;
         j++;
 
@@ -141,7 +141,7 @@ namespace Utility
 
       for (k = N - 1; k > 0; k--)
       {
-        mt[i] = (mt[i] ^ ((uint)(mt[i - 1] ^ (mt[i - 1] >> 30)) * 1566083941)) - i;
+        mt[i] = (mt[i] ^ ((mt[i - 1] ^ (mt[i - 1] >> 30)) * 1566083941)) - i;
         i++;
         if (i >= N)
         {
