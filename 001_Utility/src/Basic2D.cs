@@ -35,7 +35,7 @@ namespace Utility
       };
     }
 
-    struct VertexDeclVetexColor : IVertexType
+    struct VertexDeclVertexColor : IVertexType
     {
       public Vector2 Position;
       public Vector2 UV;
@@ -65,7 +65,7 @@ namespace Utility
       Basic2D.device = device;
       Basic2D.effect = effect;
       vd = new VertexDeclaration(VertexDecl.Elements);
-      vdvc = new VertexDeclaration(VertexDeclVetexColor.Elements);
+      vdvc = new VertexDeclaration(VertexDeclVertexColor.Elements);
       vb = new VertexBuffer(device, vd, 4, BufferUsage.WriteOnly);
 
       // Corners (0,0),(1,0),(0,1),(1,1) in strip order; the shader maps this unit square to the
@@ -92,7 +92,7 @@ namespace Utility
     {
       effect.CurrentTechnique = effect.Techniques["Basic2D"];
       effect.Parameters["Texture"].SetValue(tex);
-      VertexDeclVetexColor[] data = new VertexDeclVetexColor[4];
+      VertexDeclVertexColor[] data = new VertexDeclVertexColor[4];
 
       data[0].Position = position;
       data[1].Position = position + new Vector2(size.X, 0);
