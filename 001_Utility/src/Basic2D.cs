@@ -259,7 +259,7 @@ namespace Utility
 
       // A 90-degree field of view with aspect 1, so six faces cover the whole sphere around the
       // origin.
-      Matrix proj = Matrix.CreatePerspectiveFieldOfView(1.5707963268f, 1, 1, 100000);
+      Matrix proj = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver2, 1, 1, 100000);
       // Entries follow the CubeMapFace enum order; the cast below depends on it.
       Vector3[] dir = new Vector3[] { new Vector3(1, 0, 0), new Vector3(-1, 0, 0), new Vector3(0, 1, 0), new Vector3(0, -1, 0), new Vector3(0, 0, -1), new Vector3(0, 0, 1), };
       Vector3[] up = new Vector3[] { new Vector3(0, 1, 0), new Vector3(0, 1, 0), new Vector3(0, 0, 1), new Vector3(0, 0, 1), new Vector3(0, 1, 0), new Vector3(0, 1, 0), };
