@@ -246,31 +246,31 @@ namespace Utility
 		static Quaternion QuaternionLerp(Quaternion left, Quaternion right, float amount)
 		{
 			Quaternion result = new Quaternion();
-			float num = 1.0f - amount;
-			float num2 = left.X * right.X + left.Y * right.Y + left.Z * right.Z + left.W * right.W;
+			float leftWeight = 1.0f - amount;
+			float dot = left.X * right.X + left.Y * right.Y + left.Z * right.Z + left.W * right.W;
 			// A negative dot means the two quaternions lie in opposite hemispheres; negating right
 			// blends along the shorter arc for the same rotation.
-			if (num2 >= 0.0f)
+			if (dot >= 0.0f)
 			{
-				result.X = num * left.X + amount * right.X;
-				result.Y = num * left.Y + amount * right.Y;
-				result.Z = num * left.Z + amount * right.Z;
-				result.W = num * left.W + amount * right.W;
+				result.X = leftWeight * left.X + amount * right.X;
+				result.Y = leftWeight * left.Y + amount * right.Y;
+				result.Z = leftWeight * left.Z + amount * right.Z;
+				result.W = leftWeight * left.W + amount * right.W;
 			}
 			else
 			{
-				result.X = num * left.X - amount * right.X;
-				result.Y = num * left.Y - amount * right.Y;
-				result.Z = num * left.Z - amount * right.Z;
-				result.W = num * left.W - amount * right.W;
+				result.X = leftWeight * left.X - amount * right.X;
+				result.Y = leftWeight * left.Y - amount * right.Y;
+				result.Z = leftWeight * left.Z - amount * right.Z;
+				result.W = leftWeight * left.W - amount * right.W;
 			}
 			// The blend is not unit length, so it is normalized; a zero-length result would divide
 			// by zero.
-			float num3 = 1.0f / result.Length();
-			result.X = result.X * num3;
-			result.Y = result.Y * num3;
-			result.Z = result.Z * num3;
-			result.W = result.W * num3;
+			float inverseLength = 1.0f / result.Length();
+			result.X = result.X * inverseLength;
+			result.Y = result.Y * inverseLength;
+			result.Z = result.Z * inverseLength;
+			result.W = result.W * inverseLength;
 			return result;
 		}
 		/// <summary>
@@ -280,33 +280,33 @@ namespace Utility
 		{
 			Quaternion result = new Quaternion();
 
-			float num2;
-			float num3;
-			float num = ((q0.X * q1.X) + (q0.Y * q1.Y)) + ((q0.Z * q1.Z) + (q0.W * q1.W));
-			bool flag = false;
-			if (num < 0.0f)
+			float weight1;
+			float weight0;
+			float dot = ((q0.X * q1.X) + (q0.Y * q1.Y)) + ((q0.Z * q1.Z) + (q0.W * q1.W));
+			bool flip = false;
+			if (dot < 0.0f)
 			{
-				flag = true;
-				num = -num;
+				flip = true;
+				dot = -dot;
 			}
 			// When the angle is close to zero, sin(θ) goes to zero, so plain linear weights are
 			// used to avoid dividing by it.
-			if (num > 0.999999f)
+			if (dot > 0.999999f)
 			{
-				num3 = 1.0f - amount;
-				num2 = flag ? -amount : amount;
+				weight0 = 1.0f - amount;
+				weight1 = flip ? -amount : amount;
 			}
 			else
 			{
-				float num4 = (float)(System.Math.Acos((double)num));
-				float num5 = (float)(1.0 / System.Math.Sin((double)num4));
-				num3 = (float)(System.Math.Sin((double)((1.0f - amount) * num4))) * num5;
-				num2 = flag ? (float)(-System.Math.Sin((double)(amount * num4))) * num5 : (float)(System.Math.Sin((double)(amount * num4))) * num5;
+				float angle = (float)(System.Math.Acos(dot));
+				float inverseSin = (float)(1.0 / System.Math.Sin(angle));
+				weight0 = (float)(System.Math.Sin((1.0f - amount) * angle)) * inverseSin;
+				weight1 = flip ? (float)(-System.Math.Sin(amount * angle)) * inverseSin : (float)(System.Math.Sin(amount * angle)) * inverseSin;
 			}
-			result.X = (num3 * q0.X) + (num2 * q1.X);
-			result.Y = (num3 * q0.Y) + (num2 * q1.Y);
-			result.Z = (num3 * q0.Z) + (num2 * q1.Z);
-			result.W = (num3 * q0.W) + (num2 * q1.W);
+			result.X = (weight0 * q0.X) + (weight1 * q1.X);
+			result.Y = (weight0 * q0.Y) + (weight1 * q1.Y);
+			result.Z = (weight0 * q0.Z) + (weight1 * q1.Z);
+			result.W = (weight0 * q0.W) + (weight1 * q1.W);
 			// Unlike QuaternionLerp the result is not renormalized, so non-unit inputs give
 			// non-unit output.
 			return result;
