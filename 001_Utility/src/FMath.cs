@@ -316,21 +316,21 @@ namespace Utility
 		/// </summary>
 		static Quaternion QuaternionCreateFromYawPitchRoll(float yaw, float pitch, float roll)
 		{
-			float num9 = roll * 0.5f;
-			float num6 = (float)System.Math.Sin((double)num9);
-			float num5 = (float)System.Math.Cos((double)num9);
-			float num8 = pitch * 0.5f;
-			float num4 = (float)System.Math.Sin((double)num8);
-			float num3 = (float)System.Math.Cos((double)num8);
-			float num7 = yaw * 0.5f;
-			float num2 = (float)System.Math.Sin((double)num7);
-			float num = (float)System.Math.Cos((double)num7);
+			float halfRoll = roll * 0.5f;
+			float sinHalfRoll = (float)System.Math.Sin(halfRoll);
+			float cosHalfRoll = (float)System.Math.Cos(halfRoll);
+			float halfPitch = pitch * 0.5f;
+			float sinHalfPitch = (float)System.Math.Sin(halfPitch);
+			float cosHalfPitch = (float)System.Math.Cos(halfPitch);
+			float halfYaw = yaw * 0.5f;
+			float sinHalfYaw = (float)System.Math.Sin(halfYaw);
+			float cosHalfYaw = (float)System.Math.Cos(halfYaw);
 			return new Quaternion()
 			{
-				X = ((num * num4) * num5) + ((num2 * num3) * num6),
-				Y = ((num2 * num3) * num5) - ((num * num4) * num6),
-				Z = ((num * num3) * num6) - ((num2 * num4) * num5),
-				W = ((num * num3) * num5) + ((num2 * num4) * num6),
+				X = ((cosHalfYaw * sinHalfPitch) * cosHalfRoll) + ((sinHalfYaw * cosHalfPitch) * sinHalfRoll),
+				Y = ((sinHalfYaw * cosHalfPitch) * cosHalfRoll) - ((cosHalfYaw * sinHalfPitch) * sinHalfRoll),
+				Z = ((cosHalfYaw * cosHalfPitch) * sinHalfRoll) - ((sinHalfYaw * sinHalfPitch) * cosHalfRoll),
+				W = ((cosHalfYaw * cosHalfPitch) * cosHalfRoll) + ((sinHalfYaw * sinHalfPitch) * sinHalfRoll),
 			};
 		}
 		static Matrix MatrixCreateBillboard(Vector3 objectPosition, Vector3 cameraPosition, Vector3 cameraUpVector, Vector3 cameraForwardVector)
