@@ -336,13 +336,13 @@ namespace Utility
 		static Matrix MatrixCreateBillboard(Vector3 objectPosition, Vector3 cameraPosition, Vector3 cameraUpVector, Vector3 cameraForwardVector)
 		{
 			Vector3 vector = objectPosition - cameraPosition;
-			float num = vector.LengthSquared();
+			float lengthSquared = vector.LengthSquared();
 			// When the object sits on the camera, the direction is undefined, so the reversed
 			// forward vector is used instead.
-			if (num < 0.0001f)
+			if (lengthSquared < 0.0001f)
 				vector = -cameraForwardVector;
 			else
-				vector = vector * (float)(1.0 / System.Math.Sqrt((double)num));
+				vector = vector * (float)(1.0 / System.Math.Sqrt(lengthSquared));
 			// Cameras whose up vector is parallel to the view direction give a zero cross product,
 			// and Normalize then yields NaN.
 			Vector3 vector2 = Vector3.Cross(cameraUpVector, vector);
@@ -398,11 +398,11 @@ namespace Utility
 		{
 			// Normalizes the plane by its normal length so d becomes a true distance; a zero
 			// normal divides by zero.
-			float num = (float)(1.0 / System.Math.Sqrt((double)(a * a + b * b + c * c)));
-			a *= num;
-			b *= num;
-			c *= num;
-			d *= num;
+			float inverseLength = (float)(1.0 / System.Math.Sqrt(a * a + b * b + c * c));
+			a *= inverseLength;
+			b *= inverseLength;
+			c *= inverseLength;
+			d *= inverseLength;
 			Matrix result = new Matrix();
 			result.M11 = -2.0f * a * a + 1.0f; result.M12 = -2.0f * b * a; result.M13 = -2.0f * c * a; result.M14 = 0.0f;
 			result.M21 = -2.0f * a * b; result.M22 = -2.0f * b * b + 1.0f; result.M23 = -2.0f * c * b; result.M24 = 0.0f;
@@ -412,20 +412,20 @@ namespace Utility
 		}
 		static Matrix MatrixCreateShadow(Vector4 lightDirection, float a, float b, float c, float d)
 		{
-			float num = (float)(1.0 / System.Math.Sqrt((double)(a * a + b * b + c * c)));
-			a *= num;
-			b *= num;
-			c *= num;
-			d *= num;
+			float inverseLength = (float)(1.0 / System.Math.Sqrt(a * a + b * b + c * c));
+			a *= inverseLength;
+			b *= inverseLength;
+			c *= inverseLength;
+			d *= inverseLength;
 			// Dot of the light with the plane (w = 0 for a directional light) sits on the
 			// diagonal; the projection then subtracts light ⊗ plane.
-			float num0 = Vector4.Dot(lightDirection, new Vector4(a, b, c, d));
-			Vector4 num1 = -lightDirection;
+			float dot = Vector4.Dot(lightDirection, new Vector4(a, b, c, d));
+			Vector4 negatedLight = -lightDirection;
 			Matrix result = new Matrix();
-			result.M11 = (a * num1.X) + num0; result.M21 = b * num1.X; result.M31 = c * num1.X; result.M41 = d * num1.X;
-			result.M12 = a * num1.Y; result.M22 = (b * num1.Y) + num0; result.M32 = c * num1.Y; result.M42 = d * num1.Y;
-			result.M13 = a * num1.Z; result.M23 = b * num1.Z; result.M33 = (c * num1.Z) + num0; result.M43 = d * num1.Z;
-			result.M14 = a * num1.W; result.M24 = b * num1.W; result.M34 = c * num1.W; result.M44 = (d * num1.W) + num0;
+			result.M11 = (a * negatedLight.X) + dot; result.M21 = b * negatedLight.X; result.M31 = c * negatedLight.X; result.M41 = d * negatedLight.X;
+			result.M12 = a * negatedLight.Y; result.M22 = (b * negatedLight.Y) + dot; result.M32 = c * negatedLight.Y; result.M42 = d * negatedLight.Y;
+			result.M13 = a * negatedLight.Z; result.M23 = b * negatedLight.Z; result.M33 = (c * negatedLight.Z) + dot; result.M43 = d * negatedLight.Z;
+			result.M14 = a * negatedLight.W; result.M24 = b * negatedLight.W; result.M34 = c * negatedLight.W; result.M44 = (d * negatedLight.W) + dot;
 			return result;
 		}
 		#endregion
