@@ -39,7 +39,7 @@ namespace Utility
 		{
 			// The angle is masked to 0..0xffff first, so negative or wrapped angles map into [0,
 			// 2π); 0x4000 gives π/2.
-			return 2f * PI / (float)0x10000 * (th & 0xffff);
+			return 2f * PI / 0x10000 * (th & 0xffff);
 		}
 		/// <summary>
 		///		DegreeのRadianへ変更します
@@ -56,7 +56,7 @@ namespace Utility
 		{
 			// Shifting left by one and dividing by 0x10000 scales by 2π/0x10000, the same as
 			// AngleToRadian, but in double precision.
-			return (float)(Math.Sin(((th & 0xffff) << 1) * Math.PI / (float)0x10000));
+			return (float)(Math.Sin(((th & 0xffff) << 1) * Math.PI / 0x10000));
 		}
 		/// <summary>
 		///		Cosを計算します。
@@ -64,14 +64,14 @@ namespace Utility
 		/// <param name="th">何故か64k分割</param>
 		static public float Cos(int th)
 		{
-			return (float)(Math.Cos(((th & 0xffff) << 1) * Math.PI / (float)0x10000));
+			return (float)(Math.Cos(((th & 0xffff) << 1) * Math.PI / 0x10000));
 		}
 		/// <summary>
 		///		Tanを計算します
 		/// </summary>
 		static public float Tan(int th)
 		{
-			return (float)(Math.Tan(((th & 0xffff) << 1) * Math.PI / (float)0x10000));
+			return (float)(Math.Tan(((th & 0xffff) << 1) * Math.PI / 0x10000));
 		}
 		/// <summary>
 		///		Atan2を計算します
@@ -80,7 +80,7 @@ namespace Utility
 		{
 			// The result runs from -0x8000 to 0x8000 and is not masked, so it can be negative;
 			// casting to int truncates toward zero.
-			return (int)(Math.Atan2(y, x) * (float)0x10000 / (Math.PI * 2));
+			return (int)(Math.Atan2(y, x) * 0x10000 / (Math.PI * 2));
 		}
 		/// <summary>
 		///		Asinを計算します
@@ -89,7 +89,7 @@ namespace Utility
 		{
 			// Gives -0x4000..0x4000 for d in [-1, 1]; a d outside that range gives NaN, and the
 			// int cast of NaN is unspecified.
-			return (int)(Math.Asin(d) * (float)0x10000 / (Math.PI * 2));
+			return (int)(Math.Asin(d) * 0x10000 / (Math.PI * 2));
 		}
 		/// <summary>
 		///		Acosを計算します
@@ -97,7 +97,7 @@ namespace Utility
 		static public int Acos(float d)
 		{
 			// Gives 0..0x8000 for d in [-1, 1].
-			return (int)(Math.Acos(d) * (float)0x10000 / (Math.PI * 2));
+			return (int)(Math.Acos(d) * 0x10000 / (Math.PI * 2));
 		}
 		/// <summary>
 		///		Floorを計算します
@@ -199,24 +199,24 @@ namespace Utility
 			// keys is an N×2 table of (t, value) rows, so Length/2 is the row count; at least one
 			// row is needed or keys[0, 0] throws, and with one row every t returns that row's
 			// value.
-			int num = keys.Length / 2;
+			int rowCount = keys.Length / 2;
 			if (t <= keys[0, 0])
 			{
 				return keys[0, 1];
 			}
-			else if (t >= keys[num - 1, 0])
+			else if (t >= keys[rowCount - 1, 0])
 			{
-				return keys[num - 1, 1];
+				return keys[rowCount - 1, 1];
 			}
 			else
 			{
 				//2分探索
 				int a, b;
 				a = -1;
-				b = num;
+				b = rowCount;
 				int mid;
 				// Finds the last row whose key is <= t; the loop runs only when t lies strictly
-				// between the first and last keys, so the result a stays within 0..num-2 and a+1
+				// between the first and last keys, so the result a stays within 0..rowCount-2 and a+1
 				// is valid.
 				while (a < b)
 				{
@@ -246,31 +246,31 @@ namespace Utility
 		static Quaternion QuaternionLerp(Quaternion left, Quaternion right, float amount)
 		{
 			Quaternion result = new Quaternion();
-			float num = 1.0f - amount;
-			float num2 = left.X * right.X + left.Y * right.Y + left.Z * right.Z + left.W * right.W;
+			float leftWeight = 1.0f - amount;
+			float dot = left.X * right.X + left.Y * right.Y + left.Z * right.Z + left.W * right.W;
 			// A negative dot means the two quaternions lie in opposite hemispheres; negating right
 			// blends along the shorter arc for the same rotation.
-			if (num2 >= 0.0f)
+			if (dot >= 0.0f)
 			{
-				result.X = num * left.X + amount * right.X;
-				result.Y = num * left.Y + amount * right.Y;
-				result.Z = num * left.Z + amount * right.Z;
-				result.W = num * left.W + amount * right.W;
+				result.X = leftWeight * left.X + amount * right.X;
+				result.Y = leftWeight * left.Y + amount * right.Y;
+				result.Z = leftWeight * left.Z + amount * right.Z;
+				result.W = leftWeight * left.W + amount * right.W;
 			}
 			else
 			{
-				result.X = num * left.X - amount * right.X;
-				result.Y = num * left.Y - amount * right.Y;
-				result.Z = num * left.Z - amount * right.Z;
-				result.W = num * left.W - amount * right.W;
+				result.X = leftWeight * left.X - amount * right.X;
+				result.Y = leftWeight * left.Y - amount * right.Y;
+				result.Z = leftWeight * left.Z - amount * right.Z;
+				result.W = leftWeight * left.W - amount * right.W;
 			}
 			// The blend is not unit length, so it is normalized; a zero-length result would divide
 			// by zero.
-			float num3 = 1.0f / result.Length();
-			result.X = result.X * num3;
-			result.Y = result.Y * num3;
-			result.Z = result.Z * num3;
-			result.W = result.W * num3;
+			float inverseLength = 1.0f / result.Length();
+			result.X = result.X * inverseLength;
+			result.Y = result.Y * inverseLength;
+			result.Z = result.Z * inverseLength;
+			result.W = result.W * inverseLength;
 			return result;
 		}
 		/// <summary>
@@ -280,33 +280,33 @@ namespace Utility
 		{
 			Quaternion result = new Quaternion();
 
-			float num2;
-			float num3;
-			float num = ((q0.X * q1.X) + (q0.Y * q1.Y)) + ((q0.Z * q1.Z) + (q0.W * q1.W));
-			bool flag = false;
-			if (num < 0.0f)
+			float weight1;
+			float weight0;
+			float dot = ((q0.X * q1.X) + (q0.Y * q1.Y)) + ((q0.Z * q1.Z) + (q0.W * q1.W));
+			bool flip = false;
+			if (dot < 0.0f)
 			{
-				flag = true;
-				num = -num;
+				flip = true;
+				dot = -dot;
 			}
 			// When the angle is close to zero, sin(θ) goes to zero, so plain linear weights are
 			// used to avoid dividing by it.
-			if (num > 0.999999f)
+			if (dot > 0.999999f)
 			{
-				num3 = 1.0f - amount;
-				num2 = flag ? -amount : amount;
+				weight0 = 1.0f - amount;
+				weight1 = flip ? -amount : amount;
 			}
 			else
 			{
-				float num4 = (float)(System.Math.Acos((double)num));
-				float num5 = (float)(1.0 / System.Math.Sin((double)num4));
-				num3 = (float)(System.Math.Sin((double)((1.0f - amount) * num4))) * num5;
-				num2 = flag ? (float)(-System.Math.Sin((double)(amount * num4))) * num5 : (float)(System.Math.Sin((double)(amount * num4))) * num5;
+				float angle = (float)(System.Math.Acos(dot));
+				float inverseSin = (float)(1.0 / System.Math.Sin(angle));
+				weight0 = (float)(System.Math.Sin((1.0f - amount) * angle)) * inverseSin;
+				weight1 = flip ? (float)(-System.Math.Sin(amount * angle)) * inverseSin : (float)(System.Math.Sin(amount * angle)) * inverseSin;
 			}
-			result.X = (num3 * q0.X) + (num2 * q1.X);
-			result.Y = (num3 * q0.Y) + (num2 * q1.Y);
-			result.Z = (num3 * q0.Z) + (num2 * q1.Z);
-			result.W = (num3 * q0.W) + (num2 * q1.W);
+			result.X = (weight0 * q0.X) + (weight1 * q1.X);
+			result.Y = (weight0 * q0.Y) + (weight1 * q1.Y);
+			result.Z = (weight0 * q0.Z) + (weight1 * q1.Z);
+			result.W = (weight0 * q0.W) + (weight1 * q1.W);
 			// Unlike QuaternionLerp the result is not renormalized, so non-unit inputs give
 			// non-unit output.
 			return result;
@@ -316,33 +316,33 @@ namespace Utility
 		/// </summary>
 		static Quaternion QuaternionCreateFromYawPitchRoll(float yaw, float pitch, float roll)
 		{
-			float num9 = roll * 0.5f;
-			float num6 = (float)System.Math.Sin((double)num9);
-			float num5 = (float)System.Math.Cos((double)num9);
-			float num8 = pitch * 0.5f;
-			float num4 = (float)System.Math.Sin((double)num8);
-			float num3 = (float)System.Math.Cos((double)num8);
-			float num7 = yaw * 0.5f;
-			float num2 = (float)System.Math.Sin((double)num7);
-			float num = (float)System.Math.Cos((double)num7);
+			float halfRoll = roll * 0.5f;
+			float sinHalfRoll = (float)System.Math.Sin(halfRoll);
+			float cosHalfRoll = (float)System.Math.Cos(halfRoll);
+			float halfPitch = pitch * 0.5f;
+			float sinHalfPitch = (float)System.Math.Sin(halfPitch);
+			float cosHalfPitch = (float)System.Math.Cos(halfPitch);
+			float halfYaw = yaw * 0.5f;
+			float sinHalfYaw = (float)System.Math.Sin(halfYaw);
+			float cosHalfYaw = (float)System.Math.Cos(halfYaw);
 			return new Quaternion()
 			{
-				X = ((num * num4) * num5) + ((num2 * num3) * num6),
-				Y = ((num2 * num3) * num5) - ((num * num4) * num6),
-				Z = ((num * num3) * num6) - ((num2 * num4) * num5),
-				W = ((num * num3) * num5) + ((num2 * num4) * num6),
+				X = ((cosHalfYaw * sinHalfPitch) * cosHalfRoll) + ((sinHalfYaw * cosHalfPitch) * sinHalfRoll),
+				Y = ((sinHalfYaw * cosHalfPitch) * cosHalfRoll) - ((cosHalfYaw * sinHalfPitch) * sinHalfRoll),
+				Z = ((cosHalfYaw * cosHalfPitch) * sinHalfRoll) - ((sinHalfYaw * sinHalfPitch) * cosHalfRoll),
+				W = ((cosHalfYaw * cosHalfPitch) * cosHalfRoll) + ((sinHalfYaw * sinHalfPitch) * sinHalfRoll),
 			};
 		}
 		static Matrix MatrixCreateBillboard(Vector3 objectPosition, Vector3 cameraPosition, Vector3 cameraUpVector, Vector3 cameraForwardVector)
 		{
 			Vector3 vector = objectPosition - cameraPosition;
-			float num = vector.LengthSquared();
+			float lengthSquared = vector.LengthSquared();
 			// When the object sits on the camera, the direction is undefined, so the reversed
 			// forward vector is used instead.
-			if (num < 0.0001f)
+			if (lengthSquared < 0.0001f)
 				vector = -cameraForwardVector;
 			else
-				vector = vector * (float)(1.0 / System.Math.Sqrt((double)num));
+				vector = vector * (float)(1.0 / System.Math.Sqrt(lengthSquared));
 			// Cameras whose up vector is parallel to the view direction give a zero cross product,
 			// and Normalize then yields NaN.
 			Vector3 vector2 = Vector3.Cross(cameraUpVector, vector);
@@ -398,11 +398,11 @@ namespace Utility
 		{
 			// Normalizes the plane by its normal length so d becomes a true distance; a zero
 			// normal divides by zero.
-			float num = (float)(1.0 / System.Math.Sqrt((double)(a * a + b * b + c * c)));
-			a *= num;
-			b *= num;
-			c *= num;
-			d *= num;
+			float inverseLength = (float)(1.0 / System.Math.Sqrt(a * a + b * b + c * c));
+			a *= inverseLength;
+			b *= inverseLength;
+			c *= inverseLength;
+			d *= inverseLength;
 			Matrix result = new Matrix();
 			result.M11 = -2.0f * a * a + 1.0f; result.M12 = -2.0f * b * a; result.M13 = -2.0f * c * a; result.M14 = 0.0f;
 			result.M21 = -2.0f * a * b; result.M22 = -2.0f * b * b + 1.0f; result.M23 = -2.0f * c * b; result.M24 = 0.0f;
@@ -412,20 +412,20 @@ namespace Utility
 		}
 		static Matrix MatrixCreateShadow(Vector4 lightDirection, float a, float b, float c, float d)
 		{
-			float num = (float)(1.0 / System.Math.Sqrt((double)(a * a + b * b + c * c)));
-			a *= num;
-			b *= num;
-			c *= num;
-			d *= num;
+			float inverseLength = (float)(1.0 / System.Math.Sqrt(a * a + b * b + c * c));
+			a *= inverseLength;
+			b *= inverseLength;
+			c *= inverseLength;
+			d *= inverseLength;
 			// Dot of the light with the plane (w = 0 for a directional light) sits on the
 			// diagonal; the projection then subtracts light ⊗ plane.
-			float num0 = Vector4.Dot(lightDirection, new Vector4(a, b, c, d));
-			Vector4 num1 = -lightDirection;
+			float dot = Vector4.Dot(lightDirection, new Vector4(a, b, c, d));
+			Vector4 negatedLight = -lightDirection;
 			Matrix result = new Matrix();
-			result.M11 = (a * num1.X) + num0; result.M21 = b * num1.X; result.M31 = c * num1.X; result.M41 = d * num1.X;
-			result.M12 = a * num1.Y; result.M22 = (b * num1.Y) + num0; result.M32 = c * num1.Y; result.M42 = d * num1.Y;
-			result.M13 = a * num1.Z; result.M23 = b * num1.Z; result.M33 = (c * num1.Z) + num0; result.M43 = d * num1.Z;
-			result.M14 = a * num1.W; result.M24 = b * num1.W; result.M34 = c * num1.W; result.M44 = (d * num1.W) + num0;
+			result.M11 = (a * negatedLight.X) + dot; result.M21 = b * negatedLight.X; result.M31 = c * negatedLight.X; result.M41 = d * negatedLight.X;
+			result.M12 = a * negatedLight.Y; result.M22 = (b * negatedLight.Y) + dot; result.M32 = c * negatedLight.Y; result.M42 = d * negatedLight.Y;
+			result.M13 = a * negatedLight.Z; result.M23 = b * negatedLight.Z; result.M33 = (c * negatedLight.Z) + dot; result.M43 = d * negatedLight.Z;
+			result.M14 = a * negatedLight.W; result.M24 = b * negatedLight.W; result.M34 = c * negatedLight.W; result.M44 = (d * negatedLight.W) + dot;
 			return result;
 		}
 		#endregion
