@@ -100,7 +100,7 @@ namespace MySystem
 		}
 	}
 
-	public class NullWorkMeter
+	public class WM
 	{
 		static public void Add(Microsoft.Xna.Framework.Color color)
 		{
