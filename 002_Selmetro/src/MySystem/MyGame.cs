@@ -471,8 +471,8 @@ namespace Selmetro
             Interlocked.Increment(ref counterLoadMotion);
         }
         /// <summary>
-        /// This returns true while counterLoadMotion is still 0, meaning
-        /// the avatar is not loaded yet. Once the counter is non-zero it joins the thread once,
+        /// This returns true while counterLoadMotion is still 0, meaning the avatar is not loaded
+        /// yet. Once the counter is non-zero it joins the thread once,
         /// clears the handle, and returns false from then on.
         /// </summary>
         public bool isLoadMotionBusy()
