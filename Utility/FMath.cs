@@ -335,23 +335,23 @@ namespace Utility
 		}
 		static Matrix MatrixCreateBillboard(Vector3 objectPosition, Vector3 cameraPosition, Vector3 cameraUpVector, Vector3 cameraForwardVector)
 		{
-			Vector3 vector = objectPosition - cameraPosition;
-			float lengthSquared = vector.LengthSquared();
+			Vector3 zAxis = objectPosition - cameraPosition;
+			float lengthSquared = zAxis.LengthSquared();
 			// When the object sits on the camera, the direction is undefined, so the reversed
 			// forward vector is used instead.
 			if (lengthSquared < 0.0001f)
-				vector = -cameraForwardVector;
+				zAxis = -cameraForwardVector;
 			else
-				vector = vector * (float)(1.0 / System.Math.Sqrt(lengthSquared));
+				zAxis = zAxis * (float)(1.0 / System.Math.Sqrt(lengthSquared));
 			// Cameras whose up vector is parallel to the view direction give a zero cross product,
 			// and Normalize then yields NaN.
-			Vector3 vector2 = Vector3.Cross(cameraUpVector, vector);
-			vector2.Normalize();
-			Vector3 vector3 = Vector3.Cross(vector, vector2);
+			Vector3 xAxis = Vector3.Cross(cameraUpVector, zAxis);
+			xAxis.Normalize();
+			Vector3 yAxis = Vector3.Cross(zAxis, xAxis);
 			Matrix mat = new Matrix();
-			mat.M11 = vector2.X; mat.M12 = vector2.Y; mat.M13 = vector2.Z; mat.M14 = 0f;
-			mat.M21 = vector3.X; mat.M22 = vector3.Y; mat.M23 = vector3.Z; mat.M24 = 0f;
-			mat.M31 = vector.X; mat.M32 = vector.Y; mat.M33 = vector.Z; mat.M34 = 0f;
+			mat.M11 = xAxis.X; mat.M12 = xAxis.Y; mat.M13 = xAxis.Z; mat.M14 = 0f;
+			mat.M21 = yAxis.X; mat.M22 = yAxis.Y; mat.M23 = yAxis.Z; mat.M24 = 0f;
+			mat.M31 = zAxis.X; mat.M32 = zAxis.Y; mat.M33 = zAxis.Z; mat.M34 = 0f;
 			mat.M41 = objectPosition.X; mat.M42 = objectPosition.Y; mat.M43 = objectPosition.Z; mat.M44 = 1f;
 			return mat;
 		}
@@ -361,15 +361,15 @@ namespace Utility
 		/// </summary>
 		static Matrix MatrixCreateLookAt(Vector3 cameraPosition, Vector3 cameraTarget, Vector3 cameraUpVector)
 		{
-			Vector3 vector = cameraPosition - cameraTarget;
-			vector.Normalize();
-			Vector3 vector2 = Vector3.Cross(cameraUpVector, vector);
-			vector2.Normalize();
-			Vector3 vector3 = Vector3.Cross(vector, vector2);
+			Vector3 zAxis = cameraPosition - cameraTarget;
+			zAxis.Normalize();
+			Vector3 xAxis = Vector3.Cross(cameraUpVector, zAxis);
+			xAxis.Normalize();
+			Vector3 yAxis = Vector3.Cross(zAxis, xAxis);
 			Matrix result = new Matrix();
-			result.M11 = vector2.X; result.M12 = vector2.Y; result.M13 = vector2.Z; result.M14 = -Vector3.Dot(vector2, cameraPosition);
-			result.M21 = vector3.X; result.M22 = vector3.Y; result.M23 = vector3.Z; result.M24 = -Vector3.Dot(vector3, cameraPosition);
-			result.M31 = vector.X; result.M32 = vector.Y; result.M33 = vector.Z; result.M34 = -Vector3.Dot(vector, cameraPosition);
+			result.M11 = xAxis.X; result.M12 = xAxis.Y; result.M13 = xAxis.Z; result.M14 = -Vector3.Dot(xAxis, cameraPosition);
+			result.M21 = yAxis.X; result.M22 = yAxis.Y; result.M23 = yAxis.Z; result.M24 = -Vector3.Dot(yAxis, cameraPosition);
+			result.M31 = zAxis.X; result.M32 = zAxis.Y; result.M33 = zAxis.Z; result.M34 = -Vector3.Dot(zAxis, cameraPosition);
 			result.M41 = 0.0f; result.M42 = 0.0f; result.M43 = 0.0f; result.M44 = 1.0f;
 			return result;
 		}
