@@ -1132,30 +1132,30 @@ namespace Selmetro
             // the camera yaw in quarter turns, a box count, that many "x,y,z" lines, a ball count,
             // then that many "x,y,z" lines. Any other layout throws from int.Parse or runs past
             // the array.
-            string[] array = lines[count++].Split(',');
-            camYaw = int.Parse(array[5], ci) * 16384;
+            string[] textVecBuf = lines[count++].Split(',');
+            camYaw = int.Parse(textVecBuf[5], ci) * 16384;
 
             int numBoxes = 0;
-            array = lines[count++].Split(' ');
-            numBoxes = int.Parse(array[0], ci);
+            textVecBuf = lines[count++].Split(' ');
+            numBoxes = int.Parse(textVecBuf[0], ci);
             for (int i = 0; i < numBoxes; i++)
             {
-                array = lines[count++].Split(',');
-                int x = int.Parse(array[0], ci);
-                int y = int.Parse(array[1], ci);
-                int z = int.Parse(array[2], ci);
+                textVecBuf = lines[count++].Split(',');
+                int x = int.Parse(textVecBuf[0], ci);
+                int y = int.Parse(textVecBuf[1], ci);
+                int z = int.Parse(textVecBuf[2], ci);
                 list.Add(new MiniChip(0, x, y, z));
             }
 
             int numBalls = 0;
-            array = lines[count++].Split(' ');
-            numBalls = int.Parse(array[0], ci);
+            textVecBuf = lines[count++].Split(' ');
+            numBalls = int.Parse(textVecBuf[0], ci);
             for (int i = 0; i < numBalls; i++)
             {
-                array = lines[count++].Split(',');
-                int x = int.Parse(array[0], ci);
-                int y = int.Parse(array[1], ci);
-                int z = int.Parse(array[2], ci);
+                textVecBuf = lines[count++].Split(',');
+                int x = int.Parse(textVecBuf[0], ci);
+                int y = int.Parse(textVecBuf[1], ci);
+                int z = int.Parse(textVecBuf[2], ci);
                 list.Add(new MiniChip(1, x, y, z));
             }
 
