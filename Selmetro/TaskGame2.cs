@@ -2463,14 +2463,14 @@ namespace Selmetro
 			foreach (Tama tama in tamas)
 			{
 				float reflectance = 0.13f;
-				float metalness = 1.77f;
+				float refractiveIndex = 1.77f;
 				if (isMapGoal(tama.targetBox + getDir3DIVector(tama.upDir)))
 				{
 					tama.shapeBall.diffuse = tama.diffuse;
 					tama.shapeBall.param = new Microsoft.Xna.Framework.Vector4(
 						tama.reflectance, tama.transmissivity,
 						reflectance + 1.5f * goalBrightness,
-						1.0f / (metalness + 0.1f));
+						1.0f / (refractiveIndex + 0.1f));
 				}
 				else
 				{
@@ -2478,7 +2478,7 @@ namespace Selmetro
 					tama.shapeBall.param = new Microsoft.Xna.Framework.Vector4(
 						tama.reflectance, tama.transmissivity,
 						reflectance,
-						1.0f / (metalness + 0.1f));
+						1.0f / (refractiveIndex + 0.1f));
 				}
 
 				// Applied on top of the geometry set in UpdateTama, every frame after it.
